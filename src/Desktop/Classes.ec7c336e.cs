@@ -1,0 +1,64 @@
+using System;
+using Evtetro.WMS;
+using Evtetro.WMS.Desktop.Common;
+using Evtetro.WMS.Desktop.DataAccess;
+using Evtetro.WMS.Desktop.Services;
+using Evtetro.WMS.Desktop.ViewModels;
+using Evtetro.WMS.Desktop.Views;
+using Evtetro.WMS.Services.Webforms.DataAccessLayer;
+using Xamarin.Forms;
+
+namespace Evtetro.WMS.Desktop
+{
+    public delegate void ActionButtonClick(Object sender, EventArgs args);
+
+    public delegate void EnterPressedEventDelegate(object o, EventArgs e);
+
+    public delegate void TextBoxChangedDelegate(Object sender, EventArgs args);
+
+    public delegate void TextBoxProceed(Object sender, EventArgs args);
+
+    public delegate void DoAction();
+    public enum DialogResult
+    {
+        None,
+        OK,
+        Cancel,
+        Abort,
+        Retry,
+        Ignore,
+        Yes,
+        No
+    }
+
+    public delegate void SoftwareVersionUpdateAvailableEvent(object o, CheckForNewVersionAsyncCompletedArgs e);
+    public delegate void SyncTimeEvent(object sender, SyncTimeEventArgs e);
+    /// <summary>
+    /// BothWays (3) equals OutgoingPackages (1) combined with IncommingPackages (2). The enum is
+    /// stored as Int16.
+    /// </summary>
+    public enum CompressionRequestMode : Int16
+    {
+        None,
+        OutgoingPackages = 1,
+        IncommingPackages = 2,
+        BothWays = 3
+    }
+    public enum ApplicationMode
+    {
+        All,
+        OneByOne
+    }
+
+    /// <summary>
+    /// This is a separate type from the identically named enum in Evtetro.WMS.Sync.Helpers.
+    /// Converting between them needs a cast.
+    /// </summary>
+    public enum BindingServiceScopeEnum
+    {
+        Code,
+        Details,
+        Optional2,
+        Optional3
+    }
+}

@@ -1,0 +1,43 @@
+using Android.App;
+using Android.Content;
+using Android.Views.InputMethods;
+using Evtetro.WMS.Desktop.Interfaces;
+using Xamarin.Forms;
+
+namespace Evtetro.WMS.Desktop.Services
+{
+    public class AndroidForceKeyboardDismissalService : IForceKeyboardDismissalService
+    {
+        /// <summary>
+        /// Does nothing when there is no context, no activity or no focused view.
+        /// </summary>
+        public void DismissKeyboard()
+        {
+            if (Android.App.Application.Context != null)
+            {
+                InputMethodManager imm = InputMethodManager.FromContext(Android.App.Application.Context);
+                if (Forms.Context != null)
+                {
+                    // Forms.Context must be an Activity; the direct cast throws otherwise.
+                    Android.App.Activity activity = ((Android.App.Activity)Forms.Context);
+                    if (activity == null)
+                        activity = ((MainActivity)Forms.Context);
+
+                    if (activity != null)
+                    {
+                        if (activity.CurrentFocus != null)
+                        {
+                            var token = activity.CurrentFocus.WindowToken;
+                            // Hiding needs the window token of the view that currently holds
+                            // focus.
+                            if (token != null)
+                            {
+                                imm.HideSoftInputFromWindow(token, HideSoftInputFlags.None);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Evtetro.WMS.Desktop.DataAccess;
+
+namespace Evtetro.WMS.Desktop.Services
+{
+    /// <summary>
+    /// 删除工单记录--SU工单
+    /// </summary>
+    public class DeleteWorkTicketUrlBuilder : DeleteBase
+    {
+        /// <summary>
+        /// Same path as DeleteEmployeeUrlBuilder. DeleteService sends LaborTracking or StatusUpdate
+        /// through it.
+        /// </summary>
+        private const string PATH_PATT = "api/Delete/{0}/DeleteMFRecord";
+
+        #region <<        Construction        >>
+        public DeleteWorkTicketUrlBuilder(string webAddres, string companyCode, string userID, DelWorkTicketLookup workTicket, ExtensionMethod.TransactionCode tranCode)
+            : base(webAddres, companyCode, userID, workTicket, PATH_PATT, tranCode)
+        {
+        }
+        #endregion
+    }
+}

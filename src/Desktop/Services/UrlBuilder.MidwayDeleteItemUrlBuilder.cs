@@ -1,0 +1,25 @@
+using Evtetro.WMS.Desktop.DataAccess;
+
+namespace Evtetro.WMS.Desktop.Services
+{
+    public class MidwayDeleteItemUrlBuilder : DeleteBase
+    {
+        #region <<        构造       >>
+
+        /// <summary>
+        /// Same path as DeleteItemUrlBuilder, but this builder also carries a serial number given
+        /// apart from the item.
+        /// </summary>
+        private const string PATH_PATT = "api/Delete/{0}/DeleteItem";
+        private readonly string _orderNo;
+        private readonly string _serialNo;
+        public MidwayDeleteItemUrlBuilder(string webAddres, string companyCode, string erpCode, string warehouse, DelItemLookupFull item, ExtensionMethod.TransactionCode code, string order, string serialNo)
+            : base(webAddres, companyCode, erpCode, warehouse, item, PATH_PATT, code)
+        {
+            _orderNo = order;
+            _serialNo = serialNo;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,25 @@
+namespace Evtetro.WMS.Desktop.Services
+{
+	public class ValidatePCItemUriBuilder: UriBuilderBase
+	{
+		private const string PATH_PATT = "api/PCbyItem/{0}/ValidateItemInFreeze";
+		private readonly string _companyCode;
+		private readonly string _itemCode;
+		private readonly string _warehouseCode;
+		private readonly bool _useMultiBin;
+		
+		public ValidatePCItemUriBuilder(string webAddres, string companyCode, string itemCode, string warehouseCode, bool useMultiBin)
+			:base(webAddres)
+		{
+			Utilities.Assert.True(!string.IsNullOrWhiteSpace(companyCode), "");
+			Utilities.Assert.True(!string.IsNullOrWhiteSpace(itemCode), "");
+			Utilities.Assert.True(!string.IsNullOrWhiteSpace(warehouseCode), "");
+			
+			_companyCode = companyCode;
+			_itemCode = itemCode;
+			_warehouseCode = warehouseCode;
+			_useMultiBin = useMultiBin;
+			_path = string.Format(PATH_PATT, _companyCode);
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using MR.Gestures;
+using Evtetro.WMS.Sync.Services;
+using XLabs.Ioc;
+using Xamarin.Forms;
+
+namespace Evtetro.WMS.Native
+{
+    public partial class FullScreenImagePage : MR.Gestures.ContentPage
+    {
+        public FullScreenImagePage()
+        {
+            // The XAML holds only an Image named theImage, and nothing here sets its Source.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace Evtetro.WMS.Sync.Services
+{
+    /// <summary>
+    /// Immutable sync outcome: a Result flag plus Message exactly as passed.
+    /// </summary>
+    public class SyncEventArgs : EventArgs
+    {
+        public readonly bool Result;
+        public readonly string Message;
+
+        public SyncEventArgs(bool result, string message)
+        {
+            Result = result;
+            Message = message;
+        }        
+    }
+}

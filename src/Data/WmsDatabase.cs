@@ -8,6 +8,9 @@ using SQLite;
 using XLabs.Ioc;
 using Evtetro.WMS.Sync.Model;
 using Evtetro.WMS.Sync.Services;
+using Company = Evtetro.WMS.Desktop.DataAccess.Company;
+using Modification = Evtetro.WMS.Desktop.DataAccess.Modification;
+using PortalDevice = Evtetro.WMS.Desktop.DataAccess.PortalDevice;
 
 namespace Evtetro.WMS.Data
 {

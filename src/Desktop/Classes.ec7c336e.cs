@@ -1,11 +1,8 @@
 using System;
 using Evtetro.WMS;
-using Evtetro.WMS.Desktop.Common;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Services;
-using Evtetro.WMS.Desktop.ViewModels;
 using Evtetro.WMS.Desktop.Views;
-using Evtetro.WMS.Services.Webforms.DataAccessLayer;
 using Xamarin.Forms;
 
 namespace Evtetro.WMS.Desktop
@@ -42,12 +39,28 @@ namespace Evtetro.WMS.Desktop
         None,
         OutgoingPackages = 1,
         IncommingPackages = 2,
-        BothWays = 3
+        BothWays = 3,
+        // Names callers use for the same modes.
+        Json = None,
+        Never = None,
+        Light = None,
+        Gzip = IncommingPackages,
+        GZipedString = IncommingPackages,
+        GzipJson = IncommingPackages,
+        Compress = IncommingPackages,
+        Automatic = IncommingPackages,
+        WiFi = IncommingPackages,
+        Batch = IncommingPackages,
+        Always = BothWays,
+        Both = BothWays,
+        BothComressionDecompression = BothWays
     }
     public enum ApplicationMode
     {
         All,
-        OneByOne
+        OneByOne,
+        ShowValues,
+        Offline
     }
 
     /// <summary>
@@ -59,6 +72,8 @@ namespace Evtetro.WMS.Desktop
         Code,
         Details,
         Optional2,
-        Optional3
+        Optional3,
+        None,
+        Skus = Code
     }
 }

@@ -42,7 +42,7 @@ using Task = System.Threading.Tasks.Task;
 
 namespace Evtetro.WMS.Desktop
 {
-    public class DesktopClient
+    public partial class DesktopClient
     {
         public const double MinimumConnectItToRun = 20.04220;
         public const string MinimumConnectItToRunString = "20.04.22.0";
@@ -940,7 +940,7 @@ namespace Evtetro.WMS.Desktop
             {
                 return null;
             }
-            return new FieldAction("Pallet", Properties.Resources.Tool_Pallet, action, caption: "Pallet");
+            return new FieldAction("Pallet", Properties.Resources.Tool_Pallet, action, text: "Pallet");
         }
 
         public static FieldAction CreateLookupAction(bool allow, DoAction action)
@@ -2348,7 +2348,7 @@ namespace Evtetro.WMS.Desktop
 
                             field.ScanImage = new Image() { Source = ImageSource.FromStream(() => new MemoryStream(imageRaw)) };
                             field.ScanImageFilename = filename;
-                            byte[] resizedImage = Resolver.Resolve<IPhotoResizer>().ResizeImage(imageRaw, 480, 640);
+                            byte[] resizedImage = Resolver.Resolve<IPhotoResizer>().ResizeImage(imageRaw, 480, 640, 75);
                             string url = $"https://{GetStringSetting("Server")}:{GetStringSetting("Port")}";
                             fsu.UploadFileToRemoteUrl($"{url}/api/test/{DeviceSettings.CurrentCompanyCode}/SaveImage?fileName={filename}", filename, GetStringSetting("DeviceId"), resizedImage);
                         });

@@ -10,6 +10,7 @@ using Evtetro.WMS.Desktop.Services;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
 using XLabs.Enums;
+using ImageButton = XLabs.Forms.Controls.ImageButton;
 
 namespace Evtetro.WMS.Desktop {
     public partial class EvtetroApplication : MyContentPage {

@@ -1,6 +1,5 @@
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Processes.S0183;
 using Evtetro.WMS.Desktop.Properties;
 using Evtetro.WMS.Desktop.Services;
 using System;
@@ -292,7 +291,7 @@ namespace Evtetro.WMS.Desktop
         {
             // The parameters are filled into the template with string.Format. Example:
             // "Delete?id={0}" with "42" gives "Delete?id=42".
-            ResponseSet response = await DesktopClient.GetJsonAsync<ResponseSet>(string.Format(urlTemplate, parameters), "", false, true, CompressionRequestMode.OutgoingPackages);
+            ResponseSet response = await DesktopClient.GetJsonAsync(string.Format(urlTemplate, parameters), "", false, true, CompressionRequestMode.OutgoingPackages);
             if (response != null)
             {
                 if (string.IsNullOrEmpty(response.ErrorDescription))

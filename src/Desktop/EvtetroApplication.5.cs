@@ -9,7 +9,6 @@ using Evtetro.WMS.Desktop.Repositories;
 using Evtetro.WMS.Desktop.Services;
 using Evtetro.Common;
 using Evtetro.Common.GlobalProgramSettings;
-using Evtetro.Common.GlobalProgramSettings.Extensions;
 using Task = System.Threading.Tasks.Task;
 using System.Threading.Tasks;
 using Android.Util;

@@ -4,8 +4,6 @@ namespace Evtetro.WMS.Desktop
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    using Evtetro.WMS.Desktop.SVC;
-    using SVC.SageService;
     using Microsoft.AspNet.SignalR.Client;
     using Microsoft.AspNet.SignalR.Client.Transports;
     using MyToolkit.Mvvm;

@@ -55,7 +55,7 @@ namespace Evtetro.WMS.Desktop
         /// <summary>
         /// This is used to determine how the printing will occur.
         /// </summary>
-        public PrintLabelType PrintLabelMethod = PrintLabelType.PALLET;
+        public PrintLabelType PrintLabelMethod = PrintLabelType.Pallet;
 
         public Evtetro.WMS.Desktop.DataAccess.PalletInfoSet CurrentPallet = null;
 
@@ -1014,7 +1014,7 @@ namespace Evtetro.WMS.Desktop
             string source = string.Empty;
             // The PO type text is looked up only when the current field is a PO field with a
             // value. Otherwise source stays empty.
-            if (!string.IsNullOrEmpty(PiCurrentField?.Value) && (int)CurrentField(CurrentPage)?.EvtetroFieldType == (int)FieldType.PO)
+            if (!string.IsNullOrEmpty(PiCurrentField?.Value) && (int?)CurrentPage?.PiCurrentField?.EvtetroFieldType == (int)FieldType.PO)
             {
                 source = PoFunctions.GetPoTypeDesc(PiCurrentField.Value); // EXT or WEB
             }

@@ -436,6 +436,9 @@ namespace Evtetro.WMS.Desktop
 		public string UnSelectedText { get { return _unSelectedText; } }
         public DoAction doAction;
 
+        /// <summary>A plain text-entry action with no image or routine.</summary>
+        public static FieldAction TEXT { get { return new FieldAction { Name = "TEXT" }; } }
+
         public FieldAction()
 		{
 		}

@@ -629,7 +629,7 @@ namespace Evtetro.WMS.Desktop
                         _text.SelectionLength = _text.Text.Length;
                         _text.OnSelectAll(EventArgs.Empty);
 
-                        var context = Forms.Context as Activity;
+                        var context = Xamarin.Forms.Forms.Context as Activity;
                         if (context != null)
                         {
                             var actionbar = context.ActionBar;

@@ -10,7 +10,7 @@ using Evtetro.Common;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Services;
 using Evtetro.WMS.Desktop.Properties;
-using ExtensionMethod = Evtetro.WMS.Desktop.Services.ExtensionMethod;
+using ExtensionMethod = Evtetro.WMS.Desktop.ExtensionMethod;
 using System.Threading.Tasks;
 
 #endregion
@@ -1238,9 +1238,8 @@ namespace Evtetro.WMS.Desktop
 
                     CurrentField.Value = strValue;
 
-                    // The message is suppressed inside IsValidDecimal so only the one below is
-                    // shown.
-                    if (!(CurrentField.IsValidDecimal(showmsg: false)))
+                    // IsValidDecimal shows no message, so only the one below is shown.
+                    if (!(CurrentField.IsValidDecimal(false)))
                     {
                         await DesktopClient.ShowMessageBoxAsync("Error", $"{CurrentField.Value} is not a valid hours.", false);
                         DesktopClient.ActivateInputFor(CurrentField);

@@ -1,6 +1,6 @@
 namespace Evtetro.WMS.Desktop
 {
-    using Common;
+    using Evtetro.Common;
     using DataAccess;
     using Microsoft.AspNet.SignalR.Client;
     using Newtonsoft.Json;

@@ -4,10 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Repositories;
-using Evtetro.WMS.Desktop.WaveService;
-using Evtetro.WMS.Desktop.Models;
 using Evtetro.WMS.Desktop.Services;
-using Evtetro.WMS.Desktop.Message;
 using Evtetro.Common;
 using Xamarin.Forms;
 using Evtetro.WMS.Desktop;
@@ -507,7 +504,7 @@ namespace Evtetro.WMS.Desktop
                     pressedCompany = false;
                     return;
                 }
-                else if (found.ApplicationModule != SageApplicationModule.None)
+                else if (found.ApplicationModule != AppModule.None)
                 {
                     if (found.IsAppModuleActivated == false)
                     {

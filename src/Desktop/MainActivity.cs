@@ -39,13 +39,14 @@ using Evtetro.WMS.Data;
 using Evtetro.WMS.Data.Droid;
 using Evtetro.WMS.Desktop.Properties;
 using Evtetro.WMS.Native;
-using Evtetro.WMS.Native.Comm;
+using Evtetro.WMS.Native.Messages;
 using Java.Lang.Reflect;
 using Evtetro.WMS.Sync.Messages;
 using Evtetro.WMS.Sync.Services;
 using ScannerHardware;
 using Evtetro.WMS.Sync.Data;
 using Com.Cognex.Dataman.Sdk;
+using Com.Cipherlab.Barcode;
 using ImageCircle.Forms.Plugin.Droid;
 using Plugin.CurrentActivity;
 using Android.Graphics.Drawables;
@@ -136,14 +137,14 @@ namespace Evtetro.WMS.Desktop
             Console.WriteLine("OnCreate");
 
             //** ADD THIS LINE IF USE Acr.UserDialogs.**
-            Forms.Init(this, bundle);
+            Xamarin.Forms.Forms.Init(this, bundle);
 
             //MR.Gestures
             MR.Gestures.Android.Settings.LicenseKey = "YOUR-MRGESTURES-LICENSE-KEY";
 
             // The activity is looked up lazily through Forms.Context, so Forms.Init has to run
             // before any dialog is shown.
-            UserDialogs.Init(() => Forms.Context as Android.App.Activity);
+            UserDialogs.Init(() => Xamarin.Forms.Forms.Context as Android.App.Activity);
 
             // For ImageCircle.Forms.Plugin
             ImageCircleRenderer.Init();
@@ -734,7 +735,7 @@ namespace Evtetro.WMS.Desktop
         /// read-only. During validation they are queued through AddNextScan instead of being
         /// written into the field.
         /// </summary>
-        async Task SetTextIntoActiveTextbox(string data, Bitmap image = null)
+        internal async Task SetTextIntoActiveTextbox(string data, Bitmap image = null)
         {
             if (DesktopClient.IsShowingMessageBox)
             {

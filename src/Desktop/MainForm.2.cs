@@ -7,7 +7,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Models;
+using Evtetro.WMS.Desktop.Views;
 using Evtetro.WMS.Desktop.Services;
 
 using ImageCircle.Forms.Plugin.Abstractions;

@@ -7,10 +7,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Acr.UserDialogs;
 using MyToolkit.Messaging;
-using Evtetro.WMS.Shared.Models;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Services;
-using Evtetro.WMS.Desktop.Extensions;
 using Evtetro.WMS.Desktop.Interfaces;
 using Evtetro.WMS.Desktop.Forms;
 using Evtetro.WMS.Desktop.Controls;
@@ -20,7 +18,6 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.DataGrid;
 using Application = Android.App.Application;
 using Evtetro.WMS.Desktop.Properties;
-using Evtetro.WMS.Desktop.Services.BluetoothAudio;
 using Evtetro.WMS.Native;
 
 namespace Evtetro.WMS.Desktop
@@ -307,7 +304,7 @@ namespace Evtetro.WMS.Desktop
 					{
 						Text = "Send",
 						Name = "Send",
-						Icon = Resources.Tool_Submit.Source as FileImageSource
+						Icon = Properties.Resources.Tool_Submit.Source as FileImageSource
 					};
 					vForm.ToolbarItems.Add(vSend);
 				}
@@ -407,7 +404,7 @@ namespace Evtetro.WMS.Desktop
 				}
 			};
 
-			var res = await this.ShowDynamicLookupAsync(vForm, caption, string.Empty, dataSource.Items, null, null) as ItemLookupMicro;
+			var res = await this.ShowDynamicLookupAsync<ItemLookupMicro, ItemLookupMicro>(vForm, caption, string.Empty, dataSource.Items, null, null) as ItemLookupMicro;
 
 			return res;
 		}
@@ -468,7 +465,7 @@ namespace Evtetro.WMS.Desktop
 				}
 			};
 
-			var res = await this.ShowDynamicLookupAsync(vForm, caption, string.Empty, dataSource.Items, null, null) as ItemLookupMicro;
+			var res = await this.ShowDynamicLookupAsync<ItemLookupMicro, ItemLookupMicro>(vForm, caption, string.Empty, dataSource.Items, null, null) as ItemLookupMicro;
 
 			return res;
 		}

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
 using Evtetro.WMS.Desktop.Services;
-using Evtetro.WMS.Desktop.Attributes;
 using System.ComponentModel;
 using Acr.UserDialogs;
 using XLabs.Ioc;

@@ -12,7 +12,6 @@ using Plugin.Vibrate;
 using RestSharp;
 using Evtetro.WMS.Desktop;
 using Evtetro.WMS.Desktop.Services;
-using Evtetro.WMS.Models;
 using Evtetro.WMS.Native;
 using Xamarin.Forms.Internals;
 

@@ -413,7 +413,7 @@ namespace Evtetro.WMS.Desktop
             var pos = new string[] { "Ok", "Show In Process" };
             var mbr = await ShowMessageBoxAsync("Import Status",
                 $"You have {response.Int32Value} header{(response.Int32Value == 1 ? "" : "s")} waiting for import, and {response.Int64Value} record{(response.Int64Value == 1 ? "" : "s")} that failed to pass the import process.",
-                true, false, false, pos);
+                true, false, false, pos[0], pos[1]);
             if ((mbr != DialogResult.Yes))
             {
                 DesktopClient.RunApplication("InProcess");
@@ -424,7 +424,7 @@ namespace Evtetro.WMS.Desktop
         {
             // Only DataMan scanners have a settings page here. The screen is locked before the
             // page is pushed.
-            if (ScannerHardware.ScannerHardware.ScannerType == ScannerType.DataMan)
+            if (global::ScannerHardware.ScannerHardware.ScannerType == ScannerType.DataMan)
             {
                 DesktopClient.LockScreen();
                 var licensePage = new CognexSettings(this.Navigation);

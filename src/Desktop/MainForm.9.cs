@@ -7,8 +7,6 @@ using Humanizer;
 using RestSharp;
 using Evtetro.WMS.Desktop.Controls;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Droid.Classes.Hardware;
-using Evtetro.WMS.Desktop.Hardware.Interfaces;
 using XLabs.Forms.Controls;
 using System.ComponentModel;
 using Xamarin.Essentials;

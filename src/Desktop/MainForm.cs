@@ -6,9 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Evtetro.Common;
-using Evtetro.WMS.Directory;
 using Evtetro.WMS.Desktop.Controls;
-using Evtetro.WMS.Desktop.ErrorHandling;
 using Evtetro.WMS.Desktop.Services;
 using Evtetro.WMS.Native;
 using Evtetro.WMS.Sync;
@@ -426,15 +424,6 @@ namespace Evtetro.WMS.Desktop
 
         }
 
-        /// <summary>
-        /// Fire-and-forget: the task is not awaited, and errors inside it are caught and dropped
-        /// there.
-        /// </summary>
-        private void ApplicationModeChanged(object sender, ApplicationModeEventArgs e)
-        {
-            ApplicationModeChangedAsync(sender, e);
-        }
-
         private async Task ApplicationModeChangedAsync(object sender, ApplicationModeEventArgs e)
         {
             try
@@ -525,73 +514,6 @@ namespace Evtetro.WMS.Desktop
         {
             _serverStatus = e.Message;
             SetServerStatus(e.Message);
-        }
-
-        private async Task SetServerStatus(string message)
-        {
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                await Task.Delay(0);
-
-                //sometime, it still online even in batch mode!
-                if (!DesktopClient.AppHeaderModel.IsLiveMode)
-                {
-                    message = "offline";
-                }
-
-                if (message.ToLower() == "offline")
-                {
-                    // With no profile, or a profile with an empty sync URL, offline is shown as
-                    // Critical rather than Offline.
-                    if (DeviceSettings.CurrentProfile == null || DeviceSettings.CurrentProfile.SyncServerUrl == string.Empty)
-                    {
-                        DesktopClient.AppHeaderModel.Connected = ApplicationHeaderModel.ConnectionStatus.Critical;
-                    }
-                    else
-                    {
-                        DesktopClient.AppHeaderModel.Connected = ApplicationHeaderModel.ConnectionStatus.Offline;
-                    }
-                }
-                else if (message.Tokenize(0, '|').Trim() == "Connected")
-                {
-                    DesktopClient.AppHeaderModel.Connected = ApplicationHeaderModel.ConnectionStatus.Connected;
-
-                    SetButtonsForOffline();
-                }
-
-
-                bool bConnected = message.ToLower() == "connected";
-                // While a status check is flagged, a "connected" message returns early and leaves
-                // lastStatus unchanged. Any other message clears the flag and is recorded.
-                if (bStatusInCheck)
-                {
-                    if (bConnected)
-                    {
-                        return;
-                    }
-                    bStatusInCheck = false;
-                    lastStatus = message.ToLower();
-
-                }
-
-                // The login check is awaited before lastStatus is updated. The next status message
-                // therefore still sees the previous value until the check finishes.
-                if (!bStatusInCheck && bConnected)
-                {
-                    //check for pending in server!
-                    await DesktopClient.CheckLogin();
-                    lastStatus = message.ToLower();
-                    return;
-                }
-
-                lastStatus = message.ToLower();
-            });
-        }
-
-
-        protected virtual void OnSetupCompleted(object sender, SetupCompletedEventArgs e)
-        {
-            OnSetupCompletedAsync(sender, e);
         }
 
         protected async Task OnSetupCompletedAsync(object sender, SetupCompletedEventArgs e)

@@ -6,7 +6,7 @@ using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.Services;
 using System.ComponentModel;
-using Evtetro.WMS.Desktop.PrintFactory;
+using static Evtetro.WMS.Desktop.PrintFactory;
 using System.Diagnostics;
 using Evtetro.WMS.Desktop.Properties;
 

@@ -1,5 +1,3 @@
-using Android.Views;
-using Android.Widget;
 using Evtetro.WMS.Desktop;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Properties;
@@ -10,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Android.Views.View;
 
 namespace Evtetro.WMS.Desktop
 {

@@ -934,7 +934,7 @@ namespace Evtetro.WMS.Desktop
 				return;
 			}
 
-			ResponseSet responsePost = await DesktopClient.GetJsonAsync<ResponseSet>(PostUrl, "", true, CompressionRequestMode: CompressionRequestMode.Gzip);
+			ResponseSet responsePost = await DesktopClient.GetJsonAsync<ResponseSet>(PostUrl, "", true, compress: CompressionRequestMode.Gzip);
 
 			if (responsePost != null)
 			{
@@ -1556,7 +1556,7 @@ namespace Evtetro.WMS.Desktop
 				ExtensionMethod.ToUrlFriendly(_CurrentComponent.WarehouseCode),
 				ExtensionMethod.ToUrlFriendly(_CurrentComponent.ItemCode),
 				ExtensionMethod.ToUrlFriendly(binCode), skipPallet,
-				DeviceSettings.CurrentCompany.ERPCode.NullToEmptyString()), "Please wait. Validating Bin...", true, CompressionRequestMode: CompressionRequestMode.Gzip);
+				DeviceSettings.CurrentCompany.ERPCode.NullToEmptyString()), "Please wait. Validating Bin...", true, compress: CompressionRequestMode.Gzip);
 			}
 			catch (Exception e)
 			{
@@ -1582,7 +1582,7 @@ namespace Evtetro.WMS.Desktop
 				string.Empty,
 				DeviceSettings.CurrentCompany.ApplicationModule,
 				false,
-				DeviceSettings.CurrentProfile.HasPartsUsageAllowUsePallets && UseMultiBin), "Please wait. Loading Bin locations...", true, CompressionRequestMode: CompressionRequestMode.Gzip);
+				DeviceSettings.CurrentProfile.HasPartsUsageAllowUsePallets && UseMultiBin), "Please wait. Loading Bin locations...", true, compress: CompressionRequestMode.Gzip);
 			}
 			catch (Exception e)
 			{
@@ -1604,7 +1604,7 @@ namespace Evtetro.WMS.Desktop
 				_workTicket.WTNumber,
 				startingStepField.Value, endingStepField.Value,
 				DeviceSettings.CurrentCompany.ApplicationModule,
-				UseZeroIssQtyLines, DeviceSettings.CurrentCompany.ERPCode.NullToEmptyString()), "Please wait. Loading components...", true, CompressionRequestMode: CompressionRequestMode.Gzip);
+				UseZeroIssQtyLines, DeviceSettings.CurrentCompany.ERPCode.NullToEmptyString()), "Please wait. Loading components...", true, compress: CompressionRequestMode.Gzip);
 			}
 			catch (Exception e)
 			{
@@ -1670,7 +1670,7 @@ namespace Evtetro.WMS.Desktop
 					strLoadingMessage = "Please wait. Validating Serial number...";
 				}
 
-				oResponse = await DesktopClient.GetJsonAsync<ResponseSet>(strUrl, strLoadingMessage, true, CompressionRequestMode: CompressionRequestMode.Gzip);
+				oResponse = await DesktopClient.GetJsonAsync<ResponseSet>(strUrl, strLoadingMessage, true, compress: CompressionRequestMode.Gzip);
 			}
 			catch (Exception e)
 			{
@@ -1704,7 +1704,7 @@ namespace Evtetro.WMS.Desktop
 					strLoadingMessage = "Please wait. Loading Serial numbers...";
 				}
 
-				oResponse = await DesktopClient.GetJsonAsync<Lookup<LotSnLookup>>(strUrl, strLoadingMessage, true, CompressionRequestMode: CompressionRequestMode.Gzip);
+				oResponse = await DesktopClient.GetJsonAsync<Lookup<LotSnLookup>>(strUrl, strLoadingMessage, true, compress: CompressionRequestMode.Gzip);
 			}
 			catch (Exception e)
 			{

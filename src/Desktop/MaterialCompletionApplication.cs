@@ -6,12 +6,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Extensions;
-using Evtetro.WMS.Desktop.PrintFactory;
+using static Evtetro.WMS.Desktop.PrintFactory;
 using Evtetro.WMS.Desktop.Properties;
 using Evtetro.WMS.Desktop.Services;
 using Evtetro.WMS.Native;
-using Evtetro.WMS.Native.BarcodeSimulator;
 using Xamarin.Forms;
 
 namespace Evtetro.WMS.Desktop
@@ -914,7 +912,7 @@ namespace Evtetro.WMS.Desktop
                     if (!DeviceSettings.CurrentProfile.OverCompletionPassword.IsNullOrEmpty())
                     {
                         CurrentField = null;
-                        string strQty = await DesktopClient.ShowInputBoxAsync("Over completion password", "Please enter password to apply over completion");
+                        string strQty = await DesktopClient.ShowInputBoxAsync("Over completion password", "Please enter password to apply over completion", "");
                         if (!String.IsNullOrEmpty(strQty))
                         {
                             if (strQty != DeviceSettings.CurrentProfile.OverCompletionPassword)

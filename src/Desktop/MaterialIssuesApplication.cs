@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Linq;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.PrintFactory;
+using static Evtetro.WMS.Desktop.PrintFactory;
 using Evtetro.WMS.Desktop.Services;
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.Repositories;
@@ -237,7 +237,7 @@ namespace Evtetro.WMS.Desktop
                 System.Diagnostics.Stopwatch _timer = System.Diagnostics.Stopwatch.StartNew();
                 DesktopClient.LockScreen("Loading... Please wait", true);
 
-                string strFilter = this.DesktopClient.activeTextBox.FilterText.Trim();
+                string strFilter = DesktopClient.activeTextBox.FilterText.Trim();
                 WorkTicketBindingService _service = new WorkTicketBindingService(strFilter);
                 // Pages are loaded before the screen is unlocked and the lookup is shown.
                 await _service.LoadQueuedPages();
@@ -301,7 +301,7 @@ namespace Evtetro.WMS.Desktop
                 _CurrentUOM = new UnitOfMeasure();
                 this.CurrentAliasCode = string.Empty;
 
-                string strBarcode = this.DesktopClient.activeTextBox.Text.Trim();
+                string strBarcode = DesktopClient.activeTextBox.Text.Trim();
                 this.CurrentField.Value = strBarcode;
                 Evtetro.Common.LogWriterClass.WriteLog("MaterialIssuesApplication.ItemProceedAsync", string.Format("Before ItemsAndRepository.Find {0}  time: {1}ms", strBarcode, sw.ElapsedMilliseconds), "None");
                 ItemWithAlias itemalias = Repositories.ItemsAndAliasesRepository.Find(strBarcode);
@@ -312,7 +312,7 @@ namespace Evtetro.WMS.Desktop
                 // is reassigned from the alias once a line has been chosen.
                 if (itemalias != null)
                 {
-                    this.CurrentField.Value = this.DesktopClient.activeTextBox.Text = itemalias.ItemCode;
+                    this.CurrentField.Value = DesktopClient.activeTextBox.Text = itemalias.ItemCode;
                     this.CurrentAliasCode = itemalias.AliasItemNo;
                     strBarcode = "*^RESOLVED^*";
                 }
@@ -336,13 +336,13 @@ namespace Evtetro.WMS.Desktop
                         }
                         else if (!strResult.Equals(string.Empty))
                         {
-                            this.DesktopClient.SetInputText(strResult);
+                            DesktopClient.SetInputText(strResult);
                             if (!strResult.Equals(strBarcode, StringComparison.InvariantCultureIgnoreCase))
                                 this.CurrentAliasCode = strBarcode;
                         }
                         else
                         {
-                            this.DesktopClient.SetInputText(strBarcode);
+                            DesktopClient.SetInputText(strBarcode);
                             this.CurrentAliasCode = strBarcode;
                         }
                     }
@@ -668,7 +668,7 @@ namespace Evtetro.WMS.Desktop
                         DesktopClient.SetInputText(result.ItemCode);
                         // Scrap and the non-work-ticket flag are cleared so the chosen line key
                         // drives ItemProceedAsync.
-                        this.DesktopClient.CurrentApplication.IsScrapSelected = false;
+                        DesktopClient.CurrentApplication.IsScrapSelected = false;
                         this._NonWTItem = false;
                         await ItemProceedAsync(result.HIDEME_LineKey);                        
                     }
@@ -774,7 +774,7 @@ namespace Evtetro.WMS.Desktop
                     DesktopClient.ActivateInputFor(priceField);
                     return;
                 }
-                this.DesktopClient.PlaySuccess();
+                DesktopClient.PlaySuccess();
                 CurrentField.ValueAsDecimal = parsedPrice;                
                 await SetInputAfterItem();
             }
@@ -1673,7 +1673,7 @@ namespace Evtetro.WMS.Desktop
             try
             {                
                 CurrentField.Value = "";
-                this.DesktopClient.activeTextBox.Text = "";
+                DesktopClient.activeTextBox.Text = "";
                 // Needs _workTicket. The review screen gets the work ticket text.
                 DesktopClient.RunApplication(DesktopClient.RegisterReviewApp("MaterialIssuesReview"), false, _workTicket.ToString());
             }
@@ -2125,7 +2125,7 @@ namespace Evtetro.WMS.Desktop
                 System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
                 DesktopClient.LockScreen("Loading... Please wait", true);
 
-                string strFilter = this.DesktopClient.activeTextBox.FilterText.Trim();
+                string strFilter = DesktopClient.activeTextBox.FilterText.Trim();
                 ItemBindingService _service = new ItemBindingService(strFilter, string.Empty, (int)ExtensionMethod.TransactionCode.PartsUsage, !DeviceSettings.CurrentProfile.HasPartsUsageAllowExceedQuantityRequired);
                 await _service.LoadQueuedPages();
 

@@ -1,4 +1,3 @@
-using MR.Controls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -6,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.PrintFactory;
+using static Evtetro.WMS.Desktop.PrintFactory;
 using Evtetro.WMS.Desktop.Properties;
 using Evtetro.WMS.Desktop.Repositories;
 using Evtetro.WMS.Desktop.Services;
@@ -127,7 +126,7 @@ namespace Evtetro.WMS.Desktop
                                        HIDEME_EmployeeNo = i.ToString()
                                    };
 
-                var u = await DesktopClient.ShowLookupAsync<dynamic>("Employees", source: lookupSource);
+                var u = await DesktopClient.ShowLookupAsync<dynamic>("Employees", null, lookupSource);
 
                 if (u != null)
                 {
@@ -702,7 +701,7 @@ namespace Evtetro.WMS.Desktop
                     return;
                 }
 
-                u = await DesktopClient.ShowLookupAsync<dynamic>("Items Lookup", source: lookupSource);
+                u = await DesktopClient.ShowLookupAsync<dynamic>("Items Lookup", null, lookupSource);
                 if (u != null)
                 {
                     DesktopClient.SetInputText(u.ItemCode);

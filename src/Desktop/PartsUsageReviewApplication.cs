@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Runtime.ExceptionServices;
 
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Services.DeviceCapture;
 using Evtetro.WMS.Desktop.Repositories;
 using Evtetro.WMS.Desktop.Services.ReviewItemsService;
 using Evtetro.WMS.Desktop.Services;

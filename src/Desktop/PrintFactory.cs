@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Evtetro.WMS.Desktop.Services;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Managers;
 using Xamarin.Forms;
 
 
@@ -119,7 +118,7 @@ namespace Evtetro.WMS.Desktop
         /// <param name="soLabelData"></param>
         /// <param name="pltLabelData"></param>
         /// <returns></returns>
-        public async Task<bool> SetPrintData(int numberOfLabels, ITPrintData itLabelData, POPrintData poLabelData, SOPrintData soLabelData, PalletPrintData pltLabelData)
+        public async Task<bool> SetPrintData(int numberOfLabels, ITPrintData itLabelData, POPrintData poLabelData = null, SOPrintData soLabelData = null, PalletPrintData pltLabelData = null)
         {
             // The constructor starts Init without awaiting it, so the first load may still be
             // running or may have failed when this is called. This retry passes warn = true so the

@@ -7,7 +7,7 @@ using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Properties;
 using XLabs.Ioc;
 using Evtetro.WMS.Desktop.Services;
-using ExtensionMethod = Evtetro.WMS.Desktop.Services.ExtensionMethod;
+using ExtensionMethod = Evtetro.WMS.Desktop.ExtensionMethod;
 
 namespace Evtetro.WMS.Desktop
 {
@@ -136,7 +136,7 @@ namespace Evtetro.WMS.Desktop
 
                     if (!webURL.IsNullOrEmpty())
                     {
-                        var coResult = await DesktopClient.GetJsonResponseAsync($"Update/{webURL}", "Launching update process", showProgressBar: true);                        
+                        var coResult = await DesktopClient.GetJsonResponseAsync($"Update/{webURL}", "Launching update process", lockScreen: true);                        
 
                         if (coResult is null)
                         {

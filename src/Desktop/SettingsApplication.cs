@@ -6,9 +6,6 @@ using Evtetro.Common;
 using Evtetro.Common.Model;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Services;
-using Evtetro.WMS.GlobalUtilities;
-using Evtetro.WMS.Sync.Extensions;
-using Evtetro.WMS.Sync.Models;
 using Evtetro.WMS.Sync.Services;
 using System;
 using System.Collections.Generic;
@@ -23,6 +20,7 @@ using System.Threading.Tasks;
 using XLabs.Ioc;
 using Xamarin.Forms;
 using Plugin.TextToSpeech;
+using Application = Evtetro.WMS.Desktop.Helpers.Application;
 
 namespace Evtetro.WMS.Desktop
 {
@@ -845,7 +843,7 @@ namespace Evtetro.WMS.Desktop
 					}
 				}
 
-				var resp = FileSourceUploader.UploadFileToRemoteUrl($"https://{DesktopClient.GetStringSetting("Server")}:{DesktopClient.GetStringSetting("Port")}/api/test/PostSpeedTestFile?id=test", "test", DeviceSettings.DeviceId, response);
+				var resp = JsonConvert.DeserializeObject<ResponseSet>(new Evtetro.WMS.Native.FileSourceUploader().UploadFileToRemoteUrl($"https://{DesktopClient.GetStringSetting("Server")}:{DesktopClient.GetStringSetting("Port")}/api/test/PostSpeedTestFile?id=test", "test", DeviceSettings.DeviceId, response));
 				long result2 = 0;
 
 				if (resp.BooleanValue)

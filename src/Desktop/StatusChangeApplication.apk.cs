@@ -5,11 +5,8 @@ namespace Evtetro.WMS.Desktop
     using System.Linq;
     using System.Threading.Tasks;
     using System.Diagnostics;
-    using Evtetro.WMS.Desktop.ClientCode;
-    using Evtetro.WMS.Desktop.ClientCode.Settings;
     using Evtetro.WMS.Desktop.DataAccess;
     using Evtetro.WMS.Desktop.Services;
-    using Evtetro.WMS.Desktop.Dialogs;
 	using Evtetro.Common;
 
     /// <summary>

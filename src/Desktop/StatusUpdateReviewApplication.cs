@@ -10,7 +10,6 @@ using Evtetro.Common;
 
 using Newtonsoft.Json;
 
-using Mobility;
 using Evtetro.WMS.Desktop.Properties;
 
 namespace Evtetro.WMS.Desktop

@@ -7,7 +7,7 @@ using ImageCircle.Forms.Plugin.Abstractions;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Properties;
 using Evtetro.WMS.Desktop.Services;
-using ExtensionMethod = Evtetro.WMS.Desktop.Services.ExtensionMethod;
+using ExtensionMethod = Evtetro.WMS.Desktop.ExtensionMethod;
 using Evtetro.Common;
 using System.Diagnostics;
 using Newtonsoft.Json;
@@ -189,7 +189,7 @@ namespace Evtetro.WMS.Desktop
 
                 return;
             }
-            var voResult = await DesktopClient.GetJsonAsync<ResponseSet>(this.PostUrl, showProgressBar: true);
+            var voResult = await DesktopClient.GetJsonAsync<ResponseSet>(this.PostUrl, lockScreen: true);
 
             if (voResult is null == false)
             {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.DataAccess.MessagesRepository;
 using Evtetro.WMS.Desktop.Repositories;
 using Evtetro.WMS.Desktop.Services;
 using Evtetro.WMS.Desktop.Services.ReviewItemsService;

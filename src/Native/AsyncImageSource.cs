@@ -21,7 +21,7 @@ namespace Evtetro.WMS.Native
 		{
 			// The task only constructs the source. Loading happens when the image is displayed,
 			// and the result is cached for five days.
-			var task = Task.Run(() => new UriImageSource
+			var task = Task.Run<ImageSource>(() => new UriImageSource
 			                          {
 				                          Uri = uri,
 										  CachingEnabled = true,

@@ -1,4 +1,3 @@
-using Evtetro.WMS.Desktop.Data.Entity;
 
 namespace Evtetro.WMS.Desktop.DataAccess
 {

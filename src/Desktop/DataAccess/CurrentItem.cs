@@ -8,6 +8,31 @@ namespace Evtetro.WMS.Desktop.DataAccess
     /// </summary>
     public class CurrentItemModel : IBusinessStringEntity
     {
+        public CurrentItemModel()
+        {
+        }
+
+        /// <summary>
+        /// The warehouse wizard's item: the code scanned, in the given warehouse and company.
+        /// </summary>
+        public CurrentItemModel(string itemCode, string warehouseCode, string companyInfo, ERP.ErpProfile profile)
+        {
+            ItemCode = itemCode;
+            CompanyCode = companyInfo;
+            Item = new ERP.ItemRecord { ItemCode = itemCode, WarehouseCode = warehouseCode };
+            Location = new ERP.ItemLocation { WarehouseCode = warehouseCode };
+        }
+
+        public ERP.ItemRecord Item { get; set; }
+        public ERP.ItemLocation Location { get; set; }
+        public bool UseItemBasedLot { get; set; }
+        public bool IsFinished { get; private set; }
+
+        public void Finish()
+        {
+            IsFinished = true;
+        }
+
         public virtual string ID { get; set; }
         public virtual string CompanyCode { get; set; }
         public virtual string ItemCode { get; set; }

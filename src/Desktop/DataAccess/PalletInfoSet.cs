@@ -6,6 +6,11 @@ namespace Evtetro.WMS.Desktop.DataAccess
     {
         public string PalletID { get; set; }
 
+        /// <summary>
+        /// The pallet's code, which is its ID.
+        /// </summary>
+        public string PalletCode => PalletID;
+
         public string PalletType { get; set; }
 
         public string PalletTypeDesc { get; set; }

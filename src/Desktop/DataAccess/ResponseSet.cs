@@ -1,5 +1,4 @@
 using System;
-using Evtetro.DLL;
 
 namespace Evtetro.WMS.Desktop.DataAccess
 {

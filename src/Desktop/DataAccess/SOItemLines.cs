@@ -1,5 +1,4 @@
 using Evtetro.Common;
-using Evtetro.WMS.Common;
 using System.Collections.Generic;
 
 namespace Evtetro.WMS.Desktop.DataAccess

@@ -1,4 +1,3 @@
-using Evtetro.WMS.Desktop.Business;
 
 namespace Evtetro.WMS.Desktop.DataAccess
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Evtetro.WMS.Desktop.DataAccess
+namespace Evtetro.WMS.Sync.Model
 {
     /// <summary>
     /// One sync timestamp per company and table name, identified by ID.

@@ -1,6 +1,5 @@
 using Evtetro.Common;
 using System;
-using Evtetro.DLL;
 namespace Evtetro.WMS.Desktop.DataAccess
 {
     public class UnitOfMeasure

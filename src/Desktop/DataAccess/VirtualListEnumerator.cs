@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Evtetro.Common.Data;
 
 namespace Evtetro.WMS.Desktop.DataAccess
 {

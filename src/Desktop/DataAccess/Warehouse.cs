@@ -1,5 +1,4 @@
 using System;
-using Evtetro.Common.Data;
 
 namespace Evtetro.WMS.Desktop.DataAccess
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Evtetro.WMS.Desktop.Base;
 
 namespace Evtetro.WMS.Desktop.DataAccess
 {

@@ -1,7 +1,5 @@
 using Xamarin.Forms;
 
-using Evtetro.WMS.Desktop.Data;
-using Evtetro.WMS.Desktop.Models;
 using Evtetro.WMS.Desktop.Properties;
 
 namespace Evtetro.WMS.Desktop.Forms

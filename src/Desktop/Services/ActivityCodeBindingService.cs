@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Evtetro.WMS.Desktop.DataAccess;
 using System.Threading.Tasks;
-using Evtetro.UrlBuilder;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Utilities;
 using Evtetro.Common;
@@ -19,7 +18,7 @@ namespace Evtetro.WMS.Desktop.Services
         private string _filter = string.Empty;
         private string _workCenter = string.Empty;
 
-        public ActivityCodeBindingService(string filter, string workCenter = "")
+        public ActivityCodeBindingService(string filter = null, string workCenter = "")
         {
             _filter = filter;
             _workCenter = workCenter;

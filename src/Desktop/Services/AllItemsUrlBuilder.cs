@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -14,6 +15,15 @@ namespace Evtetro.WMS.Desktop.Services
 			_companyCode = companyCode;
 			_syncDate = syncDate;
 			_path = string.Format(PATH_PATT, _companyCode);
+		}
+
+		protected override NameValueCollection GetParameters()
+		{
+			var parameters = new NameValueCollection();
+			parameters.Add("syncDate", _syncDate.ToString("s", Culture));
+			parameters.Add("currentPage", CurrentPage.ToString());
+			parameters.Add("pageSize", PageSize.ToString());
+			return parameters;
 		}
 	}
 }

@@ -16,12 +16,12 @@ namespace Evtetro.WMS.Desktop.Services
             if (Android.App.Application.Context != null)
             {
                 InputMethodManager imm = InputMethodManager.FromContext(Android.App.Application.Context);
-                if (Forms.Context != null)
+                if (Xamarin.Forms.Forms.Context != null)
                 {
                     // Forms.Context must be an Activity; the direct cast throws otherwise.
-                    Android.App.Activity activity = ((Android.App.Activity)Forms.Context);
+                    Android.App.Activity activity = ((Android.App.Activity)Xamarin.Forms.Forms.Context);
                     if (activity == null)
-                        activity = ((MainActivity)Forms.Context);
+                        activity = ((MainActivity)Xamarin.Forms.Forms.Context);
 
                     if (activity != null)
                     {

@@ -1,8 +1,6 @@
 using System;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Native;
-using Evtetro.WMS.Services.Webforms.DataAccessLayer;
-using Evtetro.WMS.Sync.Model;
 using Xamarin.Forms;
 using static System.String;
 

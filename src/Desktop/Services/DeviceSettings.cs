@@ -12,18 +12,22 @@ using Evtetro.WMS.Desktop.Helpers;
 using Evtetro.WMS.Desktop.Repositories;
 using Evtetro.WMS.Native;
 using XLabs.Ioc;
-using Xamarin.Essentials;
 
 using Evtetro.Common.GlobalProgramSettings;
 using HttpResponseMessage = System.Net.Http.HttpResponseMessage;
 using System.Text;
 using System.Resources;
+using DefSetup = Evtetro.WMS.Sync.Model.DefSetup;
 
 namespace Evtetro.WMS.Desktop.Services
 {
     public class DeviceSettings
     {
         public DeviceSettings()
+        {
+        }
+
+        public enum RefreshType
         {
         }
 

@@ -46,7 +46,7 @@ namespace Evtetro.WMS.Desktop.Services
 
         public event DataPageLoadedEvent eventDataPageLoaded;
 
-        public EmployeeBindingService(string filter)
+        public EmployeeBindingService(string filter = null)
             : this(filter, -1)
         {
         }

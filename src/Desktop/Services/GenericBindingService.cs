@@ -1,6 +1,4 @@
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Services.ShopFloorMonitoring;
-using Evtetro.WMS.Desktop.Services.ShopFloorTabletServices;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

@@ -13,6 +13,7 @@ namespace Evtetro.WMS.Desktop.Services
 	{
 		public bool result { get; set; }
 		public bool dontwarn { get; set; }
+		public SetupCheckResult SetupResult { get { return result ? SetupCheckResult.Connected : SetupCheckResult.Offline; } }
 	}
 
 	public class ItemBindingService

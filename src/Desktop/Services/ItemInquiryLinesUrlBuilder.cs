@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.Utilities;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -30,6 +31,18 @@ namespace Evtetro.WMS.Desktop.Services
             CurrentPage = currentPage;
 
             _path = string.Format(PATH_PATT, companyCode);
+        }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouseCode);
+            parameters.Add("itemCode", _itemCode);
+            parameters.Add("binLocation", _binLocation);
+            parameters.Add("lotSerialNo", _lotSerialNo);
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            return parameters;
         }
     }
 }

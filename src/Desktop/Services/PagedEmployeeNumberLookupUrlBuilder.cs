@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.Utilities;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -29,6 +30,16 @@ namespace Evtetro.WMS.Desktop.Services
             if (currentPage > -1)
                 CurrentPage = currentPage;
             _path = string.Format(PATH_PATT, _companyCode);
+        }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("filter", _filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            parameters.Add("tranCode", _tranCode.ToString());
+            return parameters;
         }
     }
 }

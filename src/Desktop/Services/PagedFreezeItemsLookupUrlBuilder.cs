@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 namespace Evtetro.WMS.Desktop.Services
 {
     public class PagedFreezeItemsLookupUrlBuilder : PagedUriBuilder
@@ -32,5 +33,15 @@ namespace Evtetro.WMS.Desktop.Services
             _path = string.Format(PATH_PATT, _companyCode);
         }
 
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouseCode.NullToEmptyString());
+            parameters.Add("filterText", _filter.NullToEmptyString());
+            parameters.Add("filterField", _filterField);
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            return parameters;
+        }
     }
 }

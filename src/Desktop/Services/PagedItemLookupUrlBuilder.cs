@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.Utilities;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -38,6 +39,20 @@ namespace Evtetro.WMS.Desktop.Services
             }
             _path = string.Format(PATH_PATT, _companyCode);
         }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouseCode.NullToEmptyString());
+            parameters.Add("filter", _filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            parameters.Add("tranCode", _tranCode.ToString());
+            parameters.Add("excludeNegQtyOnHand", _excludeNegQtyOnHand.ToString().ToLower());
+            if (!string.IsNullOrEmpty(_binCode))
+                parameters.Add("binCode", _binCode);
+            return parameters;
+        }
     }
 
     /// <summary>
@@ -70,6 +85,16 @@ namespace Evtetro.WMS.Desktop.Services
             // The path comes from PATH_PATT, which is the IMRcptItem route.
             _path = string.Format(PATH_PATT, _companyCode);
         }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouseCode.NullToEmptyString());
+            parameters.Add("filter", _filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            return parameters;
+        }
     }
 
     /// <summary>
@@ -99,6 +124,16 @@ namespace Evtetro.WMS.Desktop.Services
                 CurrentPage = currentPage;
             }
             _path = string.Format(PATH_PATH2, _companyCode);
+        }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouseCode.NullToEmptyString());
+            parameters.Add("filter", _filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            return parameters;
         }
     }
 
@@ -130,6 +165,16 @@ namespace Evtetro.WMS.Desktop.Services
             }
             _path = string.Format(PATH_PATH2, _companyCode);
         }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouseCode.NullToEmptyString());
+            parameters.Add("filter", _filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            return parameters;
+        }
     }
 
     /// <summary>
@@ -159,6 +204,16 @@ namespace Evtetro.WMS.Desktop.Services
                 CurrentPage = currentPage;
             }
             _path = string.Format(PATH_PATT, _companyCode);
+        }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouseCode.NullToEmptyString());
+            parameters.Add("filter", _filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            return parameters;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.Utilities;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -32,6 +33,16 @@ namespace Evtetro.WMS.Desktop.Services
                 CurrentPage = currentPage;
             }
             _path = string.Format(PATH_PATT, _companyCode);
+        }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("filter", _filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            parameters.Add("excludeNegQtyOnHand", _excludeNegQtyOnHand.ToString().ToLower());
+            return parameters;
         }
     }
 }

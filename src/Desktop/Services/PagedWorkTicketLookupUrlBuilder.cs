@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System;
 using Evtetro.WMS.Desktop.Utilities;
 
@@ -40,6 +41,18 @@ namespace Evtetro.WMS.Desktop.Services
                 _path = string.Format(PATH.Replace("WorkTicketItemLookupPaged", "AutoIssueWorkTicketLookupPaged"), _companyCode);
             else
                 _path = string.Format(PATH, _companyCode);
+        }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("filter", _filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", _pageSize.ToString());
+            parameters.Add("tranCode", _tranCode.ToString());
+            parameters.Add("wtClassFilter", _wtClassFilter.NullToEmptyString());
+            parameters.Add("parentItem", _parentItem.NullToEmptyString());
+            return parameters;
         }
     }
 

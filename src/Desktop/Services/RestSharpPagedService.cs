@@ -1,7 +1,6 @@
 using RestSharp;
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Services.Serivces;
 using Evtetro.WMS.Desktop.Utilities;
 using System;
 using System.Collections.Generic;

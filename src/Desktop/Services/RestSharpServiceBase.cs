@@ -260,7 +260,7 @@ namespace Evtetro.WMS.Desktop.Services
             request.AddHeader("Authorization", tokenValue);
             request.AddHeader("Product", "MF");
             request.AddHeader("session-id", DesktopClient.GetStringSetting("SessionId"));
-            request.AddHeader("X-OSVersion", Extensions.ExtensionMethod.NullToEmptyString(DeviceHelper.PLATFORM));
+            request.AddHeader("X-OSVersion", ExtensionMethod.NullToEmptyString(DeviceHelper.PLATFORM));
             if (compress == CompressionRequestMode.BothWays || compress == CompressionRequestMode.IncommingPackages)
             {
                 request.AddHeader("gzipout", "gzipout");

@@ -1,5 +1,4 @@
 using System.Collections.Specialized;
-using Evtetro.UrlBuilder;
 using Evtetro.WMS.Desktop.Utilities;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -41,6 +40,15 @@ namespace Evtetro.WMS.Desktop.Services
             }
 
             _path = string.Format(PATH_PATT, this.companyCode);
+        }
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("filter", filter.NullToEmptyString());
+            parameters.Add("currentPage", CurrentPage.ToString());
+            parameters.Add("pageSize", pageSize.ToString());
+            return parameters;
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Evtetro.WMS.Desktop.DataAccess;
 using System.Threading.Tasks;
-using Evtetro.UrlBuilder;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Utilities;
 

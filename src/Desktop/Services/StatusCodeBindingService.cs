@@ -17,7 +17,7 @@ namespace Evtetro.WMS.Desktop.Services
     {
         private string _filter = string.Empty;
 
-        public StatusCodeBindingService(string filter)
+        public StatusCodeBindingService(string filter = null)
         {
             _filter = filter;
         }

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -28,5 +29,17 @@ namespace Evtetro.WMS.Desktop.Services
         private readonly string _billNo;
         private readonly string _revision;
         #endregion
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouse);
+            parameters.Add("userId", _erpCode);
+            parameters.Add("itemCode", _item.ItemCode.NullToEmptyString());
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("billNo", _billNo.NullToEmptyString());
+            parameters.Add("revision", _revision.NullToEmptyString());
+            return parameters;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -19,5 +20,15 @@ namespace Evtetro.WMS.Desktop.Services
         {
         }
         #endregion
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("userID", _erpCode);
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("headerKey", CurrentEmployee.HeaderKey.NullToEmptyString());
+            parameters.Add("detailKey", CurrentEmployee.DetailKey.NullToEmptyString());
+            return parameters;
+        }
     }
 }

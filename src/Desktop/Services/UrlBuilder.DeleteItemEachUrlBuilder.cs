@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -18,5 +19,15 @@ namespace Evtetro.WMS.Desktop.Services
         #endregion
 
         private const string PATH_PATT = "api/Delete/{0}/DeleteItemEach";
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouse);
+            parameters.Add("userId", _erpCode);
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("detailKey", _item.DetailKey.NullToEmptyString());
+            return parameters;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -17,5 +18,16 @@ namespace Evtetro.WMS.Desktop.Services
         #endregion
 
         private const string PATH_PATT = "api/Delete/{0}/DeleteMFItemEach";
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouse);
+            parameters.Add("userId", _erpCode);
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("detailKey", _item.DetailKey.NullToEmptyString());
+            parameters.Add("employeeNo", _item.EmployeeNo.NullToEmptyString());
+            return parameters;
+        }
     }
 }

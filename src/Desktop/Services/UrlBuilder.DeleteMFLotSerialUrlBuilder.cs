@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -18,5 +19,17 @@ namespace Evtetro.WMS.Desktop.Services
         }
 
         #endregion
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouse);
+            parameters.Add("userId", _erpCode);
+            parameters.Add("itemCode", _item.ItemCode.NullToEmptyString());
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("workTicket", _item.WorkTicketNo.NullToEmptyString());
+            parameters.Add("lotSn", _item.LotSerialNo.NullToEmptyString());
+            return parameters;
+        }
     }
 }

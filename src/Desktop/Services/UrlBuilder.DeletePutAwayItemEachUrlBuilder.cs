@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -32,5 +33,21 @@ namespace Evtetro.WMS.Desktop.Services
         private readonly string _palletID;
         private readonly string _palletType;
         #endregion
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouse);
+            parameters.Add("userId", _erpCode);
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("detailKey", _item.DetailKey.NullToEmptyString());
+            parameters.Add("listNo", _listNo.NullToEmptyString());
+            parameters.Add("warehouseTo", _whseTo);
+            parameters.Add("binFrom", _binFrom);
+            parameters.Add("binTo", _binTo);
+            parameters.Add("palletID", _palletID);
+            parameters.Add("palletType", _palletType);
+            return parameters;
+        }
     }
 }

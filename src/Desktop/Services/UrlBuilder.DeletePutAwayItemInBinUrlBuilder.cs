@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -34,5 +35,21 @@ namespace Evtetro.WMS.Desktop.Services
         private readonly string _palletID;
         private readonly string _palletType;
         #endregion
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouse);
+            parameters.Add("userId", _erpCode);
+            parameters.Add("itemCode", _item.ItemCode.NullToEmptyString());
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("listNo", _listNo.NullToEmptyString());
+            parameters.Add("warehouseTo", _whseTo.NullToEmptyString());
+            parameters.Add("binFrom", _binFrom.NullToEmptyString());
+            parameters.Add("binTo", _binTo.NullToEmptyString());
+            parameters.Add("palletID", _palletID.NullToEmptyString());
+            parameters.Add("palletType", _palletType.NullToEmptyString());
+            return parameters;
+        }
     }
 }

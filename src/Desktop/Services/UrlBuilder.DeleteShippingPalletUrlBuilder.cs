@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -21,5 +22,16 @@ namespace Evtetro.WMS.Desktop.Services
         }
 
         #endregion
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouse);
+            parameters.Add("userId", _erpCode);
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("orderNo", _orderNo);
+            parameters.Add("palletID", _palletId);
+            return parameters;
+        }
     }
 }

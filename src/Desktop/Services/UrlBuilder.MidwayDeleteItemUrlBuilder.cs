@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using Evtetro.WMS.Desktop.DataAccess;
 
 namespace Evtetro.WMS.Desktop.Services
@@ -21,5 +22,17 @@ namespace Evtetro.WMS.Desktop.Services
         }
 
         #endregion
+
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("warehouseCode", _warehouse);
+            parameters.Add("userId", _erpCode);
+            parameters.Add("itemCode", _item.ItemCode.NullToEmptyString());
+            parameters.Add("tranCode", ((int)_code).ToString());
+            parameters.Add("orderNo", _orderNo.NullToEmptyString());
+            parameters.Add("lotSN", _serialNo.NullToEmptyString());
+            return parameters;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 namespace Evtetro.WMS.Desktop.Services
 {
 	public class ValidatePCItemUriBuilder: UriBuilderBase
@@ -20,6 +21,15 @@ namespace Evtetro.WMS.Desktop.Services
 			_warehouseCode = warehouseCode;
 			_useMultiBin = useMultiBin;
 			_path = string.Format(PATH_PATT, _companyCode);
+		}
+
+		protected override NameValueCollection GetParameters()
+		{
+			var parameters = new NameValueCollection();
+			parameters.Add("itemCode", _itemCode);
+			parameters.Add("warehouseCode", _warehouseCode);
+			parameters.Add("useMultiBin", _useMultiBin.ToString().ToLower());
+			return parameters;
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 namespace Evtetro.WMS.Desktop.Services
 {
 	public class WarehouseFreezeItemsUrlBuilder : UriBuilderBase
@@ -16,6 +17,14 @@ namespace Evtetro.WMS.Desktop.Services
 			_warehouseCode = warehouseCode;
 			_useMultiBin = useMultiBin;
 			_path = string.Format(PATH_PATT, _companyCode);
+		}
+
+		protected override NameValueCollection GetParameters()
+		{
+			var parameters = new NameValueCollection();
+			parameters.Add("warehouseCode", _warehouseCode);
+			parameters.Add("useMultiBin", _useMultiBin.ToString().ToLower());
+			return parameters;
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using Evtetro.WMS.Desktop.DataAccess;
 using System.Threading.Tasks;
-using Evtetro.UrlBuilder;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Utilities;
 using Evtetro.Common;
@@ -16,7 +15,7 @@ namespace Evtetro.WMS.Desktop.Services
     {
         private string _filter = string.Empty;
 
-        public WorkCenterBindingService(string filter)
+        public WorkCenterBindingService(string filter = null)
         {
             _filter = filter;
         }

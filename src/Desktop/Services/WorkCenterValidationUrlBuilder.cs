@@ -1,5 +1,4 @@
 using System.Collections.Specialized;
-using Evtetro.UrlBuilder;
 using Evtetro.WMS.Desktop.Utilities;
 
 namespace Evtetro.WMS.Desktop.Services

@@ -3,8 +3,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Evtetro.WMS.Desktop.Controls;
 using Evtetro.WMS.Desktop.Helpers;
-using Evtetro.WMS.Desktop.ViewModels;
-using Evtetro.WMS.Desktop.Droid;
 using Newtonsoft.Json;
 using RestSharp;
 using XLabs.Ioc;

@@ -12,6 +12,10 @@ using Evtetro.WMS.Sync.Helpers;
 
 using Humanizer;
 using Acr.UserDialogs;
+using AliasItem = Evtetro.WMS.Desktop.DataAccess.AliasItem;
+using Company = Evtetro.WMS.Desktop.DataAccess.Company;
+using FreezeItem = Evtetro.WMS.Desktop.DataAccess.FreezeItem;
+using Modification = Evtetro.WMS.Desktop.DataAccess.Modification;
 
 
 

@@ -1,5 +1,4 @@
 using Evtetro.WMS.Desktop;
-using Evtetro.WMS.Desktop.Model.Hub.Signalr;
 using Evtetro.WMS.Sync.Messages;
 using System.ComponentModel;
 using Xamarin.Forms;

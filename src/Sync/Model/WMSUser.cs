@@ -2,10 +2,10 @@ using Humanizer;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
 using Evtetro.WMS.Sync.Helpers;
-using Evtetro.WMS.Sync.Tasks;
 using SQLite;
 using System.Collections.Generic;
 using System.Linq;
+using Modification = Evtetro.WMS.Desktop.DataAccess.Modification;
 
 namespace Evtetro.WMS.Sync.Model
 {

@@ -14,6 +14,7 @@ using Evtetro.WMS.Native;
 using Evtetro.WMS.Desktop;
 using Evtetro.WMS.Sync.Model;
 using Evtetro.WMS.Sync.Helpers;
+using Humanizer;
 using Evtetro.WMS.Sync.Messages;
 
 using System.Collections.ObjectModel;
@@ -204,7 +205,7 @@ namespace Evtetro.WMS.Sync.Services
 
                 await Task.Run(async () =>
                 {
-                    var allData = await _dataService.QueryString<PrintData>("select * from PrintData where ID > ?", 0).ConfigureAwait(false);
+                    var allData = await _dataService.QueryString<Model.PrintData>("select * from PrintData where ID > ?", 0).ConfigureAwait(false);
 
                     foreach (var label in allData)
                     {

@@ -12,7 +12,6 @@ namespace Evtetro.WMS.Sync.Services
 
     public partial class Offline100Mapper : IOffline100Mapper
     {
-        private IDataAsyncService _dataService;
 
         public async Task<Lookup<PalletLookup>> ShippingPalletLookup(string companyCode,
                                                                      string salesOrderNo,

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Evtetro.WMS.Native;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.Models;
 using System.Collections.Specialized;
 using Evtetro.WMS.Sync.Helpers;
 
@@ -12,9 +11,6 @@ namespace Evtetro.WMS.Sync.Services
 {
     public partial class Offline100Mapper : IOffline100Mapper
     {
-
-        private IDataAsyncService _dataService;
-        private IDeviceService _deviceService;
 
         /// <summary>
         /// Sums collected quantities per bin, mapped into the QtyOnHand field, so QtyOnHand here

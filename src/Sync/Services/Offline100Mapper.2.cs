@@ -3,8 +3,6 @@ using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Model.Enum;
 using Evtetro.WMS.Native;
 using Evtetro.WMS.Sync.Helpers;
-using Evtetro.WMS.Sync.Helpers.Sql;
-using Evtetro.WMS.Sync.Methods;
 using Evtetro.WMS.Sync.Model;
 using System;
 using System.Collections.Generic;
@@ -17,8 +15,6 @@ namespace Evtetro.WMS.Sync.Services
 {
     public partial class Offline100Mapper : IOffline100Mapper
     {
-        private IDataAsyncService _dataService;
-        private IDeviceService _deviceService;
 
         public async Task<ResponseSet> PrintLabel(string uri, string data, string type)
         {

@@ -5,17 +5,12 @@ using System.Threading.Tasks;
 using System.Data.SqlTypes;
 using System.Collections.Generic;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.DataAccess.Extensions;
 using Evtetro.WMS.Sync.Helpers;
 
 namespace Evtetro.WMS.Sync.Services
 {
     public partial class Offline100Mapper : IOffline100Mapper
     {
-        private IDataAsyncService _dataService;
-
-        private Evtetro.WMS.Native.IDeviceService _deviceService;
-
         private Evtetro.WMS.Native.ICurrentService _currentService;
 
       

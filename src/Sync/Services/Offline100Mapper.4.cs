@@ -8,6 +8,7 @@ using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Native;
 using Evtetro.WMS.Sync.Helpers;
 using Evtetro.WMS.Sync.Model;
+using XLabs.Ioc;
 using static Evtetro.WMS.Sync.Helpers.ExtensionMethods;
 
 namespace Evtetro.WMS.Sync.Services
@@ -21,6 +22,13 @@ namespace Evtetro.WMS.Sync.Services
         /// </summary>
         private IDataAsyncService _dataService;
         private IDeviceService _deviceService;
+
+        public Offline100Mapper()
+        {
+            _dataService = Resolver.Resolve<IDataAsyncService>();
+            _deviceService = Resolver.Resolve<IDeviceService>();
+            _currentService = Resolver.Resolve<ICurrentService>();
+        }
 
         /// <param name="param">
         ///     1)  NameValueCollection has 4 sets of [key, value]:

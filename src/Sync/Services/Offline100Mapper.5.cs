@@ -17,8 +17,6 @@ namespace Evtetro.WMS.Sync.Services
     /// </summary>
     public partial class Offline100Mapper : IOffline100Mapper
     {
-        private IDataAsyncService _dataService;
-        private IDeviceService _deviceService;
         /// <summary>
         /// The PostPopulatePOTransaction.
         /// </summary>

@@ -15,10 +15,8 @@ namespace Evtetro.WMS.Sync.Services
     /// data. Every public method catches exceptions and returns the message in ErrorDescription
     /// instead of throwing.
     /// </summary>
-    public class Offline100Mapper : IOffline100Mapper
+    public partial class Offline100Mapper : IOffline100Mapper
     {
-        private IDataAsyncService _dataService;
-        private IDeviceService _deviceService;
 
         public async Task<ResponseSet> DeleteItemInBinRecord(NameValueCollection param)
         {

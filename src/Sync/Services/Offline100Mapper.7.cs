@@ -14,8 +14,6 @@ namespace Evtetro.WMS.Sync.Services
 {
     public partial class Offline100Mapper : IOffline100Mapper
     {
-        private IDataAsyncService _dataService;
-        private IDeviceService _deviceService;
 
         public async Task<ResponseRecordList<SOItemLines>> PostLines4SOItem(NameValueCollection param, object content, TransactionCode tranCode)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Evtetro.WMS.Desktop.DataAccess;
-using Evtetro.WMS.Desktop.DataAccess.RestRequests;
 using Evtetro.WMS.Sync.Constants;
 using Evtetro.WMS.Sync.Services;
 using Evtetro.WMS.Native;
@@ -13,8 +12,6 @@ namespace Evtetro.WMS.Sync.Services
 {
     public partial class Offline100Mapper : IOffline100Mapper
     {
-        private IDataAsyncService _dataService;
-        private ICurrentService _currentService;
 
         public async Task<Lookup<ItemWithAlias>> GetItemsWithAlias(string companyCode, string orderNo, int tranCode)
         {

@@ -9,12 +9,6 @@ namespace Evtetro.WMS.Sync.Services
 {
 	public partial class Offline100Mapper : IOffline100Mapper
 	{
-		private IDataAsyncService _dataService = null;
-
-		private IDeviceService _deviceService;
-
-		private ICurrentService _currentService;
-
 		public async Task<string> GetDefaultBinLocationForWarehouseItem(string companyCode, string itemCode, string warehouseCode)
 		{
 			// Failures are swallowed, so an error and a missing row both return an empty string.
@@ -290,7 +284,7 @@ namespace Evtetro.WMS.Sync.Services
 			return response;
 		}
 
-		public async Task<Lookup<UnresolvedLine>> GetUnresolvedLines(string companyCode, string salesOrderNo, int tranCode, string sortColumn)
+		public async Task<Lookup<UnresolvedLine>> GetUnresolvedLines(string companyCode, string salesOrderNo, int tranCode, string sortColumn = null)
 		{
 			Lookup<UnresolvedLine> response = new Lookup<UnresolvedLine>();
 			// The column is always selected, as an empty string when the job key is off, so

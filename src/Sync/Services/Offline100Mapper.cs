@@ -68,10 +68,10 @@ namespace Evtetro.WMS.Sync.Services
                         // of this method, they match only the exact casing shown.
                         if (controllerName.Equals("ValidateItem"))
                             return (T)(object)await ValidateItem(webparams).ConfigureAwait(false);
-                        // In this area BinLookup goes to SYMENEX_BinLookup, not to the BinLookup
+                        // In this area BinLookup goes to ONCEAGAIN_BinLookup, not to the BinLookup
                         // handler used under "imrcptbin".
                         if (controllerName.Equals("BinLookup"))
-                            return (T)(object)await SYMENEX_BinLookup(webparams).ConfigureAwait(false);
+                            return (T)(object)await ONCEAGAIN_BinLookup(webparams).ConfigureAwait(false);
                         if (controllerName.Equals("BinItemLookup"))
                             return (T)(object)await BinItemLookup(webparams).ConfigureAwait(false);
                         if (controllerName.Equals("ValidateBin", StringComparison.InvariantCultureIgnoreCase))
@@ -79,7 +79,7 @@ namespace Evtetro.WMS.Sync.Services
                             // A missing palletID reads as null and takes the bin-only check. Any
                             // non-empty value goes to the pallet-aware check.
                             if (webparams["palletID"].IsNullOrEmpty())
-                                return (T)(object)await SYMENEX_ValidateBin(webparams).ConfigureAwait(false);
+                                return (T)(object)await ONCEAGAIN_ValidateBin(webparams).ConfigureAwait(false);
                             else
                                 return (T)(object)await ItemValidateBin(webparams).ConfigureAwait(false);
                         }
@@ -289,7 +289,7 @@ namespace Evtetro.WMS.Sync.Services
                             return (T)(object)await DeleteLotSnLookup(webparams).ConfigureAwait(false);
                         }
                         if (controllerName.Equals("TorviRixValidateBarcode4Duplicates", StringComparison.InvariantCultureIgnoreCase))
-                            return (T)(object)await TorviRixValidateBarcode4Duplicates(webparams).ConfigureAwait(false);
+                            return (T)(object)await TubeTainerValidateBarcode4Duplicates(webparams).ConfigureAwait(false);
                         if (controllerName.Equals("ValidateCountCardNumber", StringComparison.InvariantCultureIgnoreCase))
                             return (T)(object)await ValidateCountCardNumber(webparams).ConfigureAwait(false);
                         if (controllerName.Equals("PostPhysCountScanEachItem", StringComparison.InvariantCultureIgnoreCase))

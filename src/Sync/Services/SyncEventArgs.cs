@@ -2,6 +2,8 @@ using System;
 
 namespace Evtetro.WMS.Sync.Services
 {
+    public delegate void SyncEvent(object sender, SyncEventArgs e);
+
     /// <summary>
     /// Immutable sync outcome: a Result flag plus Message exactly as passed.
     /// </summary>

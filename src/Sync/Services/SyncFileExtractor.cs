@@ -13,6 +13,8 @@ using Newtonsoft.Json;
 using System.IO.Compression;
 using Xamarin.Forms;
 using Evtetro.WMS.Sync.Messages;
+using AliasItem = Evtetro.WMS.Desktop.DataAccess.AliasItem;
+using FreezeItem = Evtetro.WMS.Desktop.DataAccess.FreezeItem;
 
 namespace Evtetro.WMS.Sync.Services
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Specialized;
 
-namespace Evtetro.WMS.Desktop.Services.Utilities.UrlBuilders
+namespace Evtetro.WMS.Desktop.Services.UrlBuilders
 {
     public class CountryUrlBuilder : UriBuilderBase
     {

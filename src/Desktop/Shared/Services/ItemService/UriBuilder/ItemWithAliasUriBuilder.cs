@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System;
 
 using Evtetro.WMS.Desktop.Services;
@@ -54,7 +55,12 @@ namespace Desktop.Shared.Services.ItemService.UriBuilder
 
         }
 
-
-
+        protected override NameValueCollection GetParameters()
+        {
+            var parameters = new NameValueCollection();
+            parameters.Add("orderNo", _orderNo ?? string.Empty);
+            parameters.Add("tranCode", _tranCode.ToString());
+            return parameters;
+        }
     }
 }

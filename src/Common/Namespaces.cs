@@ -1,0 +1,3 @@
+// Namespaces that first-commit files import but that hold no types of this program.
+
+namespace Evtetro.WMS.Desktop.Extensions { }

@@ -1,0 +1,9 @@
+namespace Evtetro.Common.Model
+{
+    /// <summary>
+    /// A variable of a modification.
+    /// </summary>
+    public class ModVariable
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evtetro.WMS.Desktop.DataAccess
+{
+    /// <summary>
+    /// One line of a review list.
+    /// </summary>
+    public class ReviewLookupItem
+    {
+    }
+}

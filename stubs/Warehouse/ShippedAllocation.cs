@@ -1,0 +1,7 @@
+// Stands in for the warehouse application's ShippedAllocation.
+namespace Evtetro.WMS.Desktop.DataAccess.ERP
+{
+    public class ShippedAllocation
+    {
+    }
+}

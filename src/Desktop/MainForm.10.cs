@@ -14,16 +14,23 @@ namespace Evtetro.WMS.Desktop
     public partial class MainForm : ContentPage, ISynchronizeInvoke
     {
         /// <summary>
-        /// No server configured is Critical; in offline mode, Offline; otherwise the setup is
-        /// fetched and its outcome decides (SetupCompleted is raised by the fetch).
+        /// The start-up body: InitAppTask loads the settings, makes the Launcher current, builds
+        /// the home page and starts the setup fetch. No server configured is Critical. An
+        /// application App.OnStart already opened (Settings) stays current, the Launcher under it.
         /// </summary>
         private async Task<SetupCheckResult> SetupCheck()
         {
+            var running = DesktopClient.CurrentApplication;
+            await InitAppTask();
+            if (running != null)
+            {
+                DesktopClient.AppDeck.Push(DesktopClient.CurrentApplication);
+                DesktopClient.CurrentApplication = running;
+                await UpdateApplicationViewAsync();
+            }
             if (string.IsNullOrEmpty(GlobalProgramSettings.Settings.Default.Server))
                 return SetupCheckResult.Critical;
-            if (!DesktopClient.AppHeaderModel.IsLiveMode)
-                return SetupCheckResult.Offline;
-            return await DeviceSettings.GetMFSetup(false) ? SetupCheckResult.Connected : SetupCheckResult.Offline;
+            return DesktopClient.AppHeaderModel.IsLiveMode ? SetupCheckResult.Connected : SetupCheckResult.Offline;
         }
 
         protected virtual void OnUserCodeVerified(object sender, EventArgs e)

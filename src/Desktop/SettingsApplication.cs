@@ -985,7 +985,7 @@ namespace Evtetro.WMS.Desktop
                         var endpoint = new IPEndPoint(IPAddress.Any, 0);
                         client.EnableBroadcast = true;
                         client.Client.ReceiveTimeout = 300;
-                        client.Send(data, data.Length, new IPEndPoint(IPAddress.Broadcast, port));
+                        client.Send(data, data.Length, new IPEndPoint(IPAddress.Parse(GlobalProgramSettings.Settings.Default.BroadcastAddress), port));
 
                         while (run)
                         {

@@ -22,6 +22,8 @@ namespace Evtetro.WMS.Desktop
 
         public TextBoxExtended()
         {
+            // An Android text box starts with empty text, not null.
+            Text = string.Empty;
             Focused += (s, e) =>
             {
                 EntryFocus = true;

@@ -23,6 +23,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
 		public string CompanyUrl { get; set; }
         public string MultiBinType { get; set; }
 
+		[SQLite.Ignore]
 		public PalletSetup PalletSetup { get; set; }
 
 		public int NumberOfDecimalPlacesInQty { get; set; }

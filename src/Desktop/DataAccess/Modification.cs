@@ -23,6 +23,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
         public string CompanyCode { get; set; }
         public string ProgramCode { get; set; }
         public string KeyName { get; set; }
+        [SQLite.Ignore]
         public List<ModVariable> ModVariables { get; set; }
         /// <summary>
         /// The three platform flags are independent, so one modification can apply to any mix of

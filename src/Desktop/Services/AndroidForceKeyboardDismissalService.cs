@@ -4,6 +4,7 @@ using Android.Views.InputMethods;
 using Evtetro.WMS.Desktop.Interfaces;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Evtetro.WMS.Desktop.Services.AndroidForceKeyboardDismissalService))]
 namespace Evtetro.WMS.Desktop.Services
 {
     public class AndroidForceKeyboardDismissalService : IForceKeyboardDismissalService

@@ -1,0 +1,380 @@
+// Stands in for the app's web service: the api/ paths the app calls, answered from ServerData (JSON in the app's PascalCase property names).
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace Server
+{
+    // The app's DataAccess.ResponseSet; unset numbers stay -1 as there.
+    public class ResponseSet
+    {
+        public bool BooleanValue { get; set; }
+        public int Int32Value { get; set; } = -1;
+        public short Int16Value { get; set; } = -1;
+        public long Int64Value { get; set; } = -1;
+        public decimal DecimalValue { get; set; } = -1;
+        public string StringValue { get; set; } = "";
+        public string ErrorDescription { get; set; } = "";
+        public string ExecuteTime { get; set; } = "";
+        public DateTime DateTimeValue { get; set; } = DateTime.Today;
+        public int ID { get; set; }
+    }
+
+    public static class Routes
+    {
+        static readonly JsonSerializerOptions Json = new JsonSerializerOptions { PropertyNamingPolicy = null, PropertyNameCaseInsensitive = true };
+
+        static string Q(HttpRequest r, string name) => r.Query[name].ToString();
+
+        public static string DeviceOf(HttpRequest request)
+        {
+            var device = ServerData.Credentials(request).Device;
+            return string.IsNullOrEmpty(device) ? Q(request, "deviceId") : device;
+        }
+
+        static IResult Ok(object value) => Results.Json(value, Json);
+        static IResult Done(bool ok, string error = "", string text = "") => Ok(new ResponseSet { BooleanValue = ok, ErrorDescription = error, StringValue = text });
+        static IResult Unauthorized() => Results.Json(new ResponseSet { ErrorDescription = "Unauthorized: the user code or password is not valid." }, Json, statusCode: 401);
+
+        static JsonObject Lookup(IEnumerable<JsonNode> rows, string error = "")
+        {
+            var list = new JsonArray(rows.ToArray());
+            return new JsonObject { ["ErrorDescription"] = error, ["RecordList"] = list, ["TotalCount"] = list.Count, ["CurrentPage"] = 1 };
+        }
+
+        public static void Map(WebApplication app, ServerData data, int port)
+        {
+            // Every handler runs under the data lock; they are short and do no I/O.
+            void Get(string path, Func<HttpRequest, IResult> handler) =>
+                app.MapGet(path, (HttpRequest r) => { lock (data) { data.UpdateRunning(); return handler(r); } });
+            // Paths that act for a user: the Basic token must name an active user with the right password.
+            void GetForUser(string path, Func<HttpRequest, JsonObject, IResult> handler) =>
+                Get(path, r => data.AuthorizedUser(r) is JsonObject user ? handler(r, user) : Unauthorized());
+
+            #region Start-up and Settings
+
+            Get("/api/Ping/GetPingSimple", r =>
+            {
+                if (data.UpdateRunning())
+                {
+                    return Results.Json(new ResponseSet { ErrorDescription = "The service is being updated." }, Json, statusCode: 503);
+                }
+                r.HttpContext.Response.Headers["connectit"] = data.Version;
+                r.HttpContext.Response.Headers["enablelogging"] = ((bool?)data.Service["EnableLogging"] ?? false).ToString();
+                return Done(true);
+            });
+
+            Get("/api/MFSetup/Get", r =>
+            {
+                var deviceId = Q(r, "deviceId");
+                if (deviceId == "")
+                {
+                    return Results.Json(new JsonObject { ["CustomerId"] = 0, ["ErrorDescription"] = "A device id is required." }, Json, statusCode: 400);
+                }
+                var device = data.RecordDevice(deviceId);
+                try
+                {
+                    device["Address"] = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Q(r, "address")));
+                }
+                catch (FormatException)
+                {
+                }
+                var setup = new JsonObject();
+                foreach (var key in new[] { "CustomerId", "CustomerCode", "SageVersion", "EnableLogging", "EnableSync100", "UseOfflineMode", "IsEnterprise", "MessageForUser", "Modifications" })
+                {
+                    setup[key] = data.Setup[key]?.DeepClone();
+                }
+                setup["Companies"] = new JsonArray(data.Rows("Companies").Select(c => c.DeepClone()).ToArray());
+                setup["Warehouses"] = new JsonArray(data.Rows("Warehouses").Select(w => w.DeepClone()).ToArray());
+                setup["Users"] = new JsonArray(data.ActiveUsers().Select(u => (JsonNode)data.UserForApp(u)).ToArray());
+                setup["Devices"] = data.DevicesForApp();
+                setup["ErrorDescription"] = "";
+                return Ok(setup);
+            });
+
+            app.MapPost("/api/WMSSetup/UpdateDeviceInfo", async (HttpRequest r) =>
+            {
+                JsonObject info = null;
+                try
+                {
+                    info = await JsonNode.ParseAsync(r.Body) as JsonObject;
+                }
+                catch (JsonException)
+                {
+                }
+                lock (data)
+                {
+                    var device = data.RecordDevice(Q(r, "deviceid"));
+                    foreach (var key in new[] { "Manufacturing100Version", "OS" })
+                    {
+                        var value = info?.FirstOrDefault(p => ServerData.Same(p.Key, key)).Value;
+                        if (value != null)
+                        {
+                            device[key] = value.ToString();
+                        }
+                    }
+                }
+                return Results.Ok();
+            });
+
+            Get("/api/Test/Get", r =>
+            {
+                var memory = GC.GetGCMemoryInfo();
+                var process = System.Diagnostics.Process.GetCurrentProcess();
+                var busy = process.TotalProcessorTime.TotalMilliseconds / (DateTime.Now - process.StartTime).TotalMilliseconds / Environment.ProcessorCount;
+                return Ok(new JsonObject
+                {
+                    ["ConnectItVersion"] = data.Version,
+                    ["MASVersion"] = ServerData.Str(data.Setup, "SageVersion"),
+                    ["PortalCompanyCount"] = $"Portal Companies: {data.Rows("Companies").Count()}",
+                    ["CurrentDateTime"] = DateTime.Now,
+                    ["Is_x64"] = Environment.Is64BitOperatingSystem,
+                    ["CPUCount"] = Environment.ProcessorCount,
+                    ["CPU_Usage"] = $"CPU Usage: {busy:P0}",
+                    ["Total_Machine_Memory"] = $"Total Memory: {memory.TotalAvailableMemoryBytes / 1048576} MB",
+                    ["Available_RAM"] = $"Available RAM: {(memory.TotalAvailableMemoryBytes - memory.MemoryLoadBytes) / 1048576} MB",
+                });
+            });
+
+            #endregion
+
+            #region Login and logout
+
+            Get("/api/LoginMFUser/Get", r =>
+            {
+                var user = data.User(Q(r, "userid"));
+                if (user == null || !((bool?)user["Active"] ?? true))
+                {
+                    return Ok(Lookup(Array.Empty<JsonNode>()));
+                }
+                return Ok(Lookup(new JsonNode[] { data.UserForApp(user) }));
+            });
+
+            GetForUser("/api/WMSLogin/LogonSageUser", (r, user) =>
+            {
+                var deviceId = Q(r, "deviceID");
+                var companyCode = Q(r, "companyCode");
+                var company = data.Company(companyCode);
+                if (!ServerData.Same(ServerData.Str(user, "UserCode"), Q(r, "userID")))
+                {
+                    return Done(false, $"The logon is for user {Q(r, "userID")}, but the request comes from user {ServerData.Str(user, "UserCode")}.");
+                }
+                if (company == null || !data.ProfileHasCompany(user, companyCode))
+                {
+                    return Done(false, $"Company {companyCode} is not available to user {ServerData.Str(user, "UserCode")}.");
+                }
+                if ((bool?)company["ExternalAccessDenied"] == true)
+                {
+                    return Done(false, $"External access is disabled for company {companyCode}.");
+                }
+                var logon = data.LogonOf(ServerData.Str(user, "UserCode"));
+                if (logon != null && !ServerData.Same(ServerData.Str(logon, "DeviceId"), deviceId))
+                {
+                    return Done(true, "", $"This Sage User is already logged on Device {ServerData.Str(logon, "DeviceId")}. Do you want to log it off there and continue on this device?");
+                }
+                data.SetLogon(ServerData.Str(user, "UserCode"), deviceId, companyCode);
+                r.HttpContext.Response.Headers["session-id"] = data.NewSession(deviceId);
+                return Done(true);
+            });
+
+            GetForUser("/api/WMSLogin/ReassignUserDevice", (r, user) =>
+            {
+                var companyCode = Q(r, "companyCode2");
+                if (data.Company(companyCode) == null || !data.ProfileHasCompany(user, companyCode))
+                {
+                    return Done(false, $"Company {companyCode} is not available to user {ServerData.Str(user, "UserCode")}.");
+                }
+                var logon = data.LogonOf(ServerData.Str(user, "UserCode"));
+                if (logon != null)
+                {
+                    data.EndSession(ServerData.Str(logon, "DeviceId"));
+                }
+                data.SetLogon(ServerData.Str(user, "UserCode"), Q(r, "deviceID"), companyCode);
+                r.HttpContext.Response.Headers["session-id"] = data.NewSession(Q(r, "deviceID"));
+                return Done(true);
+            });
+
+            GetForUser("/api/WMSLogin/LogOffSageUser", (r, user) =>
+            {
+                var logon = data.LogonOf(Q(r, "userID"));
+                if (logon == null || !ServerData.Same(ServerData.Str(logon, "DeviceId"), Q(r, "deviceID")))
+                {
+                    return Done(false, $"User {Q(r, "userID")} is not logged on device {Q(r, "deviceID")}.");
+                }
+                data.RemoveLogon(logon);
+                data.EndSession(Q(r, "deviceID"));
+                return Done(true);
+            });
+
+            GetForUser("/api/WMSLogin/GetUpdatedMultiBinStatus4Warehouse", (r, user) =>
+            {
+                var codes = Q(r, "warehouseList").Split(',').Select(c => c.Trim().Trim('\'')).ToList();
+                var rows = data.Rows("Warehouses")
+                    .Where(w => ServerData.Same(ServerData.Str(w, "CompanyERPCode"), Q(r, "companyCode")) && codes.Contains(ServerData.Str(w, "ERPCode")))
+                    .Select(w => (JsonNode)new JsonObject
+                    {
+                        ["ERPCode"] = ServerData.Str(w, "ERPCode"),
+                        ["CompanyERPCode"] = ServerData.Str(w, "CompanyERPCode"),
+                        ["Name"] = ServerData.Str(w, "Name"),
+                        ["IsMultiBin"] = (bool?)w["IsMultiBin"] ?? false,
+                    });
+                return Ok(Lookup(rows));
+            });
+
+            #endregion
+
+            #region Import status and the In Process review (stored posts)
+
+            GetForUser("/api/Utilities/GetUserImportStatus", (r, user) =>
+            {
+                var userCode = Q(r, "userId");
+                var companyCode = Q(r, "companyCode");
+                return Ok(new ResponseSet
+                {
+                    BooleanValue = true,
+                    Int32Value = data.Posts.For(companyCode, userCode).Count(),
+                    Int64Value = data.Posts.For(companyCode, userCode, "Rejected").Count(),
+                });
+            });
+
+            GetForUser("/api/Utilities/GetTotalMFTransactionInProcess", (r, user) =>
+            {
+                var rows = data.Posts.For(Q(r, "companyCode"), ServerData.Str(user, "UserCode"))
+                    .GroupBy(p => p.TranCode)
+                    .OrderBy(g => g.Key)
+                    .Select(g => (JsonNode)new JsonObject
+                    {
+                        ["TransactionCode"] = g.Key,
+                        ["TransactionName"] = TransactionName(data, g.Key),
+                        ["TransactionCount"] = g.Count(),
+                    });
+                return Ok(Lookup(rows));
+            });
+
+            GetForUser("/api/Utilities/GetMFTransactionInProcessByCode", (r, user) =>
+            {
+                if (!int.TryParse(Q(r, "tranCode"), out var tranCode))
+                {
+                    return Ok(Lookup(Array.Empty<JsonNode>(), $"Unknown transaction code {Q(r, "tranCode")}."));
+                }
+                var companyCode = Q(r, "companyCode");
+                var rows = data.Posts.For(companyCode, ServerData.Str(user, "UserCode"), tranCode: tranCode)
+                    .GroupBy(p => p.EmployeeNo ?? "")
+                    .OrderBy(g => g.Key)
+                    .Select(g =>
+                    {
+                        var employee = data.Find("Employees", "EmployeeNumber", g.Key, companyCode);
+                        return (JsonNode)new JsonObject
+                        {
+                            ["EmployeeNo"] = g.Key,
+                            ["UDF_3"] = ServerData.Str(employee, "EmployeeLastName"),
+                            ["UDF_2"] = ServerData.Str(employee, "EmployeeFirstName"),
+                            ["TransactionCode"] = tranCode,
+                            ["TransactionCount"] = g.Count(),
+                        };
+                    });
+                return Ok(Lookup(rows));
+            });
+
+            GetForUser("/api/Utilities/GetMFTransactionInProcessByEmployee", (r, user) =>
+            {
+                if (!int.TryParse(Q(r, "tranCode"), out var tranCode))
+                {
+                    return Ok(Lookup(Array.Empty<JsonNode>(), $"Unknown transaction code {Q(r, "tranCode")}."));
+                }
+                var rows = data.Posts.For(Q(r, "companyCode"), ServerData.Str(user, "UserCode"), tranCode: tranCode)
+                    .Where(p => ServerData.Same(p.EmployeeNo, Q(r, "employeeNo")))
+                    .OrderBy(p => p.Id)
+                    .Select(p =>
+                    {
+                        var row = p.Header.DeepClone().AsObject();
+                        row["ID"] = p.Id.ToString();
+                        row["TransactionCode"] = p.TranCode;
+                        row["TransactionCount"] = Math.Max(1, p.Details.Count);
+                        if (ServerData.Str(row, "TransactionDate") == "")
+                        {
+                            row["TransactionDate"] = p.Created.ToString("s");
+                        }
+                        return (JsonNode)row;
+                    });
+                return Ok(Lookup(rows));
+            });
+
+            #endregion
+
+            #region The service's update and restore (ServiceUpdate, and the app's own update check)
+
+            Get("/api/Update/Get", r =>
+            {
+                var product = Q(r, "product");
+                var update = data.UpdateFor(product);
+                if (update == null)
+                {
+                    return Ok(new JsonObject { ["RecordList"] = new JsonArray(), ["ErrorDescription"] = $"No updates are published for {product}." });
+                }
+                var isService = ServerData.Same(product, ServerData.Str(data.Service, "Product"));
+                var installed = isService ? data.Version : Q(r, "version");
+                var offered = ServerData.Str(update, "version");
+                var newer = Newer(offered, installed);
+                var manifest = new JsonObject
+                {
+                    ["productid"] = product,
+                    ["version"] = newer ? offered : installed,
+                    ["customercode"] = data.CustomerCode,
+                    ["machine"] = ServerData.Str(data.Service, "MachineName"),
+                    ["downloadtime"] = DateTime.Now,
+                    ["downloaduri"] = newer ? $"https://127.0.0.1:{port}/updates/{product}/{offered}" : "",
+                    ["nextcheck"] = DateTime.Now.AddDays(1),
+                    ["whatsnew"] = ServerData.Str(update, "whatsnew"),
+                    ["releasedate"] = update["releasedate"]?.DeepClone(),
+                    ["LastVersion"] = isService ? ServerData.Str(data.Service, "PreviousVersion") : "",
+                };
+                return Ok(new JsonObject { ["RecordList"] = new JsonArray(manifest), ["TotalRecords"] = 1, ["ErrorDescription"] = "" });
+            });
+
+            Get("/api/Update/KickOffUpdate", r =>
+            {
+                var offered = ServerData.Str(data.UpdateFor(ServerData.Str(data.Service, "Product")), "version");
+                if (data.UpdateRunning())
+                {
+                    return Done(false, "An update is already running.");
+                }
+                if (!Newer(offered, data.Version))
+                {
+                    return Done(false, $"Version {data.Version} is already current.");
+                }
+                data.StartUpdate(offered, data.Version);
+                return Done(true, "", offered);
+            });
+
+            Get("/api/Update/KickOffRestore", r =>
+            {
+                var previous = ServerData.Str(data.Service, "PreviousVersion");
+                if (data.UpdateRunning())
+                {
+                    return Done(false, "An update is already running.");
+                }
+                if (previous == "")
+                {
+                    return Done(false, "There is no previous version to restore.");
+                }
+                data.StartUpdate(previous, "");
+                return Done(true, "", previous);
+            });
+
+            Get("/api/Update/CheckUpdateStatus", r => Done(data.UpdateRunning()));
+
+            #endregion
+        }
+
+        static string TransactionName(ServerData data, int tranCode)
+        {
+            var row = data.Rows("TransactionCodes").FirstOrDefault(t => (int)t["TransactionCode"] == tranCode);
+            return row == null ? $"Transaction {tranCode}" : ServerData.Str(row, "TransactionName");
+        }
+
+        static bool Newer(string offered, string installed)
+        {
+            return Version.TryParse(offered, out var a) && (!Version.TryParse(installed, out var b) || a > b);
+        }
+    }
+}

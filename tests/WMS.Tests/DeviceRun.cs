@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+// The device keeps the app's static state per process and the runs share machine ports: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WMS.Tests
+{
+    /// <summary>
+    /// Runs the device stand-in (stubs/Device) as its own process on a home folder with a command
+    /// script, and returns the screens it printed. The server search probes 127.0.0.1 only.
+    /// </summary>
+    public sealed class DeviceRun
+    {
+        public string Output { get; private set; }
+        public List<string> Screens { get; } = new List<string>();
+        public string Last => Screens.LastOrDefault() ?? "";
+
+        public static string NewHome()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "wms-device-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            return home;
+        }
+
+        public static DeviceRun Start(string home, params string[] script)
+        {
+            var device = typeof(DeviceRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "DevicePath").Value;
+            var info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            foreach (var arg in new[] { device, "--home", home, "--broadcast", "127.0.0.1" })
+                info.ArgumentList.Add(arg);
+            using (var process = Process.Start(info))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                foreach (var line in script.Concat(new[] { "quit" }))
+                    process.StandardInput.WriteLine(line);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEndAsync();
+                if (!process.WaitForExit(180000))
+                {
+                    process.Kill(true);
+                    throw new TimeoutException("the device did not stop: " + output.Result);
+                }
+                var run = new DeviceRun { Output = output.Result };
+                Assert.True(process.ExitCode == 0, "device exit code " + process.ExitCode + ": " + error.Result);
+                foreach (var line in run.Output.Split('\n'))
+                {
+                    if (line.StartsWith("== "))
+                        run.Screens.Add(line + "\n");
+                    else if (line.StartsWith("  ") && run.Screens.Count > 0)
+                        run.Screens[run.Screens.Count - 1] += line + "\n";
+                }
+                return run;
+            }
+        }
+    }
+}

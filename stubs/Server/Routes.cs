@@ -19,7 +19,7 @@ namespace Server
         public int ID { get; set; }
     }
 
-    public static class Routes
+    public static partial class Routes
     {
         static readonly JsonSerializerOptions Json = new JsonSerializerOptions { PropertyNamingPolicy = null, PropertyNameCaseInsensitive = true };
 
@@ -41,14 +41,56 @@ namespace Server
             return new JsonObject { ["ErrorDescription"] = error, ["RecordList"] = list, ["TotalCount"] = list.Count, ["CurrentPage"] = 1 };
         }
 
+        static WebApplication App;
+        static ServerData Data;
+
+        // Every handler runs under the data lock; they are short and do no I/O.
+        static void Get(string path, Func<HttpRequest, IResult> handler) =>
+            App.MapGet(path, (HttpRequest r) => { lock (Data) { Data.UpdateRunning(); return handler(r); } });
+
+        // Paths that act for a user: the Basic token must name an active user with the right password.
+        static void GetForUser(string path, Func<HttpRequest, JsonObject, IResult> handler) =>
+            Get(path, r => Data.AuthorizedUser(r) is JsonObject user ? handler(r, user) : Unauthorized());
+
+        // A POST whose JSON body (null when absent or not JSON) is handed on with the authorized user.
+        static void PostForUser(string path, Func<HttpRequest, JsonNode, JsonObject, IResult> handler) =>
+            App.MapPost(path, async (HttpRequest r) =>
+            {
+                JsonNode body = null;
+                try
+                {
+                    body = await JsonNode.ParseAsync(r.Body);
+                }
+                catch (JsonException)
+                {
+                }
+                lock (Data)
+                {
+                    Data.UpdateRunning();
+                    return Data.AuthorizedUser(r) is JsonObject user ? handler(r, body, user) : Unauthorized();
+                }
+            });
+
+        // Each job's paths live in a file of their own.
+        static partial void MapTime(ServerData data);
+        static partial void MapLabor(ServerData data);
+        static partial void MapStatus(ServerData data);
+        static partial void MapMaterialIssue(ServerData data);
+        static partial void MapCompletion(ServerData data);
+        static partial void MapMessaging(ServerData data);
+        static partial void MapSync(ServerData data);
+
         public static void Map(WebApplication app, ServerData data, int port)
         {
-            // Every handler runs under the data lock; they are short and do no I/O.
-            void Get(string path, Func<HttpRequest, IResult> handler) =>
-                app.MapGet(path, (HttpRequest r) => { lock (data) { data.UpdateRunning(); return handler(r); } });
-            // Paths that act for a user: the Basic token must name an active user with the right password.
-            void GetForUser(string path, Func<HttpRequest, JsonObject, IResult> handler) =>
-                Get(path, r => data.AuthorizedUser(r) is JsonObject user ? handler(r, user) : Unauthorized());
+            App = app;
+            Data = data;
+            MapTime(data);
+            MapLabor(data);
+            MapStatus(data);
+            MapMaterialIssue(data);
+            MapCompletion(data);
+            MapMessaging(data);
+            MapSync(data);
 
             #region Start-up and Settings
 

@@ -28,7 +28,13 @@ namespace WMS.Tests
             return home;
         }
 
-        public static DeviceRun Start(string home, params string[] script)
+        public static DeviceRun Start(string home, params string[] script) => Start(home, null, script);
+
+        /// <summary>
+        /// With a server, the device trusts its certificate; on a fresh home folder the app's server
+        /// search finds it.
+        /// </summary>
+        public static DeviceRun Start(string home, ServerRun server, params string[] script)
         {
             var device = typeof(DeviceRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "DevicePath").Value;
             var info = new ProcessStartInfo("dotnet")
@@ -40,6 +46,8 @@ namespace WMS.Tests
             };
             foreach (var arg in new[] { device, "--home", home, "--broadcast", "127.0.0.1" })
                 info.ArgumentList.Add(arg);
+            if (server != null)
+                info.Environment["SSL_CERT_FILE"] = server.Certificate;
             using (var process = Process.Start(info))
             {
                 var error = process.StandardError.ReadToEndAsync();

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace WMS.Tests
+{
+    /// <summary>
+    /// Runs the web-service stand-in (stubs/Server) as its own process from data.json; its request
+    /// log (one line a request) is kept in Log. Dispose stops it.
+    /// </summary>
+    public sealed class ServerRun : IDisposable
+    {
+        // Inside the range the app's server search probes.
+        public const int Port = 50077;
+
+        readonly Process _process;
+        readonly List<string> _log = new List<string>();
+        readonly string _folder;
+
+        public string Certificate { get; }
+
+        public string Log
+        {
+            get { lock (_log) return string.Join("\n", _log); }
+        }
+
+        public ServerRun(params string[] options)
+        {
+            var server = typeof(ServerRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerPath").Value;
+            _folder = Path.Combine(Path.GetTempPath(), "wms-server-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_folder);
+            Certificate = Path.Combine(_folder, "server.pem");
+            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            foreach (var arg in new[] { server, "--port", Port.ToString(), "--cert", Certificate }.Concat(options))
+                info.ArgumentList.Add(arg);
+            _process = Process.Start(info);
+            var listening = new System.Threading.ManualResetEventSlim();
+            _process.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data == null)
+                    return;
+                lock (_log) _log.Add(e.Data);
+                if (e.Data.StartsWith("Listening"))
+                    listening.Set();
+            };
+            _process.BeginOutputReadLine();
+            if (!listening.Wait(60000))
+            {
+                Dispose();
+                throw new TimeoutException("the server did not start: " + _process.StandardError.ReadToEnd());
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+                _process.Kill(true);
+            _process.WaitForExit();
+            Directory.Delete(_folder, true);
+        }
+    }
+}

@@ -11,9 +11,9 @@ namespace Server
         // The word the Settings screen sends as its probe (SettingsApplication.PortCheckerAsync).
         const string Probe = "Manufacturing100";
 
-        public static void Start(int port)
+        public static void Start(IPAddress address, int port)
         {
-            var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+            var udp = new UdpClient(new IPEndPoint(address, port));
             Task.Run(async () =>
             {
                 while (true)
@@ -23,7 +23,7 @@ namespace Server
                     {
                         continue;
                     }
-                    var reply = JsonSerializer.SerializeToUtf8Bytes(new { Address = IPAddress.Loopback.ToString(), Port = port, Name = Dns.GetHostName() });
+                    var reply = JsonSerializer.SerializeToUtf8Bytes(new { Address = address.ToString(), Port = port, Name = Dns.GetHostName() });
                     await udp.SendAsync(reply, reply.Length, received.RemoteEndPoint);
                     Console.WriteLine($"{DateTime.Now:HH:mm:ss} UDP search from {received.RemoteEndPoint} answered");
                 }

@@ -8,6 +8,7 @@ var port = 50000;
 var dataPath = Path.Combine(AppContext.BaseDirectory, "data.json");
 var certPath = Path.Combine(AppContext.BaseDirectory, "localhost.pem");
 var older = false;
+var address = IPAddress.Loopback;
 for (int i = 0; i < args.Length; i++)
 {
     switch (args[i])
@@ -16,19 +17,20 @@ for (int i = 0; i < args.Length; i++)
         case "--data": dataPath = args[++i]; break;
         case "--cert": certPath = args[++i]; break;
         case "--older": older = true; break;
+        case "--address": address = IPAddress.Parse(args[++i]); break;
         default:
-            Console.Error.WriteLine($"Unknown option {args[i]}. Options: --port N, --data PATH, --cert PATH, --older");
+            Console.Error.WriteLine($"Unknown option {args[i]}. Options: --port N, --data PATH, --cert PATH, --older, --address A (a loopback address)");
             return 2;
     }
 }
 
 var data = ServerData.Load(dataPath, older);
-var certificate = MakeCertificate();
+var certificate = MakeCertificate(address);
 File.WriteAllText(certPath, certificate.ExportCertificatePem() + "\n");
 
 var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
-builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port, l => l.UseHttps(certificate)));
+builder.WebHost.ConfigureKestrel(k => k.Listen(address, port, l => l.UseHttps(certificate)));
 var app = builder.Build();
 
 app.Use(async (context, next) =>
@@ -38,19 +40,19 @@ app.Use(async (context, next) =>
     Console.WriteLine($"{DateTime.Now:HH:mm:ss} {context.Request.Method} {context.Request.Path}{context.Request.QueryString} -> {context.Response.StatusCode}");
 });
 Routes.Map(app, data, port);
-Discovery.Start(port);
+Discovery.Start(address, port);
 
-Console.WriteLine($"Listening on https://127.0.0.1:{port}/ (UDP search reply on the same port); data {dataPath}; certificate {certPath}");
+Console.WriteLine($"Listening on https://{address}:{port}/ (UDP search reply on the same port); data {dataPath}; certificate {certPath}");
 app.Run();
 return 0;
 
-static X509Certificate2 MakeCertificate()
+static X509Certificate2 MakeCertificate(IPAddress address)
 {
     using var rsa = RSA.Create(2048);
     var request = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
     var names = new SubjectAlternativeNameBuilder();
     names.AddDnsName("localhost");
-    names.AddIpAddress(IPAddress.Loopback);
+    names.AddIpAddress(address);
     request.CertificateExtensions.Add(names.Build());
     request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, true));
     request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, true));

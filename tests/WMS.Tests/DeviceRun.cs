@@ -44,7 +44,7 @@ namespace WMS.Tests
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
-            foreach (var arg in new[] { device, "--home", home, "--broadcast", "127.0.0.1" })
+            foreach (var arg in new[] { device, "--home", home, "--broadcast", ServerRun.Address })
                 info.ArgumentList.Add(arg);
             if (server != null)
                 info.Environment["SSL_CERT_FILE"] = server.Certificate;

@@ -16,6 +16,10 @@ namespace WMS.Tests
         // Inside the range the app's server search probes.
         public const int Port = 50077;
 
+        // A loopback address of its own (WMS_TEST_ADDRESS, default 127.0.0.1) keeps runs made side by
+        // side apart: the device's server search probes this address only.
+        public static readonly string Address = Environment.GetEnvironmentVariable("WMS_TEST_ADDRESS") ?? "127.0.0.1";
+
         readonly Process _process;
         readonly List<string> _log = new List<string>();
         readonly string _folder;
@@ -34,7 +38,7 @@ namespace WMS.Tests
             Directory.CreateDirectory(_folder);
             Certificate = Path.Combine(_folder, "server.pem");
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            foreach (var arg in new[] { server, "--port", Port.ToString(), "--cert", Certificate }.Concat(options))
+            foreach (var arg in new[] { server, "--port", Port.ToString(), "--cert", Certificate, "--address", Address }.Concat(options))
                 info.ArgumentList.Add(arg);
             _process = Process.Start(info);
             var listening = new System.Threading.ManualResetEventSlim();

@@ -1791,7 +1791,7 @@ namespace Evtetro.WMS.Desktop
         /// </summary>
         private PopulatePartsUsageItem CreatePopulateItem(decimal qty, string binLocation = "", string lotSerialNo = "")
         {
-            WorkTicketLookup oParts = new WorkTicketLookup(_workTicket.WTNumber, true, DeviceSettings.CurrentCompany.ApplicationModule)
+            WorkTicketLookup oParts = new WorkTicketLookup(_workTicket.WTNumber, false, DeviceSettings.CurrentCompany.ApplicationModule)
             {
                 WTStep = _CurrentComponent.StepNo
             };

@@ -133,7 +133,7 @@ namespace Evtetro.WMS.Desktop
 
         public static void CheckStatus()
         {
-            Form.GetUserImportStatus(true);
+            Form.GetUserImportStatus(true, true);
         }
 
         public static bool IsShowingMessageBox { get; set; }

@@ -39,7 +39,7 @@ namespace Evtetro.WMS.Desktop
             get
             {
                 var user = DeviceSettings.CurrentUser;
-                var credentials = string.Format("{0}:{1}:{2}", user?.UserCode, user?.PasswordText, DeviceId);
+                var credentials = string.Format("{0}:{1}:{2}", user?.UserCode, user?.PasswordText, DeviceIdNoName);
                 return Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
             }
         }

@@ -450,12 +450,14 @@ namespace Evtetro.WMS.Desktop
     }
     public virtual async Task PrintQuantityAsync()
     {
-      // Each press toggles the method. From NotDefined it turns the icon on and prints. From Auto
-      // or Prompt it resets to NotDefined, turns the icon off and prints nothing. Manual prints
-      // without changing the method.
+      // Each press toggles the method. From NotDefined it turns printing on (Prompt, so the
+      // method is asked), turns the icon on and prints. From Auto or Prompt it resets to
+      // NotDefined, turns the icon off and prints nothing. Manual prints without changing the
+      // method.
       switch (Services.DeviceSettings.PrinterConfig.PrintMethod)
       {
         case DataAccess.PrintConfig.LabelPrintMethod.NotDefined:
+          Services.DeviceSettings.PrinterConfig.PrintMethod = DataAccess.PrintConfig.LabelPrintMethod.Prompt;
           DesktopClient.SetPrintIcon(true);
           await DoPrintAsync();
           break;

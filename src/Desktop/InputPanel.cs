@@ -626,7 +626,7 @@ namespace Evtetro.WMS.Desktop
                         _text.TextColor = Color.White;
                         // Selects the whole text after the restore, so the next scan or keystroke
                         // replaces it.
-                        _text.SelectionLength = _text.Text.Length;
+                        _text.SelectionLength = _text.Text.NullToEmptyString().Length;
                         _text.OnSelectAll(EventArgs.Empty);
 
                         var context = Xamarin.Forms.Forms.Context as Activity;

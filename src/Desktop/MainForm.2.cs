@@ -606,6 +606,16 @@ namespace Evtetro.WMS.Desktop
                 AddButton(button6);
             }
 
+            ButtonMessaging = new EvtetroImageButton()
+            {
+                Text = "Messaging",
+                Source = "new_message.png",
+                FontSize = GridButtonFontSize,
+                Command = new Command(async task => await ShowConversationsPage()),
+                Enabled = DeviceSettings.CurrentProfile.AllowEnterpriseMessagingActivities
+            };
+            AddButton(ButtonMessaging);
+
             // Runs after all six buttons exist, so the offline state is applied to every one of
             // them.
             SetButtonsForOffline();

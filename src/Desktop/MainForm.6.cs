@@ -352,6 +352,7 @@ namespace Evtetro.WMS.Desktop
 
                         Command moreocmd = new Command(() =>
                         {
+                            DesktopClient.CurrentApplication.OverflowIsVisible = true;
                         });
 
                         ToolbarItem moreBtnEv = new ToolbarItem

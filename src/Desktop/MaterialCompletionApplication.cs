@@ -246,10 +246,12 @@ namespace Evtetro.WMS.Desktop
                     DesktopClient.ActivateInputFor(CurrentField.Name);
                     return;
                 }
-                // Cleared so that a lot or serial from an earlier ticket is never posted with this
-                // one.
+                // Cleared so that a lot, serial, bin or pallet from an earlier ticket is never
+                // posted with this one.
                 CurrentLotCode = string.Empty;
                 CurrentSerial = string.Empty;
+                CurrentBinCode = string.Empty;
+                CurrentPallet = null;
 
                 // Bin is asked only in multi-bin warehouses, and not for items with multi-bin
                 // disabled. Otherwise entry goes straight to costing method.
@@ -434,6 +436,8 @@ namespace Evtetro.WMS.Desktop
                 }
                 CurrentLotCode = string.Empty;
                 CurrentSerial = string.Empty;
+                CurrentBinCode = string.Empty;
+                CurrentPallet = null;
 
                 if (DeviceSettings.CurrentWarehouse.IsMultiBin && CurrentItem.MultiBinDisabled == false)
                     CurrentField = GetField("Bin");

@@ -1762,7 +1762,7 @@ namespace Evtetro.WMS.Desktop
 
         public async override Task TakePictureAsync()
         {
-            var fld = GetField("ParentItem");
+            var fld = GetField("Item");
             var filename = fld.ScanImageFilename;
             if (!filename.IsNullOrEmpty() && fld.ScanImage != null)
             {

@@ -25,13 +25,14 @@ namespace Evtetro.WMS.Desktop
         }
 
         /// <summary>
-        /// Title on the left, user and company on the right, bound to the page's
-        /// ApplicationHeaderModel.
+        /// Title on the left, then the server status the ping loop sets, then user and company,
+        /// bound to the page's ApplicationHeaderModel.
         /// </summary>
         public static Grid CreateHeaderGrid()
         {
             var grid = new Grid { Padding = new Thickness(5, 2, 5, 2), ColumnSpacing = 5 };
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             var title = new Label { FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center, LineBreakMode = LineBreakMode.TailTruncation, FontFamily = DesktopClient.FontFamily };
             title.SetBinding(Label.TextProperty, "Title");
@@ -41,8 +42,12 @@ namespace Evtetro.WMS.Desktop
                 Bindings = { new Binding("UserId"), new Binding("CompanyCode") },
                 StringFormat = "{0} {1}"
             });
+            var status = new Label { VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), FontFamily = DesktopClient.FontFamily };
+            status.SetBinding(Label.TextProperty, "Connected");
+            status.SetBinding(VisualElement.BackgroundColorProperty, "ConnectionBackColor");
             grid.Children.Add(title, 0, 0);
-            grid.Children.Add(user, 1, 0);
+            grid.Children.Add(status, 1, 0);
+            grid.Children.Add(user, 2, 0);
             return grid;
         }
 

@@ -761,6 +761,7 @@ namespace Evtetro.WMS.Desktop
             }
             else
             {
+                DesktopClient.UnlockScreen();
                 // base.Init runs before CreateInputFields, so the freshly built Fields list is the
                 // one left in place.
                 base.Init();

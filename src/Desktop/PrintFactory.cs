@@ -832,7 +832,7 @@ namespace Evtetro.WMS.Desktop
                     return false;
                 }
 
-                POPrintData = null;
+                PltPrintData = null;
             }
             catch (Exception ex)
             {

@@ -1168,7 +1168,7 @@ namespace Evtetro.WMS.Desktop
                 }
                 else
                 {
-                    POPrintData = null;
+                    PltPrintData = null;
                 }
             }
             catch (Exception err)

@@ -496,7 +496,7 @@ namespace Evtetro.WMS.Desktop
                 }
                 else if (res.Int32Value > 0)
                 {
-                    await CheckTranStatus(ExtensionMethod.TransactionCode.LaborTracking, "Collected data was sent to be imported. Press OK to continue or Results to see order status.");
+                    await CheckTranStatus(ExtensionMethod.TransactionCode.StatusUpdate, "Collected data was sent to be imported. Press OK to continue or Results to see order status.");
                 }
                 else
                 {

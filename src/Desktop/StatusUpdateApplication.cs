@@ -551,7 +551,7 @@ namespace Evtetro.WMS.Desktop
                 {
                     // A positive Int32Value means data was sent for import. Zero means nothing was
                     // collected and leads to the No Data message.
-                    await this.CheckTranStatus(ExtensionMethod.TransactionCode.LaborTracking, string.Format("Collected data was sent to be imported. Press OK to continue or Results to see order status."));
+                    await this.CheckTranStatus(ExtensionMethod.TransactionCode.StatusUpdate, string.Format("Collected data was sent to be imported. Press OK to continue or Results to see order status."));
                 }
                 else
                 {

@@ -481,7 +481,7 @@ namespace Evtetro.WMS.Desktop
              
             // Fields are rebuilt on every load, including the reload after a delete, so no values
             // from the previous ticket remain.
-            base.Init("EmployeeNo");
+            await base.Init("EmployeeNo");
             CreateInputFields();
             if (DeviceSettings.CurrentProfile.HasStatusUpdatePromptEmployee)
                 GetField("EmployeeNo").Value = CurrentEmployee.EmployeeLastName + ", " + CurrentEmployee.EmployeeFirstName; 

@@ -34,7 +34,7 @@ namespace Evtetro.WMS.Desktop
             string empNum = DesktopClient.activeTextBox.Text.Trim().ToUpper();
 
             //Se já não conectado com um funcionário faz uma pesquisa no banco de dados do número informado.
-            if (CurrentDeleteEmployee == null || CurrentDeleteEmployee.EmployeeNumber != empNum)
+            if (CurrentDeleteEmployee == null || CurrentDeleteEmployee.ToString() != empNum)
             {
                 // Search only when no employee is held or the typed number differs from the held
                 // one. Otherwise the held employee is shown as it is.
@@ -138,14 +138,13 @@ namespace Evtetro.WMS.Desktop
                 var selected = await DesktopClient.ShowLookupAsync("Employee Lookup", null, list.ToSortedBindingList());
                 if (selected != null)
                 {
-                    DesktopClient.SetInputText(selected.HIDEME_EmployeeNo);
+                    DesktopClient.SetInputText(selected.HIDEME_EmployeeNo1);
                     // If the picked ID is not in the list, the previous employee stays, and
                     // proceed still runs.
                     var dmd = grouped.FirstOrDefault(i => i.ID == selected.ID);
                     if (dmd != null)
                         CurrentDeleteEmployee = dmd;
-                    // Proceed reads the text box, which now holds the display name rather than the
-                    // employee number.
+                    // Proceed reads the text box, which now holds the picked "DD-NNNN" number.
                     await EmployeeNoProceedAsync();
                 }
                 else

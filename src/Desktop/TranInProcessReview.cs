@@ -86,8 +86,13 @@ namespace Evtetro.WMS.Desktop
                     return new Pair<string, int>(record1, t.TransactionCode);
                 });
 
-                await DesktopClient.ShowLookupAsync("In Process", "Choose record to display or Cancel to back up one screen.",
+                var codeItem = await DesktopClient.ShowLookupAsync("In Process", "Choose record to display or Cancel to back up one screen.",
                     itemsTotal.ToSortedBindingList(), null, null, new LookupButtons(LookupButtons.Config.OKCancel));
+                if (codeItem != null)
+                {
+                    await GetTransactionInProcessByCodeAsync(codeItem.HIDEME_Code);
+                    return;
+                }
 
                 await Task.Delay(300);
                 DesktopClient.CloseCurrentApplication();

@@ -428,7 +428,7 @@ namespace Evtetro.WMS.Native
                 mh.UploadFileToRemoteUrl(
                     $"{_currentService.WebAddress}api/enterprise/{_currentService.CurrentCompanyCode}/SaveMediaFile/{imageFile}",
                     imageFile,
-                    Resolver.Resolve<IDeviceService>().DeviceId,
+                    Resolver.Resolve<IDeviceService>().DeviceIdNoName,
                     imageArray);
 
                 Device.BeginInvokeOnMainThread(() => {

@@ -9,7 +9,7 @@ namespace Evtetro.WMS.Native
     {
         public FullScreenImagePage()
         {
-            // The XAML holds only an Image named theImage, and nothing here sets its Source.
+            // The XAML holds only an Image named theImage, showing the view model's ImageSource.
             InitializeComponent();
         }
     }

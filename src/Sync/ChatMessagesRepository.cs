@@ -372,7 +372,7 @@ namespace Evtetro.WMS.Sync
 			if (_userId1.IsNullOrEmpty () || _userId2.IsNullOrEmpty ())
 				Filter = null;
 			else
-				Filter = messages => messages.GroupOfUsers == _userId2
+				Filter = messages => messages.GroupOfUsers == ChatMessage.SortList(_userId2, _userId1)
 					&& !messages.IsHidden (_userId1);
 			Order = messages => messages.CreatedDate;
 			Ascending = true;

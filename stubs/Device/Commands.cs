@@ -10,7 +10,10 @@ namespace Device
 {
     static class Commands
     {
-        public const string Help = "commands: scan TEXT | type TEXT | enter | tap TEXT | pick N | answer TEXT | back | wait SECONDS | tree | quit";
+        public const string Help = "commands: scan TEXT | type TEXT | enter | tap TEXT | pick N | answer TEXT | back | notification N | wait SECONDS | tree | quit";
+
+        // The app's local notifications, in the order they were sent (numbered from 1 when printed).
+        public static readonly System.Collections.Generic.List<Acr.Notifications.Notification> Notifications = new System.Collections.Generic.List<Acr.Notifications.Notification>();
 
         // How long the next settle lasts at least (wait SECONDS).
         public static int WaitMs;
@@ -69,6 +72,21 @@ namespace Device
                     }
                 case "answer":
                     return Dialogs.Answer(arg);
+                case "notification":
+                    {
+                        // A tap on the notification: Android hands the app's launch intent, with the
+                        // notification's MessageID extra, to the running activity.
+                        Acr.Notifications.Notification n;
+                        lock (Notifications)
+                            n = int.TryParse(arg, out var i) && i >= 1 && i <= Notifications.Count ? Notifications[i - 1] : null;
+                        if (n == null)
+                            return "no notification " + arg;
+                        var intent = new Android.Content.Intent("android.intent.action.MAIN").PutExtra("MessageID", n.Id);
+                        Program.Activity.PerformPause();
+                        Program.Activity.PerformNewIntent(intent);
+                        Program.Activity.PerformResume();
+                        return null;
+                    }
                 case "tree":
                     Dump(Screen.Top(), 0);
                     return null;

@@ -14,7 +14,8 @@ using Xamarin.Forms.Internals;
 namespace Device
 {
     // What Android's renderers do for the elements: a rendered page is platform-enabled (its
-    // alerts are shown), and a focus request moves the focus to the element that asked.
+    // alerts are shown), a focus request moves the focus to the element that asked, and a pushed
+    // page slides in for a moment.
     static class Platform
     {
         static readonly PropertyInfo isPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
@@ -32,7 +33,15 @@ namespace Device
             {
                 application = app;
                 app.DescendantAdded += (s, e) => Attach(e.Element);
-                app.ModalPushed += (s, e) => Attach(e.Modal);
+                app.ModalPushed += (s, e) => { Attach(e.Modal); ((IPageController)e.Modal).SendAppearing(); };
+                // As Android's platform does: the page under a modal disappears while it shows and
+                // appears again when it is popped.
+                app.ModalPushing += (s, e) => ((IPageController)Shown(app)).SendDisappearing();
+                app.ModalPopped += (s, e) =>
+                {
+                    ((IPageController)e.Modal).SendDisappearing();
+                    ((IPageController)Shown(app)).SendAppearing();
+                };
             }
             if (app.MainPage != null)
             {
@@ -40,6 +49,16 @@ namespace Device
                 foreach (var modal in app.MainPage.Navigation.ModalStack)
                     Attach(modal);
             }
+        }
+
+        // The page on screen: the top modal, else the main page, down through its current pages.
+        static Page Shown(Application app)
+        {
+            var modals = app.MainPage.Navigation.ModalStack;
+            var page = modals.Count > 0 ? modals[modals.Count - 1] : app.MainPage;
+            while (page is IPageContainer<Page> container && container.CurrentPage != null)
+                page = container.CurrentPage;
+            return page;
         }
 
         static void Attach(Element element)
@@ -52,6 +71,25 @@ namespace Device
                     visual.FocusChangeRequested += FocusChangeRequested;
                     if (element is Page)
                         isPlatformEnabled.SetValue(visual, true);
+                    // The renderer's push finishes when its page transition has run.
+                    if (element is INavigationPageController navigation)
+                        navigation.PushRequested += (s, e) => e.Task = Task.Delay(e.Animated ? 250 : 0).ContinueWith(t => true);
+                    // The page on top appears, the one it covers or replaces disappears.
+                    if (element is NavigationPage pages)
+                    {
+                        pages.Pushed += (s, e) =>
+                        {
+                            var stack = pages.Navigation.NavigationStack;
+                            if (stack.Count > 1)
+                                ((IPageController)stack[stack.Count - 2]).SendDisappearing();
+                            ((IPageController)e.Page).SendAppearing();
+                        };
+                        pages.Popped += (s, e) =>
+                        {
+                            ((IPageController)e.Page).SendDisappearing();
+                            ((IPageController)pages.CurrentPage).SendAppearing();
+                        };
+                    }
                 }
             }
             foreach (var child in ((IElementController)element).LogicalChildren)

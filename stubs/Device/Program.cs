@@ -18,6 +18,8 @@ namespace Device
         static int capMs = 30000;
         static MainActivity activity;
 
+        internal static MainActivity Activity => activity;
+
         public static int Main(string[] args)
         {
             string home = null;
@@ -71,6 +73,17 @@ namespace Device
             Plugin.DeviceInfo.CrossDevice.Device.Model = model;
 
             HttpTracker.Start();
+            // The notification shade: each local notification the app sends shows as a line.
+            Acr.Notifications.Notifications.Instance.Sent += n => MainLooper.Post(() =>
+            {
+                int number;
+                lock (Commands.Notifications)
+                {
+                    Commands.Notifications.Add(n);
+                    number = Commands.Notifications.Count;
+                }
+                screenOut.WriteLine($"notification {number}: {n.Title} - {n.Message}");
+            });
             Dialogs.Install();
             DependencyService.Register<Xamarin.Forms.Internals.IDeserializer, PropertyStore>();
 

@@ -181,6 +181,17 @@ namespace Device
                     return;
                 case Image image:
                     {
+                        // A picture from the web loads as the image renderer loads it, and shows by its file name.
+                        if (image.Source is UriImageSource picture && picture.Uri != null)
+                        {
+                            if (!loaded.TryGetValue(picture, out _))
+                            {
+                                loaded.Add(picture, null);
+                                picture.GetStreamAsync().ContinueWith(t => { if (t.Exception == null) t.Result?.Dispose(); });
+                            }
+                            items.Add(new Item { Line = "(picture " + Path.GetFileName(picture.Uri.AbsolutePath) + ")", Names = new[] { "picture" }, Tap = Tappable(image) ? (Action)(() => SendTap(image)) : null });
+                            return;
+                        }
                         bool tap = Tappable(image);
                         bool toolbarImage = image.Parent is StackLayout stack && stack.Orientation == StackOrientation.Horizontal;
                         if (!tap && !toolbarImage)
@@ -246,7 +257,8 @@ namespace Device
                 line += "*";
             if (!panel.IsEnabled || !entry.IsEnabled)
                 line += " (off)";
-            items.Add(new Item { Line = line, Names = new[] { name, panel.Name }, Entry = entry, Tap = () => Platform.RequestFocus(entry) });
+            // A disabled panel takes no touches, as on Android.
+            items.Add(new Item { Line = line, Names = new[] { name, panel.Name }, Entry = entry, Tap = !panel.IsEnabled || !entry.IsEnabled ? null : (Action)(() => Platform.RequestFocus(entry)) });
         }
 
         static void AddEntry(Entry entry, string name, List<Item> items)
@@ -257,7 +269,8 @@ namespace Device
                 line += "*";
             if (!entry.IsEnabled)
                 line += " (off)";
-            items.Add(new Item { Line = line, Names = new[] { name }, Entry = entry, Tap = () => Platform.RequestFocus(entry) });
+            // An entry with no label (a chat's message box) is tapped as "entry".
+            items.Add(new Item { Line = line, Names = new[] { name == "" ? "entry" : name }, Entry = entry, Tap = () => Platform.RequestFocus(entry) });
         }
 
         // The rows a list shows, numbered for pick; each row is the texts its cell shows.
@@ -270,7 +283,15 @@ namespace Device
             Rows = source.Cast<object>().ToList();
             for (int i = 0; i < Rows.Count; i++)
                 items.Add(new Item { Line = (i + 1) + ". " + RowText(list, Rows[i]) });
+            // A row's cell appears when it is first shown, as the list's renderer reports it.
+            var shown = shownRows.GetOrCreateValue(list);
+            foreach (var row in Rows.Where(r => r != null && shown.Add(r)).ToList())
+                list.SendCellAppearing(new TextCell { BindingContext = row });
         }
+
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<UriImageSource, object> loaded = new System.Runtime.CompilerServices.ConditionalWeakTable<UriImageSource, object>();
+
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ListView, HashSet<object>> shownRows = new System.Runtime.CompilerServices.ConditionalWeakTable<ListView, HashSet<object>>();
 
         static string RowText(ListView list, object row)
         {

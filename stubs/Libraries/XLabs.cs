@@ -192,13 +192,13 @@ namespace XLabs.Platform.Services.Media
     }
 
     /// <summary>
-    /// The device has neither a camera nor a photo gallery.
+    /// The device's camera takes a blank picture (a white 8x8 JPEG); it has no photo gallery.
     /// </summary>
     public class MediaPicker : IMediaPicker
     {
         public bool IsCameraAvailable
         {
-            get { return false; }
+            get { return true; }
         }
 
         public bool IsPhotosSupported
@@ -208,7 +208,29 @@ namespace XLabs.Platform.Services.Media
 
         public Task<MediaFile> TakePhotoAsync(CameraMediaStorageOptions options)
         {
-            throw new NotSupportedException("No camera on this device.");
+            var picture = BlankJpeg();
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".jpg");
+            if (options != null && options.SaveMediaOnCapture)
+                File.WriteAllBytes(path, picture);
+            return Task.FromResult(new MediaFile(path, new MemoryStream(picture)));
+        }
+
+        // One grey-scale 8x8 block, all white: quantisation 1, a DC value of 1016 and no AC terms,
+        // with one-symbol Huffman tables.
+        static byte[] BlankJpeg()
+        {
+            var jpeg = new List<byte> { 0xFF, 0xD8, 0xFF, 0xDB, 0x00, 0x43, 0x00 };
+            jpeg.AddRange(Enumerable.Repeat((byte)1, 64));
+            jpeg.AddRange(new byte[] { 0xFF, 0xC0, 0x00, 0x0B, 0x08, 0x00, 0x08, 0x00, 0x08, 0x01, 0x01, 0x11, 0x00 });
+            foreach (var (table, symbol) in new[] { ((byte)0x00, (byte)0x0A), ((byte)0x10, (byte)0x00) })
+            {
+                jpeg.AddRange(new byte[] { 0xFF, 0xC4, 0x00, 0x14, table, 0x01 });
+                jpeg.AddRange(new byte[15]);
+                jpeg.Add(symbol);
+            }
+            // Scan: DC code "0", the value 1111111000, end of block "0", padded with ones.
+            jpeg.AddRange(new byte[] { 0xFF, 0xDA, 0x00, 0x08, 0x01, 0x01, 0x00, 0x00, 0x3F, 0x00, 0x7F, 0x0F, 0xFF, 0xD9 });
+            return jpeg.ToArray();
         }
 
         public Task<MediaFile> SelectPhotoAsync(CameraMediaStorageOptions options)

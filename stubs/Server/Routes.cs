@@ -44,6 +44,16 @@ namespace Server
         static WebApplication App;
         static ServerData Data;
 
+        // Paths several jobs share, answered by the job whose transaction code (ExtensionMethod.TransactionCode)
+        // the request names: each Map<Job> adds its handler here, e.g. Proceeds[75] = (r, user) => ...
+        // GET api/Populate/ProceedManufacturingTransactions?tranCode&companyCode and
+        // GET api/Delete/{companyCode}/DeleteMFRecord?userID&tranCode&headerKey&detailKey.
+        static readonly Dictionary<int, Func<HttpRequest, JsonObject, IResult>> Proceeds = new Dictionary<int, Func<HttpRequest, JsonObject, IResult>>();
+        static readonly Dictionary<int, Func<HttpRequest, JsonObject, IResult>> DeleteRecords = new Dictionary<int, Func<HttpRequest, JsonObject, IResult>>();
+
+        static IResult ByTranCode(Dictionary<int, Func<HttpRequest, JsonObject, IResult>> handlers, HttpRequest r, JsonObject user) =>
+            int.TryParse(Q(r, "tranCode"), out var code) && handlers.TryGetValue(code, out var handler) ? handler(r, user) : Done(false, $"Unknown transaction code {Q(r, "tranCode")}.");
+
         // Every handler runs under the data lock; they are short and do no I/O.
         static void Get(string path, Func<HttpRequest, IResult> handler) =>
             App.MapGet(path, (HttpRequest r) => { lock (Data) { Data.UpdateRunning(); return handler(r); } });
@@ -91,6 +101,9 @@ namespace Server
             MapCompletion(data);
             MapMessaging(data);
             MapSync(data);
+            SignalR.Map(app, data);
+            GetForUser("/api/Populate/ProceedManufacturingTransactions", (r, user) => ByTranCode(Proceeds, r, user));
+            GetForUser("/api/Delete/{companyCode}/DeleteMFRecord", (r, user) => ByTranCode(DeleteRecords, r, user));
 
             #region Start-up and Settings
 
@@ -278,6 +291,39 @@ namespace Server
                 });
             });
 
+            // A job's own transactions: Int32Value still waiting, Int64Value rejected (EvtetroApplication.CheckTranStatus).
+            GetForUser("/api/Utilities/GetUserTranImportStatus", (r, user) =>
+            {
+                if (!int.TryParse(Q(r, "tranCode"), out var tranCode))
+                {
+                    return Done(false, $"Unknown transaction code {Q(r, "tranCode")}.");
+                }
+                return Ok(new ResponseSet
+                {
+                    BooleanValue = true,
+                    Int32Value = data.Posts.For(Q(r, "companyCode"), Q(r, "userId"), tranCode: tranCode).Count(),
+                    Int64Value = data.Posts.For(Q(r, "companyCode"), Q(r, "userId"), "Rejected", tranCode).Count(),
+                });
+            });
+
+            // The employee lookup the labor, status and time jobs share: the company's employees whose
+            // number ("DD-NNNN" or without the dash) or name holds the filter.
+            GetForUser("/api/LaborEntry/{companyCode}/EmployeeNumberLookup", (r, user) =>
+            {
+                var filter = Q(r, "filter").Trim();
+                var rows = data.Rows("Employees")
+                    .Where(e => ServerData.Same(ServerData.Str(e, "CompanyCode"), r.RouteValues["companyCode"]?.ToString()))
+                    .Where(e => filter == "" || new[]
+                    {
+                        $"{ServerData.Str(e, "DepartmentNumber")}-{ServerData.Str(e, "EmployeeNumber")}",
+                        ServerData.Str(e, "DepartmentNumber") + ServerData.Str(e, "EmployeeNumber"),
+                        ServerData.Str(e, "EmployeeFirstName"),
+                        ServerData.Str(e, "EmployeeLastName"),
+                    }.Any(t => t.Contains(filter, StringComparison.OrdinalIgnoreCase)))
+                    .Select(e => e.DeepClone());
+                return Ok(Lookup(rows));
+            });
+
             GetForUser("/api/Utilities/GetTotalMFTransactionInProcess", (r, user) =>
             {
                 var rows = data.Posts.For(Q(r, "companyCode"), ServerData.Str(user, "UserCode"))
@@ -364,7 +410,7 @@ namespace Server
                     ["customercode"] = data.CustomerCode,
                     ["machine"] = ServerData.Str(data.Service, "MachineName"),
                     ["downloadtime"] = DateTime.Now,
-                    ["downloaduri"] = newer ? $"https://127.0.0.1:{port}/updates/{product}/{offered}" : "",
+                    ["downloaduri"] = newer ? $"https://{r.Host}/updates/{product}/{offered}" : "",
                     ["nextcheck"] = DateTime.Now.AddDays(1),
                     ["whatsnew"] = ServerData.Str(update, "whatsnew"),
                     ["releasedate"] = update["releasedate"]?.DeepClone(),

@@ -738,7 +738,8 @@ namespace Evtetro.WMS.Sync.Services
                     {
                         // Runs on the thread pool without being awaited, so the state-change
                         // handler returns at once. It re-announces a logged-in user after each
-                        // connect and then refreshes the connected-user list.
+                        // connect, refreshes the connected-user list and sends the messages queued
+                        // while disconnected.
                         Task.Run(async () =>
                         {
                             if (_currentService.CurrentUser != null && _currentService.CurrentUser.UserCode != null && _currentService.CurrentUser.LoggedIn)
@@ -747,6 +748,7 @@ namespace Evtetro.WMS.Sync.Services
                             }
                             var users = await _proxy.Invoke<List<ChatUser>>("GetUsers");
                             _connectItConnectionHub.Users.UpdateConnectedUsers(users);
+                            await SendUnSentMessages();
                         });
                     }
                     catch (Exception ex)

@@ -368,7 +368,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastItemWarehouseLoad;
+														_reload = lastSynced < rec.LastBinLoad;
 													}
 												}
 												await SaveBinsToDatabase (_companyCode, _reload && names [1] == "0");
@@ -426,7 +426,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastSalesOrderLoad;
+														_reload = lastSynced < rec.LastSalesOrderItemLoad;
 													}
 												}
 												await SaveOrderItemsToDatabase (_companyCode, _reload && names [1] == "0");
@@ -455,7 +455,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastSalesOrderLoad;
+														_reload = lastSynced < rec.LastOrderTierLoad;
 													}
 												}
 												await SaveOrderTierDistToDatabase (_companyCode, _reload && names [1] == "0");
@@ -484,7 +484,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastSalesOrderLoad;
+														_reload = lastSynced < rec.LastInvoiceTierLoad;
 													}
 												}
 												await SaveInvoiceTierDistToDatabase (_companyCode, _reload && names [1] == "0");
@@ -508,7 +508,7 @@ namespace Evtetro.WMS.Sync.Services
 													MessagingCenter.Send(_message, "DownloadBuildMessage");
 												});
 												_reload = false; // try without reload first...
-												var lastSynced = await _dataService.ExecuteLongAsync ("select SyncDate from SyncHistory where CompanyCode = ? and DataSet = ? and SyncType = ?", _companyCode, dataset, (int)SyncType.Synchronized);
+												var lastSynced = await _dataService.ExecuteLongAsync ("select SyncDate from SyncHistory where CompanyCode = ? and DataSet = ? and SyncType = ?", _companyCode, "unitsofmeasure", (int)SyncType.Synchronized);
 												_reload = lastSynced == 0;
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
@@ -571,7 +571,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastPurchaseOrderLoad;
+														_reload = lastSynced < rec.LastPurchaseOrderItemLoad;
 													}
 												}
 												await SavePurchaseOrderItemsToDatabase (_companyCode, _reload && names [1] == "0");
@@ -600,7 +600,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastPurchaseOrderLoad;
+														_reload = lastSynced < rec.LastJobMasterLoad;
 													}
 												}
 												await SaveJobMasterToDatabase (_companyCode, _reload && names [1] == "0");
@@ -629,7 +629,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastPurchaseOrderLoad;
+														_reload = lastSynced < rec.LastCostCodeLoad;
 													}
 												}
 												await SaveCostCodeToDatabase (_companyCode, _reload && names [1] == "0");
@@ -658,7 +658,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastPurchaseOrderLoad;
+														_reload = lastSynced < rec.LastProductLineLoad;
 													}
 												}
 												await SaveProductLineToDatabase (_companyCode, _reload && names [1] == "0");
@@ -687,7 +687,7 @@ namespace Evtetro.WMS.Sync.Services
 												if (!_reload && haveCounts) {
 													var rec = records.FirstOrDefault (r => r.CompanyCode.Equals (_companyCode, StringComparison.InvariantCultureIgnoreCase));
 													if (rec != null) {
-														_reload = lastSynced < rec.LastPurchaseOrderLoad;
+														_reload = lastSynced < rec.LastGlAccountLoad;
 													}
 												}
 												await SaveGLAccountToDatabase (_companyCode, _reload && names [1] == "0");

@@ -1,0 +1,207 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace WMS.Tests
+{
+    /// <summary>
+    /// The general jobs: Settings (server search, switches, Test, Sync), the Updater, Login with the
+    /// home tiles, Status and In Process, Logout, and the errors of a wrong password, an unknown user
+    /// and an unreachable server.
+    /// </summary>
+    public class GeneralTests
+    {
+        static string[] Login(string user, string password) => new[] { "tap Login", "type " + user, "enter", "type " + password, "enter", "enter" };
+
+        // Requests in the server's log whose line holds every one of the texts.
+        static int Requests(ServerRun server, params string[] texts) => server.Log.Split('\n').Count(l => texts.All(l.Contains));
+
+        // data.json with transactions already waiting for JDS in ABC: one labor line, two time
+        // entries and a rejected labor line.
+        static string DataWithPosts()
+        {
+            var serverPath = typeof(ServerRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerPath").Value;
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(serverPath), "data.json")));
+            data["Posts"] = JsonNode.Parse(@"[
+                { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 73, ""Header"": { ""EmployeeNo"": ""0100"", ""WorkTicketNo"": ""WT1001"", ""WorkTicketStep"": ""010"", ""DepartmentWorkedIn"": ""10"", ""ActivityCode"": ""RUN"", ""WorkCenter"": ""ASSY"", ""UDF_1"": ""2024-03-04T08:00:00"", ""UDF_2"": ""2024-03-04T10:30:00"", ""TransactionQuantity"": 5 } },
+                { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 75, ""Header"": { ""EmployeeNo"": ""0105"", ""UDF_1"": ""2024-03-04T07:00:00"", ""UDF_2"": ""2024-03-04T15:30:00"" } },
+                { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 75, ""Header"": { ""EmployeeNo"": ""0100"", ""UDF_1"": ""2024-03-04T07:00:00"", ""UDF_2"": ""2024-03-04T16:00:00"" } },
+                { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 73, ""Status"": ""Rejected"", ""Error"": ""Work ticket WT1002 is closed."", ""Header"": { ""EmployeeNo"": ""0100"", ""WorkTicketNo"": ""WT1002"", ""WorkTicketStep"": ""010"" } }
+            ]");
+            var path = Path.Combine(Path.GetTempPath(), "wms-general-data-" + System.Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, data.ToJsonString());
+            return path;
+        }
+
+        [Fact]
+        public void SettingsFindsTheServer_StoresTheSwitches_TestsTheServer_AndOpensSync()
+        {
+            using (var server = new ServerRun())
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server,
+                    "tap Settings", "tap Validation Audio", "tap Keyboard Visible", "tap Port", "tap Test", "answer OK", "back");
+
+                // The search found the server: its setup came, so Login is on.
+                Assert.StartsWith("== Sage Shop Floor\n", run.Screens[0]);
+                Assert.Contains("  <Login>\n", run.Screens[0]);
+                Assert.Contains("UDP search from", server.Log);
+                Assert.Equal(1, Requests(server, "GET /api/MFSetup/Get?", "&force=True -> 200"));
+                var settings = File.ReadAllText(Path.Combine(home, "settings.xml"));
+                Assert.Contains("<Server>" + ServerRun.Address + "</Server>", settings);
+                Assert.Contains("<Port>" + ServerRun.Port + "</Port>", settings);
+
+                // Validation audio turns the other two off and locks them; the keyboard switch goes to settings.xml.
+                var switches = run.Screens.First(s => s.Contains("[Keyboard Visible: on]"));
+                Assert.Contains("[Validation Audio: on]", switches);
+                Assert.Contains("[Audio Cues (popups and labels): off] (off)", switches);
+                Assert.Contains("<AlwaysShowKeyboard>true</AlwaysShowKeyboard>", File.ReadAllText(Path.Combine(home, "settings.xml")));
+                var properties = File.ReadAllText(Path.Combine(home, ".local", "share", "PropertyStore.forms"));
+                Assert.Matches("ValidationAudio</[^>]+><[^>]+>true<", properties);
+
+                Assert.Contains(run.Screens, s => s.Contains("** alert: Server Test - ConnectIt Version: 20.5.1.4 MAS Version: 6.20.1.0 Portal Companies: 3"));
+                Assert.Equal(1, Requests(server, "GET /api/Test/Get -> 200"));
+                Assert.StartsWith("== Sage Shop Floor\n", run.Last);
+                Assert.Contains("  Connected\n", run.Last);
+
+                // Sync shows on the Port field once a user is logged in, and opens the Sync page.
+                var sync = DeviceRun.Start(home, server, Login("JDS", "Shop#2024").Concat(new[] { "tap Settings", "tap Port", "tap Sync" }).ToArray());
+                Assert.Contains("{Sync}", sync.Screens[sync.Screens.Count - 2]);
+                Assert.Contains("<Sync Now>", sync.Last);
+                Assert.Contains("<Reload Now>", sync.Last);
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
+        public void TheUpdaterUpdatesTheServiceAndRestoresIt()
+        {
+            using (var server = new ServerRun())
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server,
+                    "wait 6", "tap Settings", "tap Update Server", "type secret", "enter", "pick 2", "answer OK", "wait 6",
+                    "tap Update Server", "type secret", "enter", "pick 3", "answer OK", "wait 6");
+
+                // The version the ping reported is the current one.
+                var update = run.Screens.First(s => s.StartsWith("== ConnectIt Maintenance"));
+                Assert.Contains("1. Current | 20.5.1.4", update);
+                Assert.Contains("2. Update | 20.6.1.0", update);
+                Assert.Contains("3. Restore | 20.5.0.3", update);
+                Assert.Contains(run.Screens, s => s.Contains("** alert: Process Started - "));
+                // The service went down while it updated, came back with the new version, and the Updater closed.
+                Assert.Contains(run.Screens, s => s.StartsWith("== Settings\n") && s.Contains("[ConnectIt: 20.6.1.0]"));
+                var restore = run.Screens.Last(s => s.StartsWith("== ConnectIt Maintenance"));
+                Assert.Contains("1. Current | 20.6.1.0", restore);
+                Assert.Contains("2. Update | Already Current", restore);
+                Assert.Contains("3. Restore | 20.5.1.4", restore);
+                Assert.Contains("[ConnectIt: 20.5.1.4]", run.Last);
+
+                Assert.Equal(1, Requests(server, "GET /api/Update/KickOffUpdate -> 200"));
+                Assert.Equal(1, Requests(server, "GET /api/Update/KickOffRestore -> 200"));
+                Assert.Equal(2, Requests(server, "&product=ConnectIt -> 200"));
+                Assert.True(Requests(server, "GET /api/Ping/GetPingSimple?", "-> 503") > 0);
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
+        public void LoginShowsTheTiles_StatusOpensInProcess_LoginAgainLogsOff()
+        {
+            var data = DataWithPosts();
+            using (var server = new ServerRun("--data", data))
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server, Login("JDS", "Shop#2024").Concat(new[]
+                {
+                    "tap Status", "answer Show In Process", "pick 2", "pick 1", "pick 1", "answer Yes",
+                    "tap Login",
+                }).ToArray());
+
+                var tiles = run.Screens.First(s => s.Contains("JDS ABC"));
+                foreach (var tile in new[] { "Material Issues", "Labor Tracking", "Material Completion", "Status Change", "Time Entry", "Material Auto Issue" })
+                    Assert.Contains("  <" + tile + ">\n", tiles);
+                Assert.Contains("  <Status>\n", tiles);
+                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/LogonSageUser?deviceID="));
+                Assert.Equal(1, Requests(server, "GetUpdatedMultiBinStatus4Warehouse?companyCode=ABC&warehouseList='000',%20'002'"));
+
+                Assert.Contains(run.Screens, s => s.Contains("** alert: Import Status - You have 3 headers waiting for import, and 1 record that failed to pass the import process. [Ok] [Show In Process]"));
+                var byCode = run.Screens.First(s => s.StartsWith("== In Process") && s.Contains("Records: 2"));
+                Assert.Contains("1. Labor Tracking Record: 1", byCode);
+                Assert.Contains("2. Time Entry Records: 2", byCode);
+                var byEmployee = run.Screens.First(s => s.Contains("Employee: Lopez"));
+                Assert.Contains("1. Employee: Lopez, Maria Record: 1", byEmployee);
+                Assert.Contains("2. Employee: Turner, Sam Record: 1", byEmployee);
+                Assert.Contains(run.Screens, s => s.Contains("Start Date: 2024-03-04T07:00:00 End Date:2024-03-04T16:00:00 Hours:9 hr. 0 min. 0 sec."));
+
+                // Login again logs off: the logo screen without tiles, user or Status.
+                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/LogOffSageUser?deviceID="));
+                Assert.DoesNotContain("JDS ABC", run.Last);
+                Assert.DoesNotContain("<Status>", run.Last);
+                Assert.DoesNotContain("<Time Entry>", run.Last);
+                Assert.Contains("  <Login>\n", run.Last);
+                Directory.Delete(home, true);
+            }
+            File.Delete(data);
+        }
+
+        [Fact]
+        public void TomOnAnotherDeviceIsAskedToMoveHere_AndGetsTheOlderLaborTiles()
+        {
+            using (var server = new ServerRun("--older"))
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server, Login("TOM", "tom123").Concat(new[] { "answer Yes" }).ToArray());
+
+                Assert.Contains(run.Screens, s => s.Contains("** alert: Warning - This Sage User is already logged on Device 'Dock scanner 2'. Do you want to log it off there and continue on this device? [Yes] [No]"));
+                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/ReassignUserDevice?deviceID="));
+                Assert.Contains("TOM ABC", run.Last);
+                foreach (var tile in new[] { "Labor Entry", "Status Update", "Time Card" })
+                    Assert.Contains("  <" + tile + ">\n", run.Last);
+                foreach (var tile in new[] { "Parts Usage", "Make To Stock", "Auto Issue" })
+                    Assert.Contains("  <" + tile + "> (off)\n", run.Last);
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordAndUnknownUsersGetTheLoginError()
+        {
+            using (var server = new ServerRun())
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server,
+                    "tap Login", "type JDS", "enter", "type wrong", "enter", "answer OK",
+                    "type KEN", "enter", "type ken2019", "enter", "answer OK",
+                    "type ZZZ", "enter", "type abc", "enter", "answer OK");
+
+                Assert.Equal(3, run.Screens.Count(s => s.Contains("** alert: Error - Password or UserId is not valid. [OK]")));
+                Assert.Contains("[User ID: ]*", run.Last);
+                Assert.Equal(0, Requests(server, "/api/WMSLogin/LogonSageUser"));
+                foreach (var user in new[] { "JDS", "KEN", "ZZZ" })
+                    Assert.Equal(1, Requests(server, "GET /api/LoginMFUser/Get?", "&userid=" + user + " -> 200"));
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
+        public void AnUnreachableServerIsReported_AndLoginStaysOff()
+        {
+            var home = DeviceRun.NewHome();
+            // No server answers the search on a fresh home: the address is typed with a port nothing listens on.
+            var run = DeviceRun.Start(home, "answer OK", "type " + ServerRun.Address, "enter", "type 50078", "enter", "answer OK", "wait 6",
+                "tap Settings", "tap Port", "tap Test");
+
+            Assert.Contains("** alert: Error - No servers found [OK]", run.Screens[0]);
+            Assert.Contains(run.Screens, s => s.Contains("** alert: Server Error - Cannot reach the server at " + ServerRun.Address + ":50078"));
+            // The ping loop shows the server as not connected; without a setup there is no one to log in.
+            var homeScreen = run.Screens.Last(s => s.StartsWith("== Sage Shop Floor\n"));
+            Assert.Contains("  NotConnected\n", homeScreen);
+            Assert.Contains("  <Login> (off)\n", homeScreen);
+            Assert.Contains("** alert: Server Test - Server is not available", run.Last);
+            Directory.Delete(home, true);
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace WMS.Tests
+{
+    /// <summary>
+    /// Material Issues (tran code 71): a lot, a serial and an aliased item issued to a work ticket step,
+    /// one line deleted in review, Send; the checks on item, bin, serial and quantity; Material Auto
+    /// Issue of a step's components, Send, and the stock it leaves.
+    /// </summary>
+    public class MaterialIssueTests
+    {
+        static string[] Login(params string[] more) =>
+            new[] { "tap Login", "type JDS", "enter", "type Shop#2024", "enter", "enter" }.Concat(more).ToArray();
+
+        static int Requests(ServerRun server, string text) => server.Log.Split('\n').Count(l => l.Contains(text));
+
+        [Fact]
+        public void LotSerialAndAliasIssued_OneDeletedInReview_SendIssuesTheRest()
+        {
+            using (var server = new ServerRun())
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server, Login("tap Material Issues",
+                    "type 10-0100", "enter", "type WT6001-010", "enter",
+                    // Lot item: bin by lookup, no pallet, lot by lookup, quantity.
+                    "type STL-SHEET", "enter", "tap Lookup", "pick 1", "enter", "tap Lookup", "pick 1", "type 6", "enter",
+                    // Serial item: one serial, then the same serial again.
+                    "type MTR-75", "enter", "type C-03-01", "enter", "enter", "type MTR-0001", "enter", "type MTR-0001", "enter", "answer OK",
+                    // An item outside the step scanned by its alias (the app asks before issuing it).
+                    "tap Item Number", "scan 0400638133393", "answer Yes", "type C-03-02", "enter", "enter", "type 10", "enter",
+                    // Review: the washer line deleted.
+                    "tap Review", "pick 1", "tap More", "tap Item", "answer OK", "back", "back",
+                    "tap Send", "answer Yes", "answer OK",
+                    // The step's lines as the server now holds them (Send went back to the work ticket).
+                    "type WT6001-010", "enter", "tap Lookup"));
+
+                Assert.Contains("[Qty Avail: 25] (off)\n  [QtyReq/QtyIssued: 20/0] (off)", run.Output);
+                Assert.Contains("[QtyReq/QtyIssued: 10/1] (off)", run.Output);
+                Assert.Contains("** alert: Error - Serial already exists!", run.Output);
+                Assert.Contains("[Item Number: WSH-M8]", run.Output);
+                Assert.Contains("** alert: Delete Complete - Item WSH-M8 has been removed.", run.Output);
+                Assert.Contains("** alert: Success - Collected data was sent to be imported.", run.Output);
+                Assert.Contains("1. STL-SHEET | Steel sheet 2mm Line: 000001 Required: 20 Issued: 6 Remaining: 14 Qty Avail: 34", run.Last);
+                Assert.Contains("2. MTR-75 | Drive motor 0.75 kW Line: 000002 Required: 10 Issued: 1 Remaining: 9 Qty Avail: 2", run.Last);
+
+                Assert.Equal(3, Requests(server, "POST /api/Populate/PostPopulatePartsUsageTransaction?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(1, Requests(server, "GET /api/Delete/ABC/DeleteItemEach?warehouseCode=000&userId=JDS&tranCode=71&detailKey=3 -> 200"));
+                Assert.Equal(1, Requests(server, "GET /api/Populate/ProceedManufacturingTransactions?tranCode=71&companyCode=ABC -> 200"));
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
+        public void UnknownItem_BinWithoutStock_ZeroAndNegativeQuantity_AreRefused()
+        {
+            using (var server = new ServerRun())
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server, Login("tap Material Issues",
+                    "type 10-0100", "enter", "type WT6001-020", "enter",
+                    "type NOPE-1", "enter", "answer OK",
+                    "type WSH-M8", "enter", "type C-03-03", "enter", "answer OK",
+                    "type C-03-02", "enter", "enter",
+                    "type 0", "enter", "answer OK", "type -3", "enter", "answer OK"));
+
+                Assert.Contains("** alert: Error - Item not found.", run.Output);
+                Assert.Contains("** alert: Error - Bin C-03-03 has no quantity available of item WSH-M8.", run.Output);
+                Assert.Contains("** alert: Zero Quantity - Please enter a non-zero quantity.", run.Output);
+                Assert.Contains("** alert: Warning - -3 is not a valid quantity.", run.Output);
+                Assert.Equal(0, Requests(server, "PostPopulatePartsUsageTransaction"));
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
+        public void AStepAutoIssued_SendTakesItsComponentsFromStock()
+        {
+            using (var server = new ServerRun())
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server, Login("tap Material Auto Issue",
+                    "type 10-0100", "enter", "type WT6001", "enter", "type 020", "enter", "type 020", "enter", "type 2", "enter",
+                    "type A-01-01", "enter", "type 16", "enter", "tap Lookup", "pick 1", "type 16", "enter",
+                    "tap Send", "answer Yes", "answer OK",
+                    "type WT6001", "enter", "type 020", "enter", "type 020", "enter", "type 2", "enter"));
+
+                Assert.Contains("[Item: BOLT-M8] (off)", run.Output);
+                Assert.Contains("[Qty Req/Iss: 16/0] (off)\n  [Qty Available: 500] (off)", run.Output);
+                Assert.Contains("1. C-03-02 | Qty Avail: 1000", run.Output);
+                Assert.Contains("** alert: Success - Collected data was sent to be imported.", run.Output);
+                Assert.Contains("[Qty Available: 484] (off)", run.Last);
+
+                Assert.Equal(1, Requests(server, "POST /api/PartsUsage/PopulateMaterialAutoIssueComponents?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(1, Requests(server, "GET /api/Populate/ProceedManufacturingTransactions?tranCode=71&companyCode=ABC -> 200"));
+                Directory.Delete(home, true);
+            }
+        }
+    }
+}

@@ -302,6 +302,9 @@ namespace Evtetro.WMS.Desktop
                 this.CurrentAliasCode = string.Empty;
 
                 string strBarcode = DesktopClient.activeTextBox.Text.Trim();
+                // A GS1 scan gives the item by its GTIN (01); its lot, serial and quantity are read later.
+                this.GS1Barcode = new GS1Barcode(strBarcode);
+                if (!this.GS1Barcode.ItemCode.IsNullOrEmpty()) DesktopClient.activeTextBox.Text = strBarcode = this.GS1Barcode.ItemCode;
                 this.CurrentField.Value = strBarcode;
                 Evtetro.Common.LogWriterClass.WriteLog("MaterialIssuesApplication.ItemProceedAsync", string.Format("Before ItemsAndRepository.Find {0}  time: {1}ms", strBarcode, sw.ElapsedMilliseconds), "None");
                 ItemWithAlias itemalias = Repositories.ItemsAndAliasesRepository.Find(strBarcode);
@@ -2313,6 +2316,8 @@ namespace Evtetro.WMS.Desktop
                 SetSerialFieldActions();
                 CurrentField = serialNumberField;
             }
+            var gs1Value = CurrentField == lotNumberField ? GS1Barcode?.LotCode : CurrentField == serialNumberField ? GS1Barcode?.SerialNo : null;
+            if (!gs1Value.IsNullOrEmpty()) CurrentField.Value = gs1Value;
             UpdateScrapAction();
             DisplayQuantities();
         }

@@ -115,6 +115,8 @@ namespace Device
             {
                 case InputPanel panel:
                     AddPanel(panel, items);
+                    // The picture button beside the field's label (its Camera action), by its image's name.
+                    Walk(panel.PromptIcon, items);
                     return;
                 case EvtetroImageButton button:
                     {

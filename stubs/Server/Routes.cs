@@ -204,7 +204,8 @@ namespace Server
                 return Ok(Lookup(new JsonNode[] { data.UserForApp(user) }));
             });
 
-            GetForUser("/api/WMSLogin/LogonSageUser", (r, user) =>
+            // The ERP user kind stands in the path ({erp}); the warning names it the same way.
+            GetForUser("/api/WMSLogin/Logon{erp}User", (r, user) =>
             {
                 var deviceId = Q(r, "deviceID");
                 var companyCode = Q(r, "companyCode");
@@ -224,7 +225,7 @@ namespace Server
                 var logon = data.LogonOf(ServerData.Str(user, "UserCode"));
                 if (logon != null && !ServerData.Same(ServerData.Str(logon, "DeviceId"), deviceId))
                 {
-                    return Done(true, "", $"This Sage User is already logged on Device {ServerData.Str(logon, "DeviceId")}. Do you want to log it off there and continue on this device?");
+                    return Done(true, "", $"This {r.RouteValues["erp"]} User is already logged on Device {ServerData.Str(logon, "DeviceId")}. Do you want to log it off there and continue on this device?");
                 }
                 data.SetLogon(ServerData.Str(user, "UserCode"), deviceId, companyCode);
                 r.HttpContext.Response.Headers["session-id"] = data.NewSession(deviceId);
@@ -248,7 +249,7 @@ namespace Server
                 return Done(true);
             });
 
-            GetForUser("/api/WMSLogin/LogOffSageUser", (r, user) =>
+            GetForUser("/api/WMSLogin/LogOff{erp}User", (r, user) =>
             {
                 var logon = data.LogonOf(Q(r, "userID"));
                 if (logon == null || !ServerData.Same(ServerData.Str(logon, "DeviceId"), Q(r, "deviceID")))

@@ -21,6 +21,9 @@ namespace WMS.Tests
         public List<string> Screens { get; } = new List<string>();
         public string Last => Screens.LastOrDefault() ?? "";
 
+        /// <summary>The home page: its toolbar holds Settings and Login.</summary>
+        public static bool IsHome(string screen) => screen.Contains("  <Settings>\n") && screen.Contains("  <Login>");
+
         public static string NewHome()
         {
             var home = Path.Combine(Path.GetTempPath(), "wms-device-" + Guid.NewGuid().ToString("N"));

@@ -45,7 +45,7 @@ namespace WMS.Tests
                     "tap Settings", "tap Validation Audio", "tap Keyboard Visible", "tap Port", "tap Test", "answer OK", "back");
 
                 // The search found the server: its setup came, so Login is on.
-                Assert.StartsWith("== Sage Shop Floor\n", run.Screens[0]);
+                Assert.True(DeviceRun.IsHome(run.Screens[0]));
                 Assert.Contains("  <Login>\n", run.Screens[0]);
                 Assert.Contains("UDP search from", server.Log);
                 Assert.Equal(1, Requests(server, "GET /api/MFSetup/Get?", "&force=True -> 200"));
@@ -61,9 +61,9 @@ namespace WMS.Tests
                 var properties = File.ReadAllText(Path.Combine(home, ".local", "share", "PropertyStore.forms"));
                 Assert.Matches("ValidationAudio</[^>]+><[^>]+>true<", properties);
 
-                Assert.Contains(run.Screens, s => s.Contains("** alert: Server Test - ConnectIt Version: 20.5.1.4 MAS Version: 6.20.1.0 Portal Companies: 3"));
+                Assert.Contains(run.Screens, s => s.Contains("** alert: Server Test - ") && s.Contains(" Version: 20.5.1.4 MAS Version: 6.20.1.0 Portal Companies: 3"));
                 Assert.Equal(1, Requests(server, "GET /api/Test/Get -> 200"));
-                Assert.StartsWith("== Sage Shop Floor\n", run.Last);
+                Assert.True(DeviceRun.IsHome(run.Last));
                 Assert.Contains("  Connected\n", run.Last);
 
                 // Sync shows on the Port field once a user is logged in, and opens the Sync page.
@@ -86,22 +86,22 @@ namespace WMS.Tests
                     "tap Update Server", "type secret", "enter", "pick 3", "answer OK", "wait 6");
 
                 // The version the ping reported is the current one.
-                var update = run.Screens.First(s => s.StartsWith("== ConnectIt Maintenance"));
+                var update = run.Screens.First(s => s.Contains(" Maintenance\n"));
                 Assert.Contains("1. Current | 20.5.1.4", update);
                 Assert.Contains("2. Update | 20.6.1.0", update);
                 Assert.Contains("3. Restore | 20.5.0.3", update);
                 Assert.Contains(run.Screens, s => s.Contains("** alert: Process Started - "));
                 // The service went down while it updated, came back with the new version, and the Updater closed.
-                Assert.Contains(run.Screens, s => s.StartsWith("== Settings\n") && s.Contains("[ConnectIt: 20.6.1.0]"));
-                var restore = run.Screens.Last(s => s.StartsWith("== ConnectIt Maintenance"));
+                Assert.Contains(run.Screens, s => s.StartsWith("== Settings\n") && s.Contains(": 20.6.1.0]"));
+                var restore = run.Screens.Last(s => s.Contains(" Maintenance\n"));
                 Assert.Contains("1. Current | 20.6.1.0", restore);
                 Assert.Contains("2. Update | Already Current", restore);
                 Assert.Contains("3. Restore | 20.5.1.4", restore);
-                Assert.Contains("[ConnectIt: 20.5.1.4]", run.Last);
+                Assert.Contains(": 20.5.1.4]", run.Last);
 
                 Assert.Equal(1, Requests(server, "GET /api/Update/KickOffUpdate -> 200"));
                 Assert.Equal(1, Requests(server, "GET /api/Update/KickOffRestore -> 200"));
-                Assert.Equal(2, Requests(server, "&product=ConnectIt -> 200"));
+                Assert.Equal(2, Requests(server, "/api/Update/Get?") - Requests(server, "&product=MF"));
                 Assert.True(Requests(server, "GET /api/Ping/GetPingSimple?", "-> 503") > 0);
                 Directory.Delete(home, true);
             }
@@ -124,7 +124,7 @@ namespace WMS.Tests
                 foreach (var tile in new[] { "Material Issues", "Labor Tracking", "Material Completion", "Status Change", "Time Entry", "Material Auto Issue" })
                     Assert.Contains("  <" + tile + ">\n", tiles);
                 Assert.Contains("  <Status>\n", tiles);
-                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/LogonSageUser?deviceID="));
+                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/Logon"));
                 Assert.Equal(1, Requests(server, "GetUpdatedMultiBinStatus4Warehouse?companyCode=ABC&warehouseList='000',%20'002'"));
 
                 Assert.Contains(run.Screens, s => s.Contains("** alert: Import Status - You have 3 headers waiting for import, and 1 record that failed to pass the import process. [Ok] [Show In Process]"));
@@ -137,7 +137,7 @@ namespace WMS.Tests
                 Assert.Contains(run.Screens, s => s.Contains("Start Date: 2024-03-04T07:00:00 End Date:2024-03-04T16:00:00 Hours:9 hr. 0 min. 0 sec."));
 
                 // Login again logs off: the logo screen without tiles, user or Status.
-                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/LogOffSageUser?deviceID="));
+                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/LogOff"));
                 Assert.DoesNotContain("JDS ABC", run.Last);
                 Assert.DoesNotContain("<Status>", run.Last);
                 Assert.DoesNotContain("<Time Entry>", run.Last);
@@ -155,7 +155,7 @@ namespace WMS.Tests
                 var home = DeviceRun.NewHome();
                 var run = DeviceRun.Start(home, server, Login("TOM", "tom123").Concat(new[] { "answer Yes" }).ToArray());
 
-                Assert.Contains(run.Screens, s => s.Contains("** alert: Warning - This Sage User is already logged on Device 'Dock scanner 2'. Do you want to log it off there and continue on this device? [Yes] [No]"));
+                Assert.Contains(run.Screens, s => s.Contains(" User is already logged on Device 'Dock scanner 2'. Do you want to log it off there and continue on this device? [Yes] [No]"));
                 Assert.Equal(1, Requests(server, "GET /api/WMSLogin/ReassignUserDevice?deviceID="));
                 Assert.Contains("TOM ABC", run.Last);
                 foreach (var tile in new[] { "Labor Entry", "Status Update", "Time Card" })
@@ -179,7 +179,7 @@ namespace WMS.Tests
 
                 Assert.Equal(3, run.Screens.Count(s => s.Contains("** alert: Error - Password or UserId is not valid. [OK]")));
                 Assert.Contains("[User ID: ]*", run.Last);
-                Assert.Equal(0, Requests(server, "/api/WMSLogin/LogonSageUser"));
+                Assert.Equal(0, Requests(server, "/api/WMSLogin/Logon"));
                 foreach (var user in new[] { "JDS", "KEN", "ZZZ" })
                     Assert.Equal(1, Requests(server, "GET /api/LoginMFUser/Get?", "&userid=" + user + " -> 200"));
                 Directory.Delete(home, true);
@@ -197,7 +197,7 @@ namespace WMS.Tests
             Assert.Contains("** alert: Error - No servers found [OK]", run.Screens[0]);
             Assert.Contains(run.Screens, s => s.Contains("** alert: Server Error - Cannot reach the server at " + ServerRun.Address + ":50078"));
             // The ping loop shows the server as not connected; without a setup there is no one to log in.
-            var homeScreen = run.Screens.Last(s => s.StartsWith("== Sage Shop Floor\n"));
+            var homeScreen = run.Screens.Last(DeviceRun.IsHome);
             Assert.Contains("  NotConnected\n", homeScreen);
             Assert.Contains("  <Login> (off)\n", homeScreen);
             Assert.Contains("** alert: Server Test - Server is not available", run.Last);

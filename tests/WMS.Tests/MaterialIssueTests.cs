@@ -53,6 +53,26 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void Gs1ScanFillsItemAndLot_CameraPictureIsUploaded()
+        {
+            using (var server = new ServerRun())
+            {
+                var home = DeviceRun.NewHome();
+                // GTIN (01) an alias of STL-SHEET, lot (10), the reader's GS separator, quantity (30).
+                var run = DeviceRun.Start(home, server, Login("tap Material Issues",
+                    "type 10-0100", "enter", "type WT6001-010", "enter",
+                    "scan 010501234500001710LOT2006B\u001d304", "type B-02-01", "enter", "enter",
+                    "tap Tool_Camera", "wait 2"));
+
+                Assert.Contains("[Item Number: STL-SHEET]", run.Output);
+                Assert.Contains("[Lot Number: LOT2006B]*", run.Output);
+                Assert.Equal(1, Requests(server, "GET /api/PartsUsage/GetLines4SOItem?itemCode=STL-SHEET&companyCode=ABC&workTicket=WT6001-010&aliasItemCode=05012345000017&"));
+                Assert.Contains(server.Log.Split('\n'), l => l.Contains("POST /api/test/ABC/SaveImage?fileName=MI_") && l.Contains(".jpg -> 200"));
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
         public void UnknownItem_BinWithoutStock_ZeroAndNegativeQuantity_AreRefused()
         {
             using (var server = new ServerRun())

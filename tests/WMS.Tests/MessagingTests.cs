@@ -81,7 +81,7 @@ namespace WMS.Tests
                 run = Task.Run(() => DeviceRun.Start(homeA, away, Login("JDS", "Shop#2024",
                     "tap Messaging", "tap New", "pick 2", "tap entry", "type Before the break", "tap Send",
                     "wait 25", "type While away", "tap Send", "wait 2")));
-                while (Requests(away, "/api/WMSLogin/LogonSageUser") == 0 && !run.IsCompleted)
+                while (Requests(away, "/api/WMSLogin/Logon") == 0 && !run.IsCompleted)
                     Thread.Sleep(200);
                 // The server goes away while Jane is in the conversation.
                 Thread.Sleep(12000);

@@ -7,7 +7,8 @@ namespace WMS.Tests
 {
     /// <summary>
     /// Offline mode and sync: Sync Now and Reload Now on the Sync page (Settings, Port, Sync), the
-    /// package landing in wmsdata.db3, going offline and back, and a package that cannot be saved.
+    /// package landing in wmsdata.db3, a quantity a sent material issue changed arriving with the next sync,
+    /// going offline and back, and a package that cannot be saved.
     /// </summary>
     public class SyncTests
     {
@@ -58,6 +59,31 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void AQuantityASentIssueChanged_ArrivesWithTheNextSync()
+        {
+            using (var server = new ServerRun())
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server, Login.Concat(SyncPage).Concat(new[] { "tap Sync Now", "back", "back",
+                    // Six sheets of the first lot issued to a work ticket step and sent.
+                    "tap Material Issues", "type 10-0100", "enter", "type WT6001-010", "enter",
+                    "type STL-SHEET", "enter", "tap Lookup", "pick 1", "enter", "tap Lookup", "pick 1", "type 6", "enter",
+                    "tap Send", "answer Yes", "answer OK", "back" }).Concat(SyncPage).Concat(new[] { "tap Sync Now" }).ToArray());
+
+                Assert.Contains("** alert: Success - Collected data was sent to be imported.", run.Output);
+                // The second sync brings only the rows the issue changed: the lot, its item in the warehouse, the item.
+                Assert.Contains("1. Company: ABC Type: ItemLotSerial | downloaded 1 records", run.Last);
+                Assert.Contains("2. Company: ABC Type: ItemWarehouse | downloaded 1 records", run.Last);
+                Assert.Contains("3. Company: ABC Type: Item | downloaded 1 records", run.Last);
+                Assert.Contains("4. Company: All Type: Requesting sync", run.Last);
+                Assert.Equal(1, Count(home, "select count(*) from ItemLotSerial where ItemCode = ? and LotSerialNo = ? and QuantityOnHand = 19", "STL-SHEET", "LOT2006A"));
+                Assert.Equal(0, Count(home, "select count(*) from ItemLotSerial where ItemCode = ? and LotSerialNo = ? and QuantityOnHand <> 19", "STL-SHEET", "LOT2006A"));
+                Assert.Equal(1, Count(home, "select count(*) from ItemWarehouse where ItemCode = ? and WarehouseCode = ? and QuantityOnHand = 34", "STL-SHEET", "000"));
+                Assert.Equal(2, server.Log.Split('\n').Count(l => l.Contains("GET /api/RecordCount/Get?fileName=sync_CT40.zip -> 200")));
+            }
+        }
+
+        [Fact]
         public void GoingOfflineOffersTheFinalSync_RefusesTheTiles_LoginWorksFromTheStoredSetup_AndBack()
         {
             using (var server = new ServerRun())
@@ -82,8 +108,8 @@ namespace WMS.Tests
                 // Offline, the second login is answered from the stored setup: the server sees one login only.
                 var offline = run.Screens.Skip(run.Screens.FindIndex(s => s.Contains("Warning - Application is not configured"))).ToList();
                 Assert.Contains(offline, s => s.StartsWith("== Settings") && s.Contains("BatchMode"));
-                Assert.Contains(offline, s => s.StartsWith("== Sage Shop Floor") && s.Contains("BatchMode") && s.Contains("JDS ABC") && s.Contains("<Unlink>"));
-                Assert.Single(server.Log.Split('\n').Where(l => l.Contains("/api/WMSLogin/LogonSageUser")));
+                Assert.Contains(offline, s => DeviceRun.IsHome(s) && s.Contains("BatchMode") && s.Contains("JDS ABC") && s.Contains("<Unlink>"));
+                Assert.Single(server.Log.Split('\n').Where(l => l.Contains("/api/WMSLogin/Logon")));
                 // The import status comes from the lines collected on the device (Offline100Mapper).
                 Assert.Contains(offline, s => s.Contains("** alert: Import Status - You have 0 headers waiting for import"));
 

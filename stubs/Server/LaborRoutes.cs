@@ -130,7 +130,7 @@ namespace Server
             GetForUser("/api/LaborEntry/ValidateWorkTicket", (r, user) =>
             {
                 var companyCode = Q(r, "companyCode");
-                var (ticket, step) = LaborTicketStep(data, companyCode, Q(r, "workTicket").Trim());
+                var (ticket, step) = ScannedTicketStep(data, companyCode, Q(r, "workTicket").Trim());
                 if (step == null)
                 {
                     return Ok(Lookup(Array.Empty<JsonNode>(), $"Work ticket {Q(r, "workTicket")} does not exist in company {companyCode}."));
@@ -325,7 +325,7 @@ namespace Server
         }
 
         // A ticket step as the app scans it: "WT-STEP", "SO-WT-STEP", or the ticket followed by its six-character step.
-        static (JsonObject Ticket, JsonObject Step) LaborTicketStep(ServerData data, string companyCode, string text)
+        static (JsonObject Ticket, JsonObject Step) ScannedTicketStep(ServerData data, string companyCode, string text)
         {
             foreach (var ticket in data.Rows("WorkTickets").Where(t => ServerData.Same(ServerData.Str(t, "CompanyCode"), companyCode)))
             {
@@ -358,7 +358,7 @@ namespace Server
             {
                 return Done(false, $"Employee {ServerData.Str(item, "EmpDepartmentNo")}-{employeeNo} was not found in company {companyCode}.");
             }
-            var (ticket, step) = LaborTicketStep(data, companyCode, $"{ServerData.Str(item, "WTNumber")}-{ServerData.Str(item, "WTStep")}");
+            var (ticket, step) = ScannedTicketStep(data, companyCode, $"{ServerData.Str(item, "WTNumber")}-{ServerData.Str(item, "WTStep")}");
             if (step == null)
             {
                 return Done(false, $"Work ticket {ServerData.Str(item, "WTNumber")}-{ServerData.Str(item, "WTStep")} does not exist in company {companyCode}.");
@@ -442,7 +442,7 @@ namespace Server
         // Posting a closed line: the ticket gets its completed quantity, the step its status and labor hours.
         static void SendLabor(ServerData data, StoredPost line)
         {
-            var (ticket, step) = LaborTicketStep(data, line.CompanyCode, $"{ServerData.Str(line.Header, "WTNumber")}-{ServerData.Str(line.Header, "WTStep")}");
+            var (ticket, step) = ScannedTicketStep(data, line.CompanyCode, $"{ServerData.Str(line.Header, "WTNumber")}-{ServerData.Str(line.Header, "WTStep")}");
             if (step == null)
             {
                 line.Status = "Rejected";

@@ -132,23 +132,6 @@ namespace Server
             };
         }
 
-        // A ticket step as scanned: "WT-STEP", "SO-WT-STEP", or the ticket followed by its six-character step.
-        static (JsonObject Ticket, JsonObject Step) ScannedTicketStep(ServerData data, string companyCode, string text)
-        {
-            foreach (var ticket in data.Rows("WorkTickets").Where(t => ServerData.Same(ServerData.Str(t, "CompanyCode"), companyCode)))
-            {
-                foreach (var step in ticket["Steps"]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
-                {
-                    string wt = ServerData.Str(ticket, "WTNumber"), so = ServerData.Str(ticket, "SalesOrderNo"), st = ServerData.Str(step, "WTStep");
-                    if (new[] { $"{wt}-{st}", $"{so}-{wt}-{st}", wt + st.PadLeft(6, '0') }.Any(c => ServerData.Same(c, text)))
-                    {
-                        return (ticket, step);
-                    }
-                }
-            }
-            return (null, null);
-        }
-
         // The app sends the step as it parsed the scan: the data's step ("010") or its six-character form ("000010").
         static (JsonObject Ticket, JsonObject Step) StatusTicketStep(ServerData data, string companyCode, string wtNumber, string wtStep)
         {

@@ -14,8 +14,6 @@ namespace WMS.Tests
         static string[] Login(params string[] more) =>
             new[] { "tap Login", "type JDS", "enter", "type Shop#2024", "enter", "enter" }.Concat(more).ToArray();
 
-        static int Requests(ServerRun server, string text) => server.Log.Split('\n').Count(l => l.Contains(text));
-
         [Fact]
         public void LotAndSerialCompleted_EachLabelled_SerialDeletedInReview_SendPostsTheLot()
         {
@@ -54,10 +52,10 @@ namespace WMS.Tests
                 // After Send nothing is left to review.
                 Assert.Contains("** alert: Review Empty - There are no items for review.", run.Last);
 
-                Assert.Equal(2, Requests(server, "POST /api/Populate/PostPopulateMakeToStockTransaction?companyCode=ABC&appModule=ProductionManagement -> 200"));
-                Assert.Equal(2, Requests(server, "POST /api/Print/PostPrintMFLabel -> 200"));
-                Assert.Equal(1, Requests(server, "GET /api/Delete/ABC/DeleteMFItem?warehouseCode=002&userId=JDS&itemCode=ASM-500&tranCode=74&workTicket=WT4001 -> 200"));
-                Assert.Equal(1, Requests(server, "GET /api/Populate/ProceedManufacturingTransactions?tranCode=74&companyCode=ABC -> 200"));
+                Assert.Equal(2, server.Requests("POST /api/Populate/PostPopulateMakeToStockTransaction?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(2, server.Requests("POST /api/Print/PostPrintMFLabel -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Delete/ABC/DeleteMFItem?warehouseCode=002&userId=JDS&itemCode=ASM-500&tranCode=74&workTicket=WT4001 -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=74&companyCode=ABC -> 200"));
                 Directory.Delete(home, true);
             }
         }
@@ -77,7 +75,7 @@ namespace WMS.Tests
                 Assert.Contains("[Qty Completed: 1]", run.Output);
                 // Sent: the serial is on hand now, so it cannot be completed again.
                 Assert.Contains("** alert: Error - Serial already exists!", run.Last);
-                Assert.Equal(1, Requests(server, "GET /api/Populate/ProceedManufacturingTransactions?tranCode=74&companyCode=ABC -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=74&companyCode=ABC -> 200"));
                 Directory.Delete(home, true);
             }
         }

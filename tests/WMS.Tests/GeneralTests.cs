@@ -15,9 +15,6 @@ namespace WMS.Tests
     {
         static string[] Login(string user, string password) => new[] { "tap Login", "type " + user, "enter", "type " + password, "enter", "enter" };
 
-        // Requests in the server's log whose line holds every one of the texts.
-        static int Requests(ServerRun server, params string[] texts) => server.Log.Split('\n').Count(l => texts.All(l.Contains));
-
         // data.json with transactions already waiting for JDS in ABC: one labor line, two time
         // entries and a rejected labor line.
         static string DataWithPosts()
@@ -48,7 +45,7 @@ namespace WMS.Tests
                 Assert.True(DeviceRun.IsHome(run.Screens[0]));
                 Assert.Contains("  <Login>\n", run.Screens[0]);
                 Assert.Contains("UDP search from", server.Log);
-                Assert.Equal(1, Requests(server, "GET /api/MFSetup/Get?", "&force=True -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/MFSetup/Get?", "&force=True -> 200"));
                 var settings = File.ReadAllText(Path.Combine(home, "settings.xml"));
                 Assert.Contains("<Server>" + ServerRun.Address + "</Server>", settings);
                 Assert.Contains("<Port>" + ServerRun.Port + "</Port>", settings);
@@ -62,7 +59,7 @@ namespace WMS.Tests
                 Assert.Matches("ValidationAudio</[^>]+><[^>]+>true<", properties);
 
                 Assert.Contains(run.Screens, s => s.Contains("** alert: Server Test - ") && s.Contains(" Version: 20.5.1.4 MAS Version: 6.20.1.0 Portal Companies: 3"));
-                Assert.Equal(1, Requests(server, "GET /api/Test/Get -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Test/Get -> 200"));
                 Assert.True(DeviceRun.IsHome(run.Last));
                 Assert.Contains("  Connected\n", run.Last);
 
@@ -99,10 +96,10 @@ namespace WMS.Tests
                 Assert.Contains("3. Restore | 20.5.1.4", restore);
                 Assert.Contains(": 20.5.1.4]", run.Last);
 
-                Assert.Equal(1, Requests(server, "GET /api/Update/KickOffUpdate -> 200"));
-                Assert.Equal(1, Requests(server, "GET /api/Update/KickOffRestore -> 200"));
-                Assert.Equal(2, Requests(server, "/api/Update/Get?") - Requests(server, "&product=MF"));
-                Assert.True(Requests(server, "GET /api/Ping/GetPingSimple?", "-> 503") > 0);
+                Assert.Equal(1, server.Requests("GET /api/Update/KickOffUpdate -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Update/KickOffRestore -> 200"));
+                Assert.Equal(2, server.Requests("/api/Update/Get?") - server.Requests("&product=MF"));
+                Assert.True(server.Requests("GET /api/Ping/GetPingSimple?", "-> 503") > 0);
                 Directory.Delete(home, true);
             }
         }
@@ -124,8 +121,8 @@ namespace WMS.Tests
                 foreach (var tile in new[] { "Material Issues", "Labor Tracking", "Material Completion", "Status Change", "Time Entry", "Material Auto Issue" })
                     Assert.Contains("  <" + tile + ">\n", tiles);
                 Assert.Contains("  <Status>\n", tiles);
-                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/Logon"));
-                Assert.Equal(1, Requests(server, "GetUpdatedMultiBinStatus4Warehouse?companyCode=ABC&warehouseList='000',%20'002'"));
+                Assert.Equal(1, server.Requests("GET /api/WMSLogin/Logon"));
+                Assert.Equal(1, server.Requests("GetUpdatedMultiBinStatus4Warehouse?companyCode=ABC&warehouseList='000',%20'002'"));
 
                 Assert.Contains(run.Screens, s => s.Contains("** alert: Import Status - You have 3 headers waiting for import, and 1 record that failed to pass the import process. [Ok] [Show In Process]"));
                 var byCode = run.Screens.First(s => s.StartsWith("== In Process") && s.Contains("Records: 2"));
@@ -137,7 +134,7 @@ namespace WMS.Tests
                 Assert.Contains(run.Screens, s => s.Contains("Start Date: 2024-03-04T07:00:00 End Date:2024-03-04T16:00:00 Hours:9 hr. 0 min. 0 sec."));
 
                 // Login again logs off: the logo screen without tiles, user or Status.
-                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/LogOff"));
+                Assert.Equal(1, server.Requests("GET /api/WMSLogin/LogOff"));
                 Assert.DoesNotContain("JDS ABC", run.Last);
                 Assert.DoesNotContain("<Status>", run.Last);
                 Assert.DoesNotContain("<Time Entry>", run.Last);
@@ -156,7 +153,7 @@ namespace WMS.Tests
                 var run = DeviceRun.Start(home, server, Login("TOM", "tom123").Concat(new[] { "answer Yes" }).ToArray());
 
                 Assert.Contains(run.Screens, s => s.Contains(" User is already logged on Device 'Dock scanner 2'. Do you want to log it off there and continue on this device? [Yes] [No]"));
-                Assert.Equal(1, Requests(server, "GET /api/WMSLogin/ReassignUserDevice?deviceID="));
+                Assert.Equal(1, server.Requests("GET /api/WMSLogin/ReassignUserDevice?deviceID="));
                 Assert.Contains("TOM ABC", run.Last);
                 foreach (var tile in new[] { "Labor Entry", "Status Update", "Time Card" })
                     Assert.Contains("  <" + tile + ">\n", run.Last);
@@ -179,9 +176,9 @@ namespace WMS.Tests
 
                 Assert.Equal(3, run.Screens.Count(s => s.Contains("** alert: Error - Password or UserId is not valid. [OK]")));
                 Assert.Contains("[User ID: ]*", run.Last);
-                Assert.Equal(0, Requests(server, "/api/WMSLogin/Logon"));
+                Assert.Equal(0, server.Requests("/api/WMSLogin/Logon"));
                 foreach (var user in new[] { "JDS", "KEN", "ZZZ" })
-                    Assert.Equal(1, Requests(server, "GET /api/LoginMFUser/Get?", "&userid=" + user + " -> 200"));
+                    Assert.Equal(1, server.Requests("GET /api/LoginMFUser/Get?", "&userid=" + user + " -> 200"));
                 Directory.Delete(home, true);
             }
         }

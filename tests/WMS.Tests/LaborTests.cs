@@ -13,8 +13,6 @@ namespace WMS.Tests
         static string[] Login(string user, string password, params string[] more) =>
             new[] { "tap Login", "type " + user, "enter", "type " + password, "enter" }.Concat(more).ToArray();
 
-        static int Requests(ServerRun server, string text) => server.Log.Split('\n').Count(l => l.Contains(text));
-
         [Fact]
         public void TwoTicketsTrackedInAndOut_OneLineEditedAndOneDeletedInReview_SendPostsTheRest()
         {
@@ -45,10 +43,10 @@ namespace WMS.Tests
                 // After Send nothing of the employee's is left to review.
                 Assert.Contains("** alert: Review Empty - There are no Work Ticket(s) for review.", run.Screens[run.Screens.Count - 2]);
 
-                Assert.Equal(4, Requests(server, "POST /api/Populate/PostPopulateLaborTransactionSplitted?companyCode=ABC&appModule=ProductionManagement -> 200"));
-                Assert.Equal(2, Requests(server, "POST /api/LaborEntry/UpdateWorkTicketInfo?companyCode=ABC&appModule=ProductionManagement -> 200"));
-                Assert.Equal(1, Requests(server, "GET /api/Delete/ABC/DeleteMFRecord?userID=JDS&tranCode=73&headerKey=2&detailKey= -> 200"));
-                Assert.Equal(1, Requests(server, "GET /api/Populate/ProceedManufacturingTransactions?tranCode=73&companyCode=ABC -> 200"));
+                Assert.Equal(4, server.Requests("POST /api/Populate/PostPopulateLaborTransactionSplitted?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(2, server.Requests("POST /api/LaborEntry/UpdateWorkTicketInfo?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Delete/ABC/DeleteMFRecord?userID=JDS&tranCode=73&headerKey=2&detailKey= -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=73&companyCode=ABC -> 200"));
                 Directory.Delete(home, true);
             }
         }
@@ -72,8 +70,8 @@ namespace WMS.Tests
                 Assert.Matches(@"1\. -WT3001-020 \| Employee: Turner, Sam Start Date: \S+ \S+ End Date: \S+", run.Last);
                 Assert.Matches(@"2\. -WT3002-010 \| Employee: Turner, Sam Start Date: \S+ \S+ End Date:\s*\n", run.Last);
 
-                Assert.Equal(1, Requests(server, "GET /api/LaborEntry/GetNextBatchNo?&companyCode=ABC -> 200"));
-                Assert.Equal(2, Requests(server, "POST /api/LaborEntry/PerformAutoTrackOut?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/LaborEntry/GetNextBatchNo?&companyCode=ABC -> 200"));
+                Assert.Equal(2, server.Requests("POST /api/LaborEntry/PerformAutoTrackOut?companyCode=ABC&appModule=ProductionManagement -> 200"));
                 Directory.Delete(home, true);
             }
         }

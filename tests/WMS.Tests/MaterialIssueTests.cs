@@ -14,8 +14,6 @@ namespace WMS.Tests
         static string[] Login(params string[] more) =>
             new[] { "tap Login", "type JDS", "enter", "type Shop#2024", "enter", "enter" }.Concat(more).ToArray();
 
-        static int Requests(ServerRun server, string text) => server.Log.Split('\n').Count(l => l.Contains(text));
-
         [Fact]
         public void LotSerialAndAliasIssued_OneDeletedInReview_SendIssuesTheRest()
         {
@@ -45,9 +43,9 @@ namespace WMS.Tests
                 Assert.Contains("1. STL-SHEET | Steel sheet 2mm Line: 000001 Required: 20 Issued: 6 Remaining: 14 Qty Avail: 34", run.Last);
                 Assert.Contains("2. MTR-75 | Drive motor 0.75 kW Line: 000002 Required: 10 Issued: 1 Remaining: 9 Qty Avail: 2", run.Last);
 
-                Assert.Equal(3, Requests(server, "POST /api/Populate/PostPopulatePartsUsageTransaction?companyCode=ABC&appModule=ProductionManagement -> 200"));
-                Assert.Equal(1, Requests(server, "GET /api/Delete/ABC/DeleteItemEach?warehouseCode=000&userId=JDS&tranCode=71&detailKey=3 -> 200"));
-                Assert.Equal(1, Requests(server, "GET /api/Populate/ProceedManufacturingTransactions?tranCode=71&companyCode=ABC -> 200"));
+                Assert.Equal(3, server.Requests("POST /api/Populate/PostPopulatePartsUsageTransaction?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Delete/ABC/DeleteItemEach?warehouseCode=000&userId=JDS&tranCode=71&detailKey=3 -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=71&companyCode=ABC -> 200"));
                 Directory.Delete(home, true);
             }
         }
@@ -66,7 +64,7 @@ namespace WMS.Tests
 
                 Assert.Contains("[Item Number: STL-SHEET]", run.Output);
                 Assert.Contains("[Lot Number: LOT2006B]*", run.Output);
-                Assert.Equal(1, Requests(server, "GET /api/PartsUsage/GetLines4SOItem?itemCode=STL-SHEET&companyCode=ABC&workTicket=WT6001-010&aliasItemCode=05012345000017&"));
+                Assert.Equal(1, server.Requests("GET /api/PartsUsage/GetLines4SOItem?itemCode=STL-SHEET&companyCode=ABC&workTicket=WT6001-010&aliasItemCode=05012345000017&"));
                 Assert.Contains(server.Log.Split('\n'), l => l.Contains("POST /api/test/ABC/SaveImage?fileName=MI_") && l.Contains(".jpg -> 200"));
                 Directory.Delete(home, true);
             }
@@ -89,7 +87,7 @@ namespace WMS.Tests
                 Assert.Contains("** alert: Error - Bin C-03-03 has no quantity available of item WSH-M8.", run.Output);
                 Assert.Contains("** alert: Zero Quantity - Please enter a non-zero quantity.", run.Output);
                 Assert.Contains("** alert: Warning - -3 is not a valid quantity.", run.Output);
-                Assert.Equal(0, Requests(server, "PostPopulatePartsUsageTransaction"));
+                Assert.Equal(0, server.Requests("PostPopulatePartsUsageTransaction"));
                 Directory.Delete(home, true);
             }
         }
@@ -112,8 +110,8 @@ namespace WMS.Tests
                 Assert.Contains("** alert: Success - Collected data was sent to be imported.", run.Output);
                 Assert.Contains("[Qty Available: 484] (off)", run.Last);
 
-                Assert.Equal(1, Requests(server, "POST /api/PartsUsage/PopulateMaterialAutoIssueComponents?companyCode=ABC&appModule=ProductionManagement -> 200"));
-                Assert.Equal(1, Requests(server, "GET /api/Populate/ProceedManufacturingTransactions?tranCode=71&companyCode=ABC -> 200"));
+                Assert.Equal(1, server.Requests("POST /api/PartsUsage/PopulateMaterialAutoIssueComponents?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=71&companyCode=ABC -> 200"));
                 Directory.Delete(home, true);
             }
         }

@@ -17,8 +17,6 @@ namespace WMS.Tests
         static string[] Login(string user, string password, params string[] more) =>
             new[] { "tap Login", "type " + user, "enter", "type " + password, "enter", "enter" }.Concat(more).ToArray();
 
-        static int Requests(ServerRun server, string text) => server.Log.Split('\n').Count(l => l.Contains(text));
-
         [Fact]
         public void TwoUsersSeeEachOther_ExchangeTextsAndAPicture_TheNotificationOpensTheConversation()
         {
@@ -46,17 +44,17 @@ namespace WMS.Tests
                 // The picture went up and its name came as the message text.
                 var picture = Regex.Match(runA.Output, @"\(([0-9a-f-]{36})\.jpg\)").Groups[1].Value;
                 Assert.NotEqual("", picture);
-                Assert.Equal(1, Requests(server, $"POST /api/enterprise/ABC/SaveMediaFile/{picture}.jpg -> 200"));
+                Assert.Equal(1, server.Requests($"POST /api/enterprise/ABC/SaveMediaFile/{picture}.jpg -> 200"));
 
                 // Amy's list counts the two unread messages; the notification opens their conversation.
                 Assert.Matches(@"== \n  1\. Jane Smith \| [^|]+ \| \(" + picture + @"\.jpg\) \| 2\n", runB.Output);
                 var conversation = runB.Screens.First(s => s.StartsWith("== Jane Smith\n"));
                 Assert.Matches(@"1\.[^|\n]*\| Hello Amy \| Jane Smith \| ", conversation);
                 Assert.Contains($"(picture {picture}-s.jpg)", conversation);
-                Assert.True(Requests(server, $"GET /api/Enterprise/XYZ/GetMediaFile/{picture}-s.jpg -> 200") > 0);
+                Assert.True(server.Requests($"GET /api/Enterprise/XYZ/GetMediaFile/{picture}-s.jpg -> 200") > 0);
                 // The picture full screen, loaded from the server.
                 Assert.Contains($"== \n  (picture {picture}.jpg)\n", runB.Output);
-                Assert.True(Requests(server, $"GET /api/Enterprise/XYZ/GetMediaFile/{picture}.jpg -> 200") > 0);
+                Assert.True(server.Requests($"GET /api/Enterprise/XYZ/GetMediaFile/{picture}.jpg -> 200") > 0);
                 // Read: back in her list the conversation has no unread count left.
                 Assert.Matches(@"== \n  1\. Jane Smith \| [^|]+ \| Hi Jane\n", runB.Last);
 
@@ -81,7 +79,7 @@ namespace WMS.Tests
                 run = Task.Run(() => DeviceRun.Start(homeA, away, Login("JDS", "Shop#2024",
                     "tap Messaging", "tap New", "pick 2", "tap entry", "type Before the break", "tap Send",
                     "wait 25", "type While away", "tap Send", "wait 2")));
-                while (Requests(away, "/api/WMSLogin/Logon") == 0 && !run.IsCompleted)
+                while (away.Requests("/api/WMSLogin/Logon") == 0 && !run.IsCompleted)
                     Thread.Sleep(200);
                 // The server goes away while Jane is in the conversation.
                 Thread.Sleep(12000);

@@ -31,6 +31,9 @@ namespace WMS.Tests
             get { lock (_log) return string.Join("\n", _log); }
         }
 
+        /// <summary>How many requests of the log hold all the texts.</summary>
+        public int Requests(params string[] texts) => Log.Split('\n').Count(l => texts.All(l.Contains));
+
         public ServerRun(params string[] options)
         {
             var server = typeof(ServerRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerPath").Value;

@@ -21,6 +21,14 @@ namespace WMS.Tests
         public List<string> Screens { get; } = new List<string>();
         public string Last => Screens.LastOrDefault() ?? "";
 
+        /// <summary>What the device showed after the n-th (from 1) run of a command.</summary>
+        public string After(string command, int n = 1)
+        {
+            var steps = Output.Split("\n> ").Skip(1).Where(s => s.StartsWith(command + "\n")).ToList();
+            Assert.True(steps.Count >= n, $"no run {n} of {command}");
+            return steps[n - 1];
+        }
+
         /// <summary>The home page: its toolbar holds Settings and Login.</summary>
         public static bool IsHome(string screen) => screen.Contains("  <Settings>\n") && screen.Contains("  <Login>");
 

@@ -8,14 +8,6 @@ namespace WMS.Tests
     {
         static readonly string[] Login = { "tap Login", "type JDS", "enter", "type Shop#2024", "enter", "enter" };
 
-        // What the device showed after the n-th (from 1) run of a command.
-        static string After(DeviceRun run, string command, int n = 1)
-        {
-            var steps = run.Output.Split("\n> ").Skip(1).Where(s => s.StartsWith(command + "\n")).ToList();
-            Assert.True(steps.Count >= n, $"no run {n} of {command}");
-            return steps[n - 1];
-        }
-
         [Fact]
         public void StatusChangesAreReviewedDeletedAndSent()
         {
@@ -33,14 +25,14 @@ namespace WMS.Tests
                     "tap Send", "answer Yes", "answer Results", "answer OK",
                 }).ToArray());
 
-                Assert.Contains("[Status Code: INPR]", After(run, "pick 2"));
-                Assert.Contains("[Work Ticket: ]*", After(run, "enter", 11));
-                Assert.Contains("HIDEME_WorkTicket = WT5002-010", After(run, "tap Review"));
-                Assert.Contains("[Comment: WAITING FOR PARTS]", After(run, "pick 1"));
-                Assert.Contains("** alert: Delete Complete - Work Ticket WT5001-010 has been removed.", After(run, "tap Record"));
-                Assert.DoesNotContain("WT5001-010", After(run, "answer OK"));
-                Assert.Contains("** alert: Success - Collected data was sent to be imported.", After(run, "answer Yes"));
-                Assert.Contains("** alert: Info - All records collected by User JDS have been imported properly.", After(run, "answer Results"));
+                Assert.Contains("[Status Code: INPR]", run.After("pick 2"));
+                Assert.Contains("[Work Ticket: ]*", run.After("enter", 11));
+                Assert.Contains("HIDEME_WorkTicket = WT5002-010", run.After("tap Review"));
+                Assert.Contains("[Comment: WAITING FOR PARTS]", run.After("pick 1"));
+                Assert.Contains("** alert: Delete Complete - Work Ticket WT5001-010 has been removed.", run.After("tap Record"));
+                Assert.DoesNotContain("WT5001-010", run.After("answer OK"));
+                Assert.Contains("** alert: Success - Collected data was sent to be imported.", run.After("answer Yes"));
+                Assert.Contains("** alert: Info - All records collected by User JDS have been imported properly.", run.After("answer Results"));
                 Assert.Contains("DeleteMFRecord?userID=JDS&tranCode=78&headerKey=1", server.Log);
                 Assert.Contains("ProceedManufacturingTransactions?tranCode=78&companyCode=ABC", server.Log);
                 Assert.Contains("GetUserTranImportStatus?companyCode=ABC&userId=JDS&tranCode=78", server.Log);
@@ -65,12 +57,12 @@ namespace WMS.Tests
                     "tap Send", "answer Yes", "answer OK",
                 }).ToArray());
 
-                Assert.Contains("1. -WT5001-020 | Employee: Turner, Sam Status: DONE Qty Completed: 1.5", After(run, "tap Review"));
-                var review = After(run, "pick 1");
+                Assert.Contains("1. -WT5001-020 | Employee: Turner, Sam Status: DONE Qty Completed: 1.5", run.After("tap Review"));
+                var review = run.After("pick 1");
                 Assert.Contains("[Work Ticket: -WT5001-020]", review);
                 Assert.Contains("[Qty Compl: 1.5] (off)", review);
                 Assert.Contains("[Comment: FINAL] (off)", review);
-                Assert.Contains("** alert: Success - Collected data was sent to be imported.", After(run, "answer Yes"));
+                Assert.Contains("** alert: Success - Collected data was sent to be imported.", run.After("answer Yes"));
                 Assert.Contains("Work ticket WT5001 step 020 (ABC): status OPEN -> DONE, ticket OPEN, completed 1.5", server.Log);
             }
             Directory.Delete(home, true);
@@ -93,9 +85,9 @@ namespace WMS.Tests
                     "type 2.5", "enter", "answer OK",
                 }).ToArray());
 
-                Assert.Contains("** alert: Error - Work ticket WT9999-010 does not exist in company ABC.", After(run, "enter", 5));
-                Assert.Contains("** alert: Status Change - Status code 'ZZZZ' does not exist in company ABC.", After(run, "enter", 7));
-                Assert.Contains("** alert: Error - 2.5 is not a valid quantity. Only integer quantities are allowed.", After(run, "enter", 9));
+                Assert.Contains("** alert: Error - Work ticket WT9999-010 does not exist in company ABC.", run.After("enter", 5));
+                Assert.Contains("** alert: Status Change - Status code 'ZZZZ' does not exist in company ABC.", run.After("enter", 7));
+                Assert.Contains("** alert: Error - 2.5 is not a valid quantity. Only integer quantities are allowed.", run.After("enter", 9));
                 Assert.Contains("[Qty Completed: ]*", run.Last);
                 Assert.DoesNotContain("PostPopulateStatusUpdateTransaction", server.Log);
             }

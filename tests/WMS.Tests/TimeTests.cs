@@ -10,14 +10,6 @@ namespace WMS.Tests
     {
         static readonly string[] Login = { "tap Login", "type JDS", "enter", "type Shop#2024", "enter", "enter" };
 
-        // What the device showed after the n-th (from 1) run of a command.
-        static string After(DeviceRun run, string command, int n = 1)
-        {
-            var steps = run.Output.Split("\n> ").Skip(1).Where(s => s.StartsWith(command + "\n")).ToList();
-            Assert.True(steps.Count >= n, $"no run {n} of {command}");
-            return steps[n - 1];
-        }
-
         // Login takes three enters (user, password, company).
         [Fact]
         public void TimeEntryPunchesInAndOutReviewsAndSends()
@@ -43,18 +35,18 @@ namespace WMS.Tests
                     "type 10-0100", "enter",
                 }).ToArray());
 
-                Assert.Contains("** alert: Error - Please enter an employee number.", After(run, "enter", 4));
-                Assert.Contains("** alert: Error - Employee not found.", After(run, "enter", 5));
-                Assert.Contains("toolbar: {Track In}", After(run, "enter", 6));
-                Assert.Contains("[Employee: TURNER, SAM]", After(run, "pick 2"));
-                Assert.Contains("toolbar: {Track Out}", After(run, "enter", 7));
-                Assert.Contains("[Employee: LOPEZ, MARIA]", After(run, "enter", 7));
-                Assert.Contains("toolbar: {Track Out}", After(run, "enter", 8));
-                Assert.Contains("** alert: Delete Complete - Employee 0105 has been removed.", After(run, "tap Record"));
-                Assert.Contains("[Employee: Lopez, Maria]", After(run, "pick 1", 2));
-                Assert.Contains("[End Time: 23:59]", After(run, "enter", 9));
-                Assert.Contains("** alert: Info - All records collected by User JDS have been imported properly.", After(run, "answer Results"));
-                Assert.Contains("** alert: Review Empty - There are no employees for review.", After(run, "tap Review", 2));
+                Assert.Contains("** alert: Error - Please enter an employee number.", run.After("enter", 4));
+                Assert.Contains("** alert: Error - Employee not found.", run.After("enter", 5));
+                Assert.Contains("toolbar: {Track In}", run.After("enter", 6));
+                Assert.Contains("[Employee: TURNER, SAM]", run.After("pick 2"));
+                Assert.Contains("toolbar: {Track Out}", run.After("enter", 7));
+                Assert.Contains("[Employee: LOPEZ, MARIA]", run.After("enter", 7));
+                Assert.Contains("toolbar: {Track Out}", run.After("enter", 8));
+                Assert.Contains("** alert: Delete Complete - Employee 0105 has been removed.", run.After("tap Record"));
+                Assert.Contains("[Employee: Lopez, Maria]", run.After("pick 1", 2));
+                Assert.Contains("[End Time: 23:59]", run.After("enter", 9));
+                Assert.Contains("** alert: Info - All records collected by User JDS have been imported properly.", run.After("answer Results"));
+                Assert.Contains("** alert: Review Empty - There are no employees for review.", run.After("tap Review", 2));
                 // Lopez's punch was closed and sent: a new punch starts with Track In.
                 Assert.Contains("[Employee: LOPEZ, MARIA]", run.Last);
                 Assert.Contains("toolbar: {Track In}", run.Last);
@@ -85,15 +77,15 @@ namespace WMS.Tests
                     "type 20-0210", "enter",
                 }).ToArray());
 
-                Assert.Contains("toolbar: {Track In}", After(run, "enter", 4));
-                Assert.Contains("** alert: Success - Collected data was sent to be imported.", After(run, "answer Yes"));
+                Assert.Contains("toolbar: {Track In}", run.After("enter", 4));
+                Assert.Contains("** alert: Success - Collected data was sent to be imported.", run.After("answer Yes"));
                 // The sent punch in is the employee's open punch: its start comes back with Track Out.
-                var start = After(run, "enter", 4).Split('\n').First(l => l.Contains("[Start Time: "));
-                Assert.Contains(start, After(run, "enter", 5));
-                Assert.Contains("toolbar: {Track Out}", After(run, "enter", 5));
-                Assert.Contains("1. Chen, Lee | Start Date: ", After(run, "tap Review"));
-                Assert.Contains("** alert: Delete Complete - Employee 0210 has been removed.", After(run, "tap Record"));
-                Assert.Contains("** alert: Review Empty - There are no employees for review.", After(run, "answer OK", 2));
+                var start = run.After("enter", 4).Split('\n').First(l => l.Contains("[Start Time: "));
+                Assert.Contains(start, run.After("enter", 5));
+                Assert.Contains("toolbar: {Track Out}", run.After("enter", 5));
+                Assert.Contains("1. Chen, Lee | Start Date: ", run.After("tap Review"));
+                Assert.Contains("** alert: Delete Complete - Employee 0210 has been removed.", run.After("tap Record"));
+                Assert.Contains("** alert: Review Empty - There are no employees for review.", run.After("answer OK", 2));
                 // The punch out was deleted: the punch is still open.
                 Assert.Contains(start, run.Last);
                 Assert.Contains("toolbar: {Track Out}", run.Last);
@@ -119,7 +111,7 @@ namespace WMS.Tests
             {
                 var run = DeviceRun.Start(home, server, Login.Concat(new[] { "tap Time Entry", "answer OK" }).ToArray());
 
-                Assert.Contains("** alert: Error - Please disable 'Set Punch In/Out from Work Ticket' in Production Management Options before using Time Entry.", After(run, "tap Time Entry"));
+                Assert.Contains("** alert: Error - Please disable 'Set Punch In/Out from Work Ticket' in Production Management Options before using Time Entry.", run.After("tap Time Entry"));
                 Assert.Contains("<Time Entry>", run.Last);
                 Assert.DoesNotContain("TimeCard/", server.Log);
             }

@@ -42,8 +42,10 @@ app.Use(async (context, next) =>
 Routes.Map(app, data, port);
 Discovery.Start(address, port);
 
+// "Listening" is printed once Kestrel accepts connections: the start scripts and tests wait for it.
+app.Start();
 Console.WriteLine($"Listening on https://{address}:{port}/ (UDP search reply on the same port); data {dataPath}; certificate {certPath}");
-app.Run();
+app.WaitForShutdown();
 return 0;
 
 static X509Certificate2 MakeCertificate(IPAddress address)

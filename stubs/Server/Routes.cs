@@ -351,7 +351,7 @@ namespace Server
                     .OrderBy(g => g.Key)
                     .Select(g =>
                     {
-                        var employee = data.Find("Employees", "EmployeeNumber", g.Key, companyCode);
+                        var employee = data.Find("Employees", "EmployeeNumber", g.Key, companyCode) ?? FindEmployee(data, companyCode, g.Key);
                         return (JsonNode)new JsonObject
                         {
                             ["EmployeeNo"] = g.Key,
@@ -373,18 +373,7 @@ namespace Server
                 var rows = data.Posts.For(Q(r, "companyCode"), ServerData.Str(user, "UserCode"), tranCode: tranCode)
                     .Where(p => ServerData.Same(p.EmployeeNo, Q(r, "employeeNo")))
                     .OrderBy(p => p.Id)
-                    .Select(p =>
-                    {
-                        var row = p.Header.DeepClone().AsObject();
-                        row["ID"] = p.Id.ToString();
-                        row["TransactionCode"] = p.TranCode;
-                        row["TransactionCount"] = Math.Max(1, p.Details.Count);
-                        if (ServerData.Str(row, "TransactionDate") == "")
-                        {
-                            row["TransactionDate"] = p.Created.ToString("s");
-                        }
-                        return (JsonNode)row;
-                    });
+                    .Select(p => (JsonNode)InProcessRow(p));
                 return Ok(Lookup(rows));
             });
 
@@ -453,6 +442,36 @@ namespace Server
             Get("/api/Update/CheckUpdateStatus", r => Done(data.UpdateRunning()));
 
             #endregion
+        }
+
+        // A post under the names the app's in-process detail (DelItemLookupFull) reads: start and end in
+        // UDF_1/UDF_2 (an open end is DateTime.MinValue), a completion's "is complete" and costing method in UDF_1/UDF_2.
+        static JsonObject InProcessRow(StoredPost post)
+        {
+            var header = post.Header;
+            string Text(string name) => ServerData.Str(header, name);
+            var timed = post.TranCode == TimeCardCode || post.TranCode == LaborCode;
+            return new JsonObject
+            {
+                ["ID"] = post.Id.ToString(),
+                ["EmployeeNo"] = post.EmployeeNo,
+                ["TransactionCode"] = post.TranCode,
+                ["TransactionCount"] = Math.Max(1, post.Details.Count),
+                ["TransactionDate"] = Text("TransactionDate") == "" ? post.Created.ToString("s") : Text("TransactionDate"),
+                ["SalesOrderNo"] = Text(post.TranCode == LaborCode ? "SalesOrderNo" : "SONumber"),
+                ["WorkTicketNo"] = Text("WTNumber"),
+                ["WorkTicketStep"] = Text("WTStep"),
+                ["ItemCode"] = Text("ItemCode"),
+                ["TransactionUnitOfMeasure"] = Text("UOM"),
+                ["TransactionQuantity"] = header[timed ? "QtyCompleted" : "Qty"]?.DeepClone() ?? 0,
+                ["DepartmentWorkedIn"] = Text("DepartmentNumber"),
+                ["WorkCenter"] = Text("WorkCenter"),
+                ["ActivityCode"] = Text("ActivityCode"),
+                ["StatusCode"] = Text("StatusCode"),
+                ["Comment"] = Text("Comment"),
+                ["UDF_1"] = timed ? Text("StartDateTime") : Text("IsCompleted"),
+                ["UDF_2"] = !timed ? Text("CostingMethod") : Text("EndDateTime") == "" ? DateTime.MinValue.ToString("s") : Text("EndDateTime"),
+            };
         }
 
         static string TransactionName(ServerData data, int tranCode)

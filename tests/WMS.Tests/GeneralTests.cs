@@ -15,16 +15,12 @@ namespace WMS.Tests
     {
         static string[] Login(string user, string password) => new[] { "tap Login", "type " + user, "enter", "type " + password, "enter", "enter" };
 
-        // data.json with transactions already waiting for JDS in ABC: one labor line, two time
-        // entries and a rejected labor line.
-        static string DataWithPosts()
+        // data.json with a labor line of JDS in ABC that failed to pass the import.
+        static string DataWithARejectedPost()
         {
             var serverPath = typeof(ServerRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerPath").Value;
             var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(serverPath), "data.json")));
             data["Posts"] = JsonNode.Parse(@"[
-                { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 73, ""Header"": { ""EmployeeNo"": ""0100"", ""WorkTicketNo"": ""WT1001"", ""WorkTicketStep"": ""010"", ""DepartmentWorkedIn"": ""10"", ""ActivityCode"": ""RUN"", ""WorkCenter"": ""ASSY"", ""UDF_1"": ""2024-03-04T08:00:00"", ""UDF_2"": ""2024-03-04T10:30:00"", ""TransactionQuantity"": 5 } },
-                { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 75, ""Header"": { ""EmployeeNo"": ""0105"", ""UDF_1"": ""2024-03-04T07:00:00"", ""UDF_2"": ""2024-03-04T15:30:00"" } },
-                { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 75, ""Header"": { ""EmployeeNo"": ""0100"", ""UDF_1"": ""2024-03-04T07:00:00"", ""UDF_2"": ""2024-03-04T16:00:00"" } },
                 { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 73, ""Status"": ""Rejected"", ""Error"": ""Work ticket WT1002 is closed."", ""Header"": { ""EmployeeNo"": ""0100"", ""WorkTicketNo"": ""WT1002"", ""WorkTicketStep"": ""010"" } }
             ]");
             var path = Path.Combine(Path.GetTempPath(), "wms-general-data-" + System.Guid.NewGuid().ToString("N") + ".json");
@@ -107,13 +103,17 @@ namespace WMS.Tests
         [Fact]
         public void LoginShowsTheTiles_StatusOpensInProcess_LoginAgainLogsOff()
         {
-            var data = DataWithPosts();
+            var data = DataWithARejectedPost();
             using (var server = new ServerRun("--data", data))
             {
                 var home = DeviceRun.NewHome();
                 var run = DeviceRun.Start(home, server, Login("JDS", "Shop#2024").Concat(new[]
                 {
-                    "tap Status", "answer Show In Process", "pick 2", "pick 1", "pick 1", "answer Yes",
+                    "tap Time Entry", "type 10-0105", "enter", "tap Track In", "type 10-0105", "enter", "tap Track Out", "back",
+                    "tap Labor Tracking", "type 20-0210", "enter", "type WT3001-010", "enter", "tap Track In", "back",
+                    // In Process: by code, by employee, the record's detail; No backs up, Cancel (back) goes to the codes.
+                    "tap Status", "answer Show In Process", "pick 1", "pick 1", "pick 1", "answer No", "back",
+                    "pick 2", "pick 1", "pick 1", "answer Yes",
                     "tap Login",
                 }).ToArray());
 
@@ -124,14 +124,16 @@ namespace WMS.Tests
                 Assert.Equal(1, server.Requests("GET /api/WMSLogin/Logon"));
                 Assert.Equal(1, server.Requests("GetUpdatedMultiBinStatus4Warehouse?companyCode=ABC&warehouseList='000',%20'002'"));
 
-                Assert.Contains(run.Screens, s => s.Contains("** alert: Import Status - You have 3 headers waiting for import, and 1 record that failed to pass the import process. [Ok] [Show In Process]"));
-                var byCode = run.Screens.First(s => s.StartsWith("== In Process") && s.Contains("Records: 2"));
+                Assert.Contains("** alert: Import Status - You have 2 headers waiting for import, and 1 record that failed to pass the import process. [Ok] [Show In Process]", run.After("tap Status"));
+                var byCode = run.After("answer Show In Process");
                 Assert.Contains("1. Labor Tracking Record: 1", byCode);
-                Assert.Contains("2. Time Entry Records: 2", byCode);
-                var byEmployee = run.Screens.First(s => s.Contains("Employee: Lopez"));
-                Assert.Contains("1. Employee: Lopez, Maria Record: 1", byEmployee);
-                Assert.Contains("2. Employee: Turner, Sam Record: 1", byEmployee);
-                Assert.Contains(run.Screens, s => s.Contains("Start Date: 2024-03-04T07:00:00 End Date:2024-03-04T16:00:00 Hours:9 hr. 0 min. 0 sec."));
+                Assert.Contains("2. Time Entry Record: 1", byCode);
+                Assert.Contains("1. Employee: Chen, Lee Record: 1", run.After("pick 1"));
+                // The open labor line: its start, no end and no hours yet.
+                Assert.Matches(@"1\. Work Ticket: WT3001-010 Department: 20 Activity Code: MILL Status Code: OPEN Work Center: CNC1 Start Date: \S+ End Date: Hours: Quantity: 0$", run.After("pick 1", 2));
+                Assert.Contains("1. Employee: Turner, Sam Record: 1", run.After("pick 2"));
+                // The punch the run tracked in and out, with the hours between.
+                Assert.Matches(@"1\. Start Date: \d+/\d+/\d{4} [\d:]+ [AP]M End Date:\d+/\d+/\d{4} [\d:]+ [AP]M Hours:0 hr\. 0 min\. \d+ sec\.$", run.After("pick 1", 4));
 
                 // Login again logs off: the logo screen without tiles, user or Status.
                 Assert.Equal(1, server.Requests("GET /api/WMSLogin/LogOff"));

@@ -62,6 +62,15 @@ namespace WMS.Tests
                 Assert.Matches(@"1\. Hello Amy \|[^|\n]*\| ", runA.Output);
                 Assert.Matches(@"3\.[^|\n]*\| Hi Jane \| Amy Brown \| ", runA.Output);
                 Assert.Matches(@"== \n  1\. Amy Brown \| [^|]+ \| Hi Jane\n", runA.Last);
+                // Drawing a conversation sends no message again: about 20 hub sends in all (a message
+                // sent again on every redraw made 50).
+                Assert.InRange(server.Requests("POST /signalr/send"), 1, 30);
+
+                // Jane's read mark of the reply reached the server: on a new device her list has nothing unread either.
+                var homeC = DeviceRun.NewHome();
+                var runC = DeviceRun.Start(homeC, server, Login("JDS", "Shop#2024", "wait 6", "tap Messaging"));
+                Assert.Matches(@"(?i)== \n  1\. Amy Brown \| [^|]+ \| Hi Jane\n", runC.Last);
+                Directory.Delete(homeC, true);
                 Directory.Delete(homeA, true);
                 Directory.Delete(homeB, true);
             }

@@ -53,8 +53,10 @@ namespace Evtetro.WMS.Sync.Model
         public string ID { get { return id; } set { id = value; OnPropertyChanged("ID"); } }
         public string SenderId { get { return senderId; } set { senderId = value; OnPropertyChanged("SenderId"); } }
 
+        // Looked up for display each time a message is drawn; not part of the message, so setting it
+        // raises no change (the repository saves and sends a message on every change).
         [Ignore]
-        public ChatUser Sender { get { return sender; } set { sender = value; OnPropertyChanged("Sender"); } }
+        public ChatUser Sender { get { return sender; } set { sender = value; } }
         public string Message { get { return message; } set { message = value; OnPropertyChanged("Message"); } }
         public string Recipients { get { return recipients; } set { recipients = value; OnPropertyChanged("Recipients"); } }
         public string GroupOfUsers { get { return groupOfUsers; } set { groupOfUsers = value; OnPropertyChanged("GroupOfUsers"); OnPropertyChanged("GroupList"); } }

@@ -15,6 +15,8 @@ namespace Evtetro.Common
             public string Port { get; set; } = "50000";
             /// <summary>Address the Settings server search sends its probe to.</summary>
             public string BroadcastAddress { get; set; } = "255.255.255.255";
+            /// <summary>Host of the demo account's server (Settings, Demo Account).</summary>
+            public string DemoServer { get; set; } = "DEMO-SERVER.EXAMPLE";
             public bool DemoMode { get; set; }
             public bool AlwaysShowKeyboard { get; set; }
             public bool ShowKeyboard { get; set; }

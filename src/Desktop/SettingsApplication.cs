@@ -28,8 +28,8 @@ namespace Evtetro.WMS.Desktop
 	{
 		bool hasServer;
 		bool changingValidationAudio;
-		string oldAddress = string.Empty;
-		string oldPort = string.Empty;
+		static string oldAddress = string.Empty;
+		static string oldPort = string.Empty;
 		string sAddress = string.Empty;
 		string sPort = string.Empty;
 		string externalIp = string.Empty;
@@ -551,7 +551,7 @@ namespace Evtetro.WMS.Desktop
 				oldPort = GetField("Port").Value;
 				CurrentField = GetField("Server");
 				DesktopClient.activeTextBox = new TextBoxExtended();
-				DesktopClient.activeTextBox.Text = CurrentField.Value = "DEMO-SERVER.EXAMPLE";
+				DesktopClient.activeTextBox.Text = CurrentField.Value = GlobalProgramSettings.Settings.Default.DemoServer;
 				ServerProceed();
 				GetField("DeviceId").Value = "0011AABB22CC";
 				CurrentField = GetField("Port");

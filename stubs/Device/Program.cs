@@ -63,9 +63,11 @@ namespace Device
             TextWriter appOut = verbose ? Console.Error : TextWriter.Synchronized(new StreamWriter(Path.Combine(home, "console.log"), true) { AutoFlush = true });
             Console.SetOut(appOut);
 
-            // The Settings server search probes this address, never the network's broadcast address.
+            // The Settings server search probes this address, never the network's broadcast address;
+            // the demo account's server is the server at this address.
             var settings = GlobalProgramSettings.Settings;
             settings.Default.BroadcastAddress = broadcast;
+            settings.Default.DemoServer = broadcast;
             settings.Save();
 
             Build.Model = model;

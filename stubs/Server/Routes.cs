@@ -190,6 +190,28 @@ namespace Server
                 });
             });
 
+            // The Settings speed test: a download of mb megabytes, and an upload answered with its size in bytes
+            // (DecimalValue) and the milliseconds it took to read (Int64Value).
+            App.MapGet("/api/test/getspeedtestfile", (HttpRequest r) =>
+            {
+                var bytes = new byte[(int.TryParse(Q(r, "mb"), out var mb) ? mb : 1) * 1048576];
+                Random.Shared.NextBytes(bytes);
+                return Results.Bytes(bytes, "application/octet-stream");
+            });
+            App.MapPost("/api/test/PostSpeedTestFile", async (HttpRequest r) =>
+            {
+                // The app uploads what it downloaded last: up to 50 MB, more than Kestrel's default limit.
+                r.HttpContext.Features.Get<Microsoft.AspNetCore.Http.Features.IHttpMaxRequestBodySizeFeature>().MaxRequestBodySize = null;
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                var buffer = new byte[81920];
+                long size = 0;
+                for (int read; (read = await r.Body.ReadAsync(buffer)) > 0;)
+                {
+                    size += read;
+                }
+                return Ok(new ResponseSet { BooleanValue = true, DecimalValue = size, Int64Value = Math.Max(1, watch.ElapsedMilliseconds) });
+            });
+
             #endregion
 
             #region Login and logout

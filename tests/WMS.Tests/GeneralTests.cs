@@ -69,6 +69,35 @@ namespace WMS.Tests
         }
 
         [Fact]
+        public void SpeedTestMeasuresBothWays_DemoAccountReachesTheServerAndGivesThePreviousOneBack()
+        {
+            // The demo account's server is the device's server address at the code's port 50000.
+            using (var server = new ServerRun("--port", "50000"))
+            {
+                var home = DeviceRun.NewHome();
+                var run = DeviceRun.Start(home, server, "tap Settings", "enter", "tap More", "tap Speed Test", "answer OK", "back",
+                    "tap Settings", "tap Demo Account", "tap Settings", "tap Demo Account");
+
+                Assert.Contains("[Version: 1.0.0.0] (off)", run.After("tap Settings"));
+                Assert.Matches(@"\*\* alert: Speed Test Results - Network Speed: Download: [\d.]+ \w+ Upload: [\d.]+ \w+ \[OK\]", run.After("tap Speed Test"));
+                Assert.Equal(1, server.Requests("GET /api/test/getspeedtestfile?mb=1&", "-> 200"));
+                Assert.Equal(1, server.Requests("POST /api/test/PostSpeedTestFile?id=test -> 200"));
+
+                // Demo on: Settings closes, connected to the server with Login on; Settings shows the demo device.
+                var demoOn = run.After("tap Demo Account");
+                Assert.True(DeviceRun.IsHome(demoOn));
+                Assert.Contains("  Connected\n", demoOn);
+                Assert.EndsWith("  <Login>", demoOn);
+                Assert.Equal(1, server.Requests("GET /api/MFSetup/Get?deviceId=0011AABB22CC&", "-> 200"));
+                Assert.Contains($"[Server: {ServerRun.Address}] (off)\n  [Port: 50000] (off)\n  [DeviceId: 0011AABB22CC] (off)", run.After("tap Settings", 3));
+                // Demo off: the server and port from before, and the device's own id.
+                Assert.Contains($"[Server: {ServerRun.Address}]\n  [Port: 50000]\n  [DeviceId: 020000000000] (off)", run.After("tap Demo Account", 2));
+                Assert.Contains("[Demo Account: off]", run.After("tap Demo Account", 2));
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
         public void TheUpdaterUpdatesTheServiceAndRestoresIt()
         {
             using (var server = new ServerRun())

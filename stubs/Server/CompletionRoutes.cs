@@ -14,7 +14,9 @@ namespace Server
             IEnumerable<JsonObject> Of(string section, string companyCode) => data.Rows(section).Where(x => Is(x, "CompanyCode", companyCode));
             decimal Num(JsonObject row, string key) => decimal.TryParse(row?[key]?.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : 0;
             JsonObject Item(string companyCode, string itemCode) => Of("Items", companyCode).FirstOrDefault(i => Is(i, "ItemCode", itemCode));
-            JsonObject Ticket(string companyCode, string wtNumber) => Of("WorkTickets", companyCode).FirstOrDefault(t => Is(t, "WTNumber", wtNumber));
+            // A ticket by its number, or as SalesOrderNo-WTNumber (Job Ops).
+            JsonObject Ticket(string companyCode, string wtNumber) => Of("WorkTickets", companyCode)
+                .FirstOrDefault(t => Is(t, "WTNumber", wtNumber) || ServerData.Same($"{ServerData.Str(t, "SalesOrderNo")}-{ServerData.Str(t, "WTNumber")}", wtNumber));
             IEnumerable<StoredPost> Completions(string companyCode, string userCode) => data.Posts.For(companyCode, userCode, tranCode: CompletionCode);
             // What the ticket has completed: what was sent, plus what any user has collected and not sent yet.
             decimal Completed(string companyCode, JsonObject ticket) => Num(ticket, "QuantityCompleted")
@@ -493,6 +495,8 @@ namespace Server
                 record["PrinterName"] = ServerData.Str(printer, "Name");
                 record["Printed"] = DateTime.Now.ToString("s");
                 data.AddRow("LabelJobs", record);
+                Console.WriteLine($"Label job ({ServerData.Str(job, "CompanyCode")}, {userCode}): printer {ServerData.Str(printer, "Name")}, label {ServerData.Str(job, "LabelFileName")}, {job["LabelsQty"]} label(s) of item {ServerData.Str(job, "ItemCode")}"
+                    + (ServerData.Str(job, "LotSerial") == "" ? "" : $" lot/serial {ServerData.Str(job, "LotSerial")}") + $" quantity {job["Quantity"]} {ServerData.Str(job, "UOM")}");
                 if ((bool?)job["RememberLastUsedLabel"] ?? false)
                 {
                     var last = data.Rows("LastUsedLabels").FirstOrDefault(l => Is(l, "UserID", userCode) && Is(l, "TranType", "INV"));

@@ -556,7 +556,8 @@ namespace Server
                     new JsonObject
                     {
                         ["SalesOrderNo"] = S(ticket, "SalesOrderNo"),
-                        ["WTNumber"] = S(ticket, "WTNumber"),
+                        // The app parses this number again for the sales order (Job Ops: SalesOrderNo-WTNumber).
+                        ["WTNumber"] = S(ticket, "SalesOrderNo") == "" ? S(ticket, "WTNumber") : $"{S(ticket, "SalesOrderNo")}-{S(ticket, "WTNumber")}",
                         ["ParentItemCode"] = S(ticket, "ParentItemCode"),
                         ["QuantityOrdered"] = Num(ticket, "QuantityOrdered"),
                         ["QuantityCompleted"] = Num(ticket, "QuantityCompleted"),

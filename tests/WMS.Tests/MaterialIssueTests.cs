@@ -93,25 +93,37 @@ namespace WMS.Tests
         }
 
         [Fact]
-        public void AStepAutoIssued_SendTakesItsComponentsFromStock()
+        public void JobOpsTicketsFromTheLookup_IssuedCompletedAndAStepAutoIssued_SendTakesTheComponentsFromStock()
         {
             using (var server = new ServerRun())
             {
                 var home = DeviceRun.NewHome();
-                var run = DeviceRun.Start(home, server, Login("tap Material Auto Issue",
-                    "type 10-0100", "enter", "type WT6001", "enter", "type 020", "enter", "type 020", "enter", "type 2", "enter",
-                    "type A-01-01", "enter", "type 16", "enter", "tap Lookup", "pick 1", "type 16", "enter",
-                    "tap Send", "answer Yes", "answer OK",
-                    "type WT6001", "enter", "type 020", "enter", "type 020", "enter", "type 2", "enter"));
+                // Amy (Materials profile) in company XYZ, whose tickets are SalesOrder-Ticket-Step.
+                var run = DeviceRun.Start(home, server, "tap Login", "type AMB", "enter", "type Parts!9", "enter", "enter",
+                    "tap Material Issues", "tap Lookup", "pick 1", "tap Lookup", "pick 1", "tap Lookup", "pick 1", "type 5", "enter",
+                    "tap Send", "answer Yes", "answer OK", "back",
+                    "tap Material Completion", "tap Lookup", "pick 1", "type ACTUAL", "enter", "type 2", "enter",
+                    "tap Work Ticket", "tap Send", "answer Yes", "answer OK", "back",
+                    "tap Material Auto Issue", "tap Lookup", "pick 1", "type 020", "enter", "type 020", "enter", "type 2", "enter",
+                    "tap Lookup", "pick 1", "type 2", "enter", "tap Send", "answer Yes", "answer OK",
+                    "tap Lookup", "pick 1", "type 020", "enter", "type 020", "enter", "type 2", "enter");
 
-                Assert.Contains("[Item: BOLT-M8] (off)", run.Output);
-                Assert.Contains("[Qty Req/Iss: 16/0] (off)\n  [Qty Available: 500] (off)", run.Output);
-                Assert.Contains("1. C-03-02 | Qty Avail: 1000", run.Output);
-                Assert.Contains("** alert: Success - Collected data was sent to be imported.", run.Output);
-                Assert.Contains("[Qty Available: 484] (off)", run.Last);
+                Assert.Contains("1. SO7001-001-010\n", run.After("tap Lookup"));
+                Assert.Contains("[Work Ticket: SO7001-001-010]\n  [Item Number: ]*", run.After("pick 1"));
+                Assert.Contains("[Lot Number: TB-0601]\n  [Quantity: ]*", run.After("pick 1", 3));
+                Assert.Contains("[Qty Completed: 2] (off)\n  [Qty Remaining: 4] (off)", run.Output);
+                Assert.Contains("[Item: PAINT-BLK] (off)", run.Output);
+                Assert.Contains("[Qty Req/Iss: 2/0] (off)\n  [Qty Available: 55] (off)", run.Output);
+                Assert.Equal(3, run.Screens.Count(s => s.Contains("** alert: Success - Collected data was sent to be imported.")));
+                // The lot the auto issue took from is 2 lower.
+                Assert.Contains("[Work Ticket: SO7001-001]", run.Last);
+                Assert.Contains("[Qty Available: 53] (off)", run.Last);
 
-                Assert.Equal(1, server.Requests("POST /api/PartsUsage/PopulateMaterialAutoIssueComponents?companyCode=ABC&appModule=ProductionManagement -> 200"));
-                Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=71&companyCode=ABC -> 200"));
+                Assert.Equal(1, server.Requests("POST /api/Populate/PostPopulatePartsUsageTransaction?companyCode=XYZ&appModule=JobOps -> 200"));
+                Assert.Equal(1, server.Requests("POST /api/Populate/PostPopulateMakeToStockTransaction?companyCode=XYZ&appModule=JobOps -> 200"));
+                Assert.Equal(1, server.Requests("POST /api/PartsUsage/PopulateMaterialAutoIssueComponents?companyCode=XYZ&appModule=JobOps -> 200"));
+                Assert.Equal(2, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=71&companyCode=XYZ -> 200"));
+                Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=74&companyCode=XYZ -> 200"));
                 Directory.Delete(home, true);
             }
         }

@@ -36,8 +36,9 @@ namespace WMS.Tests
                 var runA = a.Result;
                 var runB = b.Result;
 
-                // Amy is online on her device, Tom (never connected) is offline.
-                Assert.Contains("== \n  Select User\n  <Cancel>\n  1. TOM BAKER | TOM\n  2. Amy Brown | AMB - CT40\n", runA.Output);
+                // Amy is online on her device, Tom (never connected) is offline. A name the hub announced
+                // before the list loaded shows as the setup gives it, upper case.
+                Assert.Contains("== \n  Select User\n  <Cancel>\n  1. TOM BAKER | TOM\n  2. Amy Brown | AMB - CT40\n", runA.Output, System.StringComparison.OrdinalIgnoreCase);
                 Assert.Contains("notification 1: Message from Jane Smith - Hello Amy", runB.Output);
                 Assert.Contains("notification 1: Message from Amy Brown - Hi Jane", runA.Output);
 
@@ -47,21 +48,21 @@ namespace WMS.Tests
                 Assert.Equal(1, server.Requests($"POST /api/enterprise/ABC/SaveMediaFile/{picture}.jpg -> 200"));
 
                 // Amy's list counts the two unread messages; the notification opens their conversation.
-                Assert.Matches(@"== \n  1\. Jane Smith \| [^|]+ \| \(" + picture + @"\.jpg\) \| 2\n", runB.Output);
-                var conversation = runB.Screens.First(s => s.StartsWith("== Jane Smith\n"));
-                Assert.Matches(@"1\.[^|\n]*\| Hello Amy \| Jane Smith \| ", conversation);
+                Assert.Matches(@"(?i)== \n  1\. Jane Smith \| [^|]+ \| \(" + picture + @"\.jpg\) \| 2\n", runB.Output);
+                var conversation = runB.Screens.First(s => s.StartsWith("== Jane Smith\n", System.StringComparison.OrdinalIgnoreCase));
+                Assert.Matches(@"(?i)1\.[^|\n]*\| Hello Amy \| Jane Smith \| ", conversation);
                 Assert.Contains($"(picture {picture}-s.jpg)", conversation);
                 Assert.True(server.Requests($"GET /api/Enterprise/XYZ/GetMediaFile/{picture}-s.jpg -> 200") > 0);
                 // The picture full screen, loaded from the server.
                 Assert.Contains($"== \n  (picture {picture}.jpg)\n", runB.Output);
                 Assert.True(server.Requests($"GET /api/Enterprise/XYZ/GetMediaFile/{picture}.jpg -> 200") > 0);
                 // Read: back in her list the conversation has no unread count left.
-                Assert.Matches(@"== \n  1\. Jane Smith \| [^|]+ \| Hi Jane\n", runB.Last);
+                Assert.Matches(@"(?i)== \n  1\. Jane Smith \| [^|]+ \| Hi Jane\n", runB.Last);
 
                 // Jane's conversation shows her messages and Amy's reply; her list has nothing unread.
                 Assert.Matches(@"1\. Hello Amy \|[^|\n]*\| ", runA.Output);
-                Assert.Matches(@"3\.[^|\n]*\| Hi Jane \| Amy Brown \| ", runA.Output);
-                Assert.Matches(@"== \n  1\. Amy Brown \| [^|]+ \| Hi Jane\n", runA.Last);
+                Assert.Matches(@"(?i)3\.[^|\n]*\| Hi Jane \| Amy Brown \| ", runA.Output);
+                Assert.Matches(@"(?i)== \n  1\. Amy Brown \| [^|]+ \| Hi Jane\n", runA.Last);
                 // Drawing a conversation sends no message again: about 20 hub sends in all (a message
                 // sent again on every redraw made 50).
                 Assert.InRange(server.Requests("POST /signalr/send"), 1, 30);

@@ -14,6 +14,8 @@ namespace Server
         public static void Start(IPAddress address, int port)
         {
             var udp = new UdpClient(new IPEndPoint(address, port));
+            // Made before the server says it listens: the app waits 300 ms for an answer.
+            var reply = JsonSerializer.SerializeToUtf8Bytes(new { Address = address.ToString(), Port = port, Name = Dns.GetHostName() });
             Task.Run(async () =>
             {
                 while (true)
@@ -23,7 +25,6 @@ namespace Server
                     {
                         continue;
                     }
-                    var reply = JsonSerializer.SerializeToUtf8Bytes(new { Address = address.ToString(), Port = port, Name = Dns.GetHostName() });
                     await udp.SendAsync(reply, reply.Length, received.RemoteEndPoint);
                     Console.WriteLine($"{DateTime.Now:HH:mm:ss} UDP search from {received.RemoteEndPoint} answered");
                 }

@@ -206,7 +206,8 @@ namespace Device
             var quiet = Stopwatch.StartNew();
             while (total.ElapsedMilliseconds < Math.Max(capMs, minMs + quietMs))
             {
-                if (Pump(50) > 0 || HttpTracker.Pending > 0 || Dialogs.Busy)
+                // The app's setup load (the header's "Searching") is work in progress as well.
+                if (Pump(50) > 0 || HttpTracker.Pending > 0 || Dialogs.Busy || Evtetro.WMS.Desktop.Services.DeviceSettings.SetupIsBusy)
                     quiet.Restart();
                 Platform.Attach(Application.Current);
                 if (quiet.ElapsedMilliseconds >= quietMs && total.ElapsedMilliseconds >= minMs)

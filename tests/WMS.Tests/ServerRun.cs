@@ -16,9 +16,11 @@ namespace WMS.Tests
         // Inside the range the app's server search probes.
         public const int Port = 50077;
 
-        // A loopback address of its own (WMS_TEST_ADDRESS, default 127.0.0.1) keeps runs made side by
-        // side apart: the device's server search probes this address only.
-        public static readonly string Address = Environment.GetEnvironmentVariable("WMS_TEST_ADDRESS") ?? "127.0.0.1";
+        // A loopback address of its own (WMS_TEST_ADDRESS, default one picked at random per run) keeps runs
+        // made side by side apart: the device's server search probes this address only, so another server
+        // on 127.0.0.1 in the searched range is not found too (the app then asks which one to use).
+        public static readonly string Address = Environment.GetEnvironmentVariable("WMS_TEST_ADDRESS")
+            ?? $"127.{Random.Shared.Next(1, 255)}.{Random.Shared.Next(0, 256)}.{Random.Shared.Next(1, 255)}";
 
         readonly Process _process;
         readonly List<string> _log = new List<string>();

@@ -991,6 +991,9 @@ namespace Evtetro.WMS.Desktop
                         {
                             var address = client.Receive(ref endpoint);
                             var json = ASCIIEncoding.ASCII.GetString(address);
+                            // Another probe of this search, caught by a socket on an ephemeral port in the range, is no server.
+                            if (json == Encoding.ASCII.GetString(data))
+                                continue;
                             lock (locker)
                             {
                                 servers.Add(new UdpServer() { Address = endpoint.Address.ToString(), Port = port});

@@ -17,8 +17,8 @@ namespace WMS.Tests
         public const int Port = 50077;
 
         // A loopback address of its own (WMS_TEST_ADDRESS, default one picked at random per run) keeps runs
-        // made side by side apart: the device's server search probes this address only, so another server
-        // on 127.0.0.1 in the searched range is not found too (the app then asks which one to use).
+        // made side by side apart, e.g. stubs/run.sh's server on 127.0.0.1: the device's server search
+        // probes this address only.
         public static readonly string Address = Environment.GetEnvironmentVariable("WMS_TEST_ADDRESS")
             ?? $"127.{Random.Shared.Next(1, 255)}.{Random.Shared.Next(0, 256)}.{Random.Shared.Next(1, 255)}";
 

@@ -206,8 +206,10 @@ namespace Device
             var quiet = Stopwatch.StartNew();
             while (total.ElapsedMilliseconds < Math.Max(capMs, minMs + quietMs))
             {
-                // The app's setup load (the header's "Searching") is work in progress as well.
-                if (Pump(50) > 0 || HttpTracker.Pending > 0 || Dialogs.Busy || Evtetro.WMS.Desktop.Services.DeviceSettings.SetupIsBusy)
+                // The app's setup load (the header's "Searching") and a locked screen (it ignores taps) with no
+                // question open are work in progress as well.
+                if (Pump(50) > 0 || HttpTracker.Pending > 0 || Dialogs.Busy || Evtetro.WMS.Desktop.Services.DeviceSettings.SetupIsBusy
+                    || (Evtetro.WMS.Desktop.DesktopClient.CurrentApplication?.IsBusy == true && Dialogs.Top == null))
                     quiet.Restart();
                 Platform.Attach(Application.Current);
                 if (quiet.ElapsedMilliseconds >= quietMs && total.ElapsedMilliseconds >= minMs)

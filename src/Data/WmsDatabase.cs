@@ -228,10 +228,12 @@ namespace Evtetro.WMS.Data
             }
             catch (SQLiteException ex)
             {
+                database.Rollback();
                 return 0;
             }
             catch (Exception ex)
             {
+                database.Rollback();
                 return 0;
             }
 
@@ -255,10 +257,12 @@ namespace Evtetro.WMS.Data
                 }
                 catch (SQLiteException ex)
                 {
+                    database.Rollback();
                     return 0;
                 }
                 catch (Exception ex)
                 {
+                    database.Rollback();
                     return 0;
                 }
                 
@@ -291,10 +295,12 @@ namespace Evtetro.WMS.Data
                 }
                 catch (SQLiteException ex)
                 {
+                    database.Rollback();
                     return 0;
                 }
                 catch (Exception ex)
                 {
+                    database.Rollback();
                     return 0;
                 }   
             }
@@ -466,6 +472,7 @@ namespace Evtetro.WMS.Data
                         c += nbRec;
                     }
                 });
+                return c;
             }
             catch (SQLiteException ex)
             {
@@ -473,7 +480,7 @@ namespace Evtetro.WMS.Data
             catch (Exception ex)
             {
             }
-            return c;
+            return 0;
         }
 
         public int InsertItemString<T>(T item) where T : IBusinessStringEntity
@@ -885,7 +892,7 @@ namespace Evtetro.WMS.Data
                     DeleteAllRecords("Modification");
                     if (setup.Modifications.Count > 0)
                     {
-                        SaveAllItems(setup.Modifications);
+                        lock (locker) { database.InsertAll(setup.Modifications); }
                     }
                 }
             }

@@ -1215,6 +1215,13 @@ namespace Evtetro.WMS.Desktop
                     return;
                 }
 
+                if (dQty <= decimal.Zero)
+                {
+                    await DesktopClient.ShowMessageBoxAsync("Error", "Negative/Zero Quantity is not allowed.", false, false, false);
+                    DesktopClient.ActivateInputFor(distQtyField);
+                    return;
+                }
+
                 // The quantity must fit both the selected bin or lot (QtyOH) and what the
                 // component still needs (QuantityLeft).
                 if (dQty > this.QtyOH)
@@ -1358,7 +1365,7 @@ namespace Evtetro.WMS.Desktop
                         // Every line for the same item code is reduced, so a later line for that
                         // item sees the stock this line already took.
                         _ComponentList.Where(c => c.ItemCode == component.ItemCode).ToList().
-                            ForEach(comp => { comp.WarehouseQuantityAvailable -= iQtyAutoIssued; });
+                            ForEach(comp => { comp.WarehouseQuantityAvailable -= iQtyAutoIssued / component.UnitOfMeasureConvFactor; });
 
                         _PopulateList.Add(CreatePopulateItem(iQtyAutoIssued));
                         blIsSuccess = true;
@@ -1493,9 +1500,8 @@ namespace Evtetro.WMS.Desktop
                 }
 
                 base.CurrentBinCode = CurrentField.Value = strDefaultBin;
-                // Unlike BinProceedAsync, the server figure is used here without dividing by the
-                // conversion factor.
-                compQtyAvailField.ValueAsDecimal = this.QtyOH = oResponse.DecimalValue - GetComponentBinDistQty(CurrentBinCode);
+                // As in BinProceedAsync, the server figure is divided by the conversion factor.
+                compQtyAvailField.ValueAsDecimal = this.QtyOH = oResponse.DecimalValue / _CurrentComponent.UnitOfMeasureConvFactor - GetComponentBinDistQty(CurrentBinCode);
 
                 decimal iQtyRequired = _CurrentComponent.QuantityLeft;
 
@@ -1677,13 +1683,21 @@ namespace Evtetro.WMS.Desktop
         /// <summary>
         /// Sends _PopulateList. On a server error, the user may retry, which recurses. The list is
         /// cleared after success or after the user declines a retry, so declined lines are dropped.
-        /// Exceptions are swallowed.
+        /// Failures are logged and reported to the user.
         /// </summary>
         private async Task DoPopulate()
         {
+            bool bPopMsg = false;
+            string strMsg = string.Empty;
+
             try
             {
                 ResponseSet oResponse = await PopulateMaterialAutoIssueAsync();
+                if (oResponse == null)
+                {
+                    await DesktopClient.ShowMessageBoxAsync("Error", "Internal error has occured while writing collected data.", false, false, false);
+                    return;
+                }
                 if (!oResponse.ErrorDescription.IsNullOrEmpty())
                 {
                     if ((await DesktopClient.ShowMessageBoxAsync("Error", "Server returned this message: " + oResponse.ErrorDescription + "\nWould you like to try again ?", true, false, false)) == DialogResult.Yes)
@@ -1694,7 +1708,17 @@ namespace Evtetro.WMS.Desktop
                 }
                 _PopulateList.Clear();
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                LogWriterClass.WriteLog("MaterialAutoIssuesApplication.DoPopulate", string.Format("Error raised: {0}", ex.Message), "None");
+                bPopMsg = true;
+                strMsg = ex.Message;
+            }
+
+            if (bPopMsg)
+            {
+                await DesktopClient.ShowMessageBoxAsync(this.Title + " Error", strMsg, false, false, false);
+            }
         }
 
         /// <summary>
@@ -1887,13 +1911,13 @@ namespace Evtetro.WMS.Desktop
 
             try
             {
-                // Posts the whole _PopulateList. The result is an empty ResponseSet if the call
-                // throws.
+                // Posts the whole _PopulateList. The result is null if the call throws.
                 oResult = await DesktopClient.PostJsonResponseSetAsync(string.Format("PartsUsage/PopulateMaterialAutoIssueComponents?companyCode={0}&appModule={1}", DeviceSettings.CurrentCompanyCode, DeviceSettings.CurrentCompany.ApplicationModule), _PopulateList, "Writing collected data..");
             }
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("MaterialAutoIssuesApplication.PopulateMaterialAutoIssueAsync", string.Format("Error raised: {0}", ex.Message), "None");
+                oResult = null;
             }
 
             return oResult;

@@ -55,8 +55,18 @@ namespace Evtetro.WMS.Desktop.Controls
             get { return _imageView; }
             set
             {
+                if (value == null)
+                {
+                    _imageView.IsVisible = false;
+                    return;
+                }
+                var parent = _imageView.Parent as Layout<View>;
+                if (parent != null && parent.Children.Contains(_imageView))
+                {
+                    parent.Children[parent.Children.IndexOf(_imageView)] = value;
+                }
                 _imageView = value;
-                _imageView.IsVisible = value !=null;
+                _imageView.IsVisible = true;
             }
         }
 
@@ -94,6 +104,7 @@ namespace Evtetro.WMS.Desktop.Controls
 
                 // A tap opens the same URI in a full-screen page pushed onto the main form's
                 // navigation.
+                cell.Image.GestureRecognizers.Clear();
                 cell.Image.GestureRecognizers.Add(new TapGestureRecognizer()
                 {
                     NumberOfTapsRequired = 1,

@@ -27,7 +27,7 @@ namespace Evtetro.WMS.Desktop.Controls
             var l = bindable as NavigationLookupCell;
             // The button is shown and enabled only when Nav equals this marker (case-insensitive
             // under the current culture). Any other value leaves it as it is.
-            if (" 〉".Equals(((string)newValue), StringComparison.CurrentCultureIgnoreCase))
+            if (l._NavButton != null && " 〉".Equals(((string)newValue), StringComparison.CurrentCultureIgnoreCase))
             {
                 // The button exists only when the mode is Always or DependsOn.
                 l._NavButton.Image = "forward.png";

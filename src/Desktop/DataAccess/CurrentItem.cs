@@ -60,9 +60,9 @@ namespace Evtetro.WMS.Desktop.DataAccess
         {
             get
             {
-                // Valuation must not be null here. For valuation "6", which DelItemLookupFull
+                // Valuation may be null here. For valuation "6", which DelItemLookupFull
                 // labels "Serial No.", the stored count is ignored and 1 is always returned.
-                if (Valuation.Equals("6"))
+                if (Valuation == "6")
                 {
                     return 1;
                 }

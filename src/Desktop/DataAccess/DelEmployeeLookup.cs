@@ -40,7 +40,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
 	                _startD = DateTime.MinValue;
 	                if (!StartDateTime.IsNullOrEmpty())
 	                {
-	                    _startD = DateTime.Parse(StartDateTime);
+	                    _startD = DateTime.Parse(StartDateTime, new CultureInfo("en-US"));
 	                }
 	            }
 	            catch (Exception)
@@ -67,7 +67,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
                     _endD = DateTime.MinValue;
                     if (!EndDateTime.IsNullOrEmpty())
                     {
-                        _endD = DateTime.Parse(EndDateTime);
+                        _endD = DateTime.Parse(EndDateTime, new CultureInfo("en-US"));
                     }
                 }
                 catch (Exception)
@@ -95,7 +95,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
                 {
                     if (!StartDateTime.IsNullOrEmpty())
                     {
-                        var d = DateTime.Parse(StartDateTime);
+                        var d = DateTime.Parse(StartDateTime, new CultureInfo("en-US"));
                         _startT = new TimeSpan(d.Hour, d.Minute, 0);
                     }
                 }
@@ -122,7 +122,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
                 {
                     if (!EndDateTime.IsNullOrEmpty())
                     {
-                        var d = DateTime.Parse(EndDateTime);
+                        var d = DateTime.Parse(EndDateTime, new CultureInfo("en-US"));
                         _endT = new TimeSpan(d.Hour, d.Minute, 0);
                     }
                 }

@@ -130,7 +130,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
                 // Case-insensitive, so "12n" also reads as "12".
                 if (_salesKitLineKey.Trim().ToUpper().EndsWith("Y") || _salesKitLineKey.Trim().ToUpper().EndsWith("N"))
                 {
-                    return _salesKitLineKey.Remove(_salesKitLineKey.Length - 1, 1).Trim();
+                    return _salesKitLineKey.Trim().Remove(_salesKitLineKey.Trim().Length - 1, 1).Trim();
                 }
                 return _salesKitLineKey.Trim();
             }

@@ -4,7 +4,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
     {
         public virtual string BinLocation { get; set; }
         public virtual string LotSerialNo { get; set; }
-        public virtual decimal QuantityAvailable { get; set; }
+        public override decimal QuantityAvailable { get; set; }
     }
 
     /// <summary>

@@ -18,6 +18,7 @@ namespace Evtetro.WMS.Desktop.DataAccess
         /// </summary>
         public VirtualListEnumerator ()
 	    {
+            index = -1;
 	    }
 
         public VirtualListEnumerator (IList<T> collection)

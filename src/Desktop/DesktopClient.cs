@@ -815,7 +815,13 @@ namespace Evtetro.WMS.Desktop
                 }
             }
 
-            Form.SafeInvokeV(f => f.FocusOnTextBoxFor(CurrentApplication.CurrentField.Name));
+            var currentField = CurrentApplication?.CurrentField;
+            if (currentField == null)
+            {
+                return;
+            }
+
+            Form.SafeInvokeV(f => f.FocusOnTextBoxFor(currentField.Name));
         }
 
         public static void ActivateInputFor(Field field)

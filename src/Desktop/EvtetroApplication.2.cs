@@ -433,7 +433,7 @@ namespace Evtetro.WMS.Desktop
       
       try
       {
-        oRes = await DesktopClient.GetJsonAsync<ResponseSet>(string.Format("Populate/CollectBatchDescription?batchNo={0}&tranCode={1}&batchComment={2}&companyCode={3}", BatchNo, tranCode, batchComment, ExtensionMethod.NullToEmptyString(DeviceSettings.CurrentCompany.ERPCode)), "");
+        oRes = await DesktopClient.GetJsonAsync<ResponseSet>(string.Format("Populate/CollectBatchDescription?batchNo={0}&tranCode={1}&batchComment={2}&companyCode={3}", BatchNo, tranCode, Uri.EscapeDataString(ExtensionMethod.NullToEmptyString(batchComment)), ExtensionMethod.NullToEmptyString(DeviceSettings.CurrentCompany.ERPCode)), "");
       }
       catch (Exception)
       {

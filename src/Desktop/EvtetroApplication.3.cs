@@ -533,15 +533,15 @@ namespace Evtetro.WMS.Desktop {
                 var whseList = ConvertArrayToString(DeviceSettings.CurrentProfile.Warehouses.Select(w => w.ERPCode).ToArray());
                 oUpdatedWhseMBList = await DesktopClient.GetJsonAsync<Lookup<Warehouse>>($"WMSLogin/GetUpdatedMultiBinStatus4Warehouse?companyCode={DeviceSettings.CurrentCompany.ERPCode.NullToEmptyString()}&warehouseList={whseList}", "", true, 50 , CompressionRequestMode.Batch);
                 oUpdatedWhseMBList.RecordList.ForEach(uw => {
-                    // First throws when the server returns a warehouse absent from the profile.
-                    // The catch below then stops the remaining updates and skips UnlockScreen.
-                    var wh = DeviceSettings.CurrentProfile.Warehouses.First(w => w.ERPCode == uw.ERPCode && w.CompanyCode == uw.CompanyERPCode);
+                    // A warehouse returned by the server but absent from the profile is skipped.
+                    var wh = DeviceSettings.CurrentProfile.Warehouses.FirstOrDefault(w => w.ERPCode == uw.ERPCode && w.CompanyERPCode == uw.CompanyERPCode);
                     if (wh != null) {
                         wh.IsMultiBin = uw.IsMultiBin;
                     }
                 });
                 DesktopClient.UnlockScreen();
             } catch (Exception) {
+                DesktopClient.UnlockScreen();
             }
 
             // If the request fails, the result is the empty Lookup created above.

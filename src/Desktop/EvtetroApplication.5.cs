@@ -349,7 +349,7 @@ namespace Evtetro.WMS.Desktop
                     // current item whose valuation does not contain "6", the code
                     // ComposeRawDetails labels Serial. The OR result above only survives if all
                     // three hold.
-                    UseAliasConversionQty = (!CurrentAliasCode.Equals(string.Empty) && !CurrentItem.Valuation.Contains("6") && !item.AliasDescription.IsNullOrEmpty()) && UseAliasConversionQty;
+                    UseAliasConversionQty = (!CurrentAliasCode.IsNullOrEmpty() && !CurrentItem.Valuation.Contains("6") && !item.AliasDescription.IsNullOrEmpty()) && UseAliasConversionQty;
                 }
                 else
                 {
@@ -392,9 +392,12 @@ namespace Evtetro.WMS.Desktop
                     $"Populate/CreateLockingHeader?companyCode={DeviceSettings.CurrentCompany.ERPCode.NullToEmptyString()}&masUserID={DeviceSettings.CurrentUser.UserCode}&deviceID={DeviceSettings.DeviceId}&warehouseCode={DeviceSettings.CurrentWarehouseCode}&orderNo={SONumber.ToUrlFriendly()}&shipperId={ShipperId}&batchNo={BatchNo}&tranCode={(int) tranCode}",
                     "Creating header record...");
 
-            var result = response.BooleanValue;
+            var result = response?.BooleanValue ?? false;
 
             DesktopClient.UnlockScreen();
+
+            if (response == null)
+                await DesktopClient.ShowMessageBoxAsync("Error", "There was a communication error to the server.  Please try again.");
         }
 
         /// <summary>

@@ -256,7 +256,9 @@ namespace Evtetro.WMS.Desktop
 					if (("panel" + DesktopClient.CurrentApplication.CurrentField.Name).ToLower() != _text.StyleId.ToLower()) {
 						DesktopClient.CurrentApplication.CurrentField = DesktopClient.CurrentApplication.Fields.FirstOrDefault (f => f.Name == _text.StyleId.Substring (5));
 						DesktopClient.activeTextBox = _text;
-						DesktopClient.CurrentApplication.AdjustVisibleFields (DesktopClient.CurrentApplication.CurrentField.Name);
+						if (DesktopClient.CurrentApplication.CurrentField != null) {
+							DesktopClient.CurrentApplication.AdjustVisibleFields (DesktopClient.CurrentApplication.CurrentField.Name);
+						}
 					}
 				} else {
 					// With no current field, a match on either name or label is accepted.
@@ -360,6 +362,9 @@ namespace Evtetro.WMS.Desktop
 			base.OnBindingContextChanged ();
 
 			ExtendedEntryViewModel viewModel = (BindingContext as ExtendedEntryViewModel);
+			if (viewModel == null) {
+				return;
+			}
             _text.StyleId = viewModel.StyleId;
 			viewModel.TextBox = _text;
 			if (viewModel.IsFocused && viewModel.IsEnabled) {

@@ -127,7 +127,7 @@ namespace Evtetro.WMS.Desktop
 				{
 					// Warehouse values keep only the part before the first "|", so "WH01|Main"
 					// shows as "WH01". The cut happens only while a textbox is attached.
-					if(Name.ToLower().Contains("warehouse") && _text.Contains("|"))
+					if(Name.NullToEmptyString().ToLower().Contains("warehouse") && _text.Contains("|"))
 					{
 						int loc = _text.IndexOf('|');
 						_text =_text.Substring(0,loc);

@@ -304,6 +304,7 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("LaborEntryReviewApplication.ActivityCodeLookupAsync", string.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
                 bPopMsg = true; strMsg = ex.Message;
             }
             if (bPopMsg)
@@ -378,6 +379,7 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("LaborEntryReviewApplication.EmployeeDeptLookupAsync", string.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
                 bPopMsg = true; strMsg = ex.Message;
             }
             if (bPopMsg)
@@ -455,6 +457,7 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("LaborEntryReviewApplication.StatusLookupAsync", string.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
                 bPopMsg = true; strMsg = ex.Message;
             }
             if (bPopMsg)
@@ -693,6 +696,7 @@ namespace Evtetro.WMS.Desktop
             {
                 DesktopClient.LockScreen("Loading... Please wait", true);
                 ResponseSet response = await _deleteService.DeleteWorkTicketRecord(_CurrentWorkTicket);
+                DesktopClient.UnlockScreen();
                 if (!response.BooleanValue)
                 {
                     await DesktopClient.ShowMessageBoxAsync("Server Error", $"{DeviceSettings.CurrentUser.MFProfile.WorkTicketFieldLabel} {_CurrentWorkTicket.ToString()} has not been removed.  The server returned:\n{response.ErrorDescription}");
@@ -708,6 +712,7 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("TimeCardReviewApplication.DeleteRecordAsync", string.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
                 bPopMsg = true; strMsg = ex.Message;
             }
             if (bPopMsg)
@@ -759,6 +764,8 @@ namespace Evtetro.WMS.Desktop
                 string strURL = strURLField + $"?companyCode={DeviceSettings.CurrentCompanyCode}&appModule={DeviceSettings.CurrentCompany.ApplicationModule}";
                 DesktopClient.LockScreen("Loading... Please wait", true);
                 ResponseSet response = await DesktopClient.PostJsonResponseSetAsync(strURL, _CurrentWorkTicket, "Updating Work Ticket info...", true, 45);
+                // The screen is unlocked as soon as the post returns.
+                DesktopClient.UnlockScreen();
                 if (response == null)
                 {
                     await DesktopClient.ShowMessageBoxAsync("Error", $"Internal error has occured while updating {DeviceSettings.CurrentUser.MFProfile.WorkTicketFieldLabel}'s information.");
@@ -775,12 +782,11 @@ namespace Evtetro.WMS.Desktop
                     await DesktopClient.ShowMessageBoxAsync("Error", response.ErrorDescription);
                     return;
                 }
-                // The screen is unlocked here, at the end of a successful update.
-                DesktopClient.UnlockScreen();
             }
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("LaborEntryReviewApplication.UpdateWorkTicketInfoAsync", string.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
                 bPopMsg = true; strMsg = ex.Message;
             }
             if (bPopMsg)

@@ -123,7 +123,7 @@ namespace Evtetro.WMS.Desktop
 
                 try
                 {
-                    Device.BeginInvokeOnMainThread(async () =>
+                    await Device.InvokeOnMainThreadAsync(async () =>
                     {
                         // Only a Yes answer posts the data.
                         if (await DesktopClient.ShowMessageBoxAsync("Confirmation", "You are about to apply the data collected to your server.  Is it OK to proceed?", true, false, false) == DialogResult.Yes)

@@ -25,8 +25,8 @@ namespace Evtetro.WMS.Desktop
         private double _currentVersion = DesktopClient.ConnectItVersion();
         private bool _isConnected;
         /// <summary>
-        /// Set by the first server-status event that does not end the wait, whether that event
-        /// reported connected or not. A later connected event then ends the wait.
+        /// Set by the first server-status event that does not end the wait and reports not
+        /// connected. A later connected event then ends the wait.
         /// </summary>
         private bool _sawOffline;
 
@@ -399,9 +399,10 @@ namespace Evtetro.WMS.Desktop
                 }
                 else
                 {
+                    DesktopClient.UnlockScreen();
                     // When login fails the server's message arrives in the Password property, and
                     // it is shown when present.
-                    if (user.Password.NullToEmptyString().Length > 0)
+                    if (user != null && user.Password.NullToEmptyString().Length > 0)
                     {
                         await DesktopClient.ShowMessageBoxAsync("Error", user.Password);
                     }
@@ -415,6 +416,7 @@ namespace Evtetro.WMS.Desktop
             }
             catch (Exception ex)
             {
+                DesktopClient.UnlockScreen();
                 exMessage = ex.Message;
             }
 
@@ -473,7 +475,11 @@ namespace Evtetro.WMS.Desktop
 
         public void CompanyProceed()
         {
-            CompanyProceedAsync();
+            CompanyProceedAsync().ContinueWith(t =>
+            {
+                pressedCompany = false;
+                LogWriterClass.WriteLog("Login - CompanyProceed", $"Error raised: {t.Exception?.GetBaseException().Message}", "None");
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public async Task CompanyProceedAsync()
@@ -866,7 +872,7 @@ namespace Evtetro.WMS.Desktop
 
         private void CheckForServer_eventServerStatus(object o, CheckForServerEventArgs e)
         {
-            // && binds tighter than ||. The wait ends on a connected event after an earlier event,
+            // && binds tighter than ||. The wait ends on a connected event after an earlier offline event,
             // or at once when the running version differs from the one captured at construction.
             if (e.IsConnected && _sawOffline || _currentVersion != DesktopClient.ConnectItVersion())
             {
@@ -876,7 +882,7 @@ namespace Evtetro.WMS.Desktop
                 return;
             }
 
-            _sawOffline = true;
+            _sawOffline |= !e.IsConnected;
         }
     }
 }

@@ -369,7 +369,7 @@ namespace Evtetro.WMS.Desktop
             // first one.
             Intent = intent;
 
-            if (intent.Action.Equals("com.evtetro.receiver.DECODE_HOME"))
+            if ("com.evtetro.receiver.DECODE_HOME".Equals(intent.Action))
             {
                 string data = intent.GetStringExtra("com.evtetro.receiver.EXTRA_PARAMETER");
                 SetTextIntoActiveTextbox(data);
@@ -476,6 +476,7 @@ namespace Evtetro.WMS.Desktop
                 try
                 {
                     ScannerHardware.ScannerHardware.ReaderDevice.StopAvailabilityListening();
+                    isListeningForUsb = false;
                 }
                 catch (System.Exception)
                 {
@@ -512,7 +513,7 @@ namespace Evtetro.WMS.Desktop
                         MessagingCenter.Send<OpenConversationMessage>(new OpenConversationMessage(openConversation), "OpenConversationMessage");
                     });
                 }
-                Intent.RemoveExtra("messageID");
+                Intent.RemoveExtra("MessageID");
             }
         }
 
@@ -554,8 +555,8 @@ namespace Evtetro.WMS.Desktop
 
             if (!isListeningForUsb)
             {
-                // isListeningForUsb makes StartAvailabilityListening run at most once per activity
-                // instance.
+                // isListeningForUsb makes StartAvailabilityListening run at most once per start of
+                // the activity.
                 ScannerHardware.ScannerHardware.ReaderDevice.StartAvailabilityListening();
                 isListeningForUsb = true;
             }
@@ -808,7 +809,7 @@ namespace Evtetro.WMS.Desktop
                         {
                             DesktopClient.activeTextBox.DoAction.Execute(null);
 
-                            System.Console.WriteLine("CurrentField: {0}", DesktopClient.CurrentApplication.CurrentField.Name);
+                            System.Console.WriteLine("CurrentField: {0}", DesktopClient.CurrentApplication?.CurrentField?.Name);
                         }
 
                     });

@@ -361,6 +361,7 @@ namespace Evtetro.WMS.Desktop {
                         // Walks the actions in reverse. Names starting with "key" (any case) get
                         // no toolbar image. Actions without a Background get an empty image
                         // source.
+                        DesktopClient.CurrentApplication.ToolBar.Children.Clear();
                         foreach (FieldAction action in DesktopClient.CurrentApplication.Actions.FastReverse())
                         {
                             if (!action.Name.ToLower().StartsWith("key"))

@@ -143,7 +143,7 @@ namespace Evtetro.WMS.Desktop
 
                         // The first action whose name contains "lookup" in any case becomes the
                         // lookup command, and only when the panel has none yet.
-                        var lookup = field.Actions.FirstOrDefault(a => a.Name.ToLower().Contains("lookup"));
+                        var lookup = field.Actions.FirstOrDefault(a => a != null && a.Name.ToLower().Contains("lookup"));
                         if (lookup != null && tb.LookupAction == null)
                         {
                             tb.LookupAction = new Command(() => { lookup.doAction(); });
@@ -582,7 +582,7 @@ namespace Evtetro.WMS.Desktop
                         {
                             // BitConverter gives dash-separated hex such as "AA-BB-CC-DD-EE-FF",
                             // which becomes "AA:BB:CC:DD:EE:FF".
-                            var m = BitConverter.ToString(n.GetHardwareAddress());
+                            var m = n.GetHardwareAddress() == null ? null : BitConverter.ToString(n.GetHardwareAddress());
                             if (!string.IsNullOrWhiteSpace(m))
                             {
                                 mac = m.Trim().ToUpper().Replace("-", ":");

@@ -236,7 +236,7 @@ namespace Evtetro.WMS.Desktop
             {
                 // Matching is a case-insensitive substring test on the status text, not an exact
                 // match.
-                if (message.ToLower().Contains("connected"))
+                if (message.ToLower().Contains("connected") && !message.ToLower().Contains("disconnected"))
                 {
                     // The setup is fetched only on the change into Connected, and only if it is
                     // missing or empty, so repeated "connected" pings do not refetch it.
@@ -279,6 +279,7 @@ namespace Evtetro.WMS.Desktop
 
             if (e.result)
             {
+                DesktopClient.OnLoginPerformed -= this.OnLoginPerformed;
                 DesktopClient.OnLoginPerformed += this.OnLoginPerformed;
 
                 Task.Run(async () => {

@@ -60,7 +60,7 @@ namespace Evtetro.WMS.Desktop
                             DesktopClient.CurrentApplication.ToolbarItems.Add(new ToolbarItem()
                             {
                                 Text = string.IsNullOrEmpty(naction.ButtonText) ? naction.Name : naction.ButtonText,
-                                Icon = BuildToolbarIcon(naction.Name, naction.Background.Source as FileImageSource),
+                                Icon = BuildToolbarIcon(naction.Name, naction.Background?.Source as FileImageSource),
                                 Order = ToolbarItemOrder.Secondary,
                                 Command = new Command(() =>
                                 {

@@ -267,6 +267,7 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("MakeToStockApplication.WorkTicketLookup", string.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
                 bPopMsg = true; strMsg = ex.Message;
             }
             if (bPopMsg)
@@ -397,6 +398,8 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("MakeToStockApplication.ItemNumberProceed", String.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
+                this.bIsValidating = false;
                 bPopMsg = true; strMsg = ex.Message;
             }
 

@@ -38,13 +38,13 @@ namespace Evtetro.WMS.Desktop
         public MakeToStockReviewApplication(string title, string key, ApplicationMode mode) : base(title, key, mode) { }
 
         /// <summary>
-        /// CheckItemsForDelete is not awaited, so Init returns before the entries are loaded and
-        /// before the fields are rebuilt.
+        /// CheckItemsForDelete is awaited, so Init returns after the entries are loaded and
+        /// after the fields are rebuilt.
         /// </summary>
         public override async Task Init(string firstField = null, string firstFieldValue = null)
         {
             Fields.Clear();
-            CheckItemsForDelete();
+            await CheckItemsForDelete();
             return;
         }
         /// <summary>
@@ -100,7 +100,7 @@ namespace Evtetro.WMS.Desktop
             GetField("UOM").Value = CurrentUOM = CurrentDeleteItem.TransactionUnitOfMeasure;
             GetField("UOM").Visible = true;
             // Only an exact "Y" shows YES. Any other value, including "y", shows NO.
-            GetField("IsComplete").Value = CurrentDeleteItem.IsCompleted.Equals("Y") ? "YES" : "NO";
+            GetField("IsComplete").Value = CurrentDeleteItem.IsCompleted == "Y" ? "YES" : "NO";
             GetField("IsComplete").Visible = true;
             GetField("CostingMethod").Value = CurrentDeleteItem.CostMethod;
             GetField("CostingMethod").Visible = true;
@@ -478,6 +478,7 @@ namespace Evtetro.WMS.Desktop
                 if (!resp.BooleanValue)
                 {
                     await DesktopClient.ShowMessageBoxAsync("Server Error", string.Format("Item {0} has not been removed.  The server returned:\n{1}", CurrentDeleteItem.ItemCode2Display, resp.ErrorDescription));
+                    DesktopClient.UnlockScreen();
                     return;
                 }
                 await DesktopClient.ShowMessageBoxAsync("Delete Complete", string.Format("Item {0} has been removed.", CurrentDeleteItem.ItemCode2Display));

@@ -1064,6 +1064,13 @@ namespace Evtetro.WMS.Desktop
 					return;
 				}
 
+				if (_quantity <= decimal.Zero)
+				{
+					await DesktopClient.ShowMessageBoxAsync("Error", "Negative/Zero Quantity is not allowed.");
+					DesktopClient.ActivateInputFor(distQtyField);
+					return;
+				}
+
 				// A distribution may not exceed what the selected bin or lot still holds after
 				// this session's earlier picks.
 				if (_quantity > QtyOH)
@@ -1196,10 +1203,10 @@ namespace Evtetro.WMS.Desktop
 						}
 
 						component.QuantityIssued += _quantity;
-						_quantity *= component.UnitOfMeasureConvFactor;
 						// Keeps availability current for later components with the same item. The
 						// match is on ItemCode alone.
 						_ComponentList.Where(c => c.ItemCode == component.ItemCode).ToList().ForEach(comp => comp.WarehouseQuantityAvailable -= _quantity);
+						_quantity *= component.UnitOfMeasureConvFactor;
 						_PopulateList.Add(CreatePopulateItem(_quantity));
 						processList = true;
 					}
@@ -1328,7 +1335,7 @@ namespace Evtetro.WMS.Desktop
 				}
 
 				CurrentBinCode = CurrentField.Value = strDefaultBin;
-				QtyOH = compQtyAvailField.ValueAsDecimal = responseQty.DecimalValue - GetComponentBinDistQty(CurrentBinCode);
+				QtyOH = compQtyAvailField.ValueAsDecimal = responseQty.DecimalValue / _CurrentComponent.UnitOfMeasureConvFactor - GetComponentBinDistQty(CurrentBinCode);
 
 				// The whole remaining quantity is taken from the default bin as one distribution.
 				// If the bin holds less, the flow stops at the distribution quantity field.
@@ -1727,6 +1734,7 @@ namespace Evtetro.WMS.Desktop
 			catch (Exception e)
 			{
 				LogWriterClass.WriteLog("MaterialAutoIssuesApplication.PopulateMaterialAutoIssueAsync", $"Error raised: {e.Message}");
+				oResult.ErrorDescription = e.Message;
 			}
 
 			return oResult;

@@ -311,20 +311,20 @@ namespace Evtetro.WMS.Desktop.PageModel
                         50,
                         CompressionRequestMode.Compress);
 
-                    // Empty or error replies return null, which callers assign to PackLines. An
-                    // exception only logs and returns the rows built so far.
+                    // Empty or error replies return an empty collection, which callers assign to
+                    // PackLines. An exception only logs and returns the rows built so far.
                     if (existingData == null || existingData.RecordList.Count == 0)
                     {
                         DesktopClient.PlayWarning();
                         await UserDialogs.Instance.ConfirmAsync(this.Title, "Internal error has occured while retrieving Packing lines.", "Ok");
                         DesktopClient.UnlockScreen();
-                        return null;
+                        return new ObservableCollection<PackingLine>();
                     }
                     if (!existingData.ErrorDescription.Equals(string.Empty))
                     {
                         DesktopClient.PlayWarning();
                         await UserDialogs.Instance.ConfirmAsync("Warning", string.Format("{0}", existingData.ErrorDescription), "Ok");
-                        return null;
+                        return new ObservableCollection<PackingLine>();
                     }
                     // ToList forces the Select so every record gets a fresh local Id. That Id is
                     // what rows, allocations and server replies are matched on.
@@ -530,7 +530,7 @@ namespace Evtetro.WMS.Desktop.PageModel
 
             // Local state is updated before the server post, so the grid and buttons react without
             // waiting for the network.
-            return Task.Run(async () =>
+            return ((Func<Task>)(async () =>
             {
                 var populatePackingLine = new PopulateItem()
                 {
@@ -607,7 +607,7 @@ namespace Evtetro.WMS.Desktop.PageModel
                         }
                     }
                 }
-            });
+            }))();
         }
     }
 }

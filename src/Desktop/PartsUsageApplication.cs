@@ -587,6 +587,8 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("PartsUsageApplication - ItemNumberProceed", string.Format("Error raised: {0}", ex.Message));
+                bIsValidating = false;
+                DesktopClient.UnlockScreen();
                 bPopMsg = true;
                 strMsg = ex.Message;
             }
@@ -1458,7 +1460,7 @@ namespace Evtetro.WMS.Desktop
                         GetField("TranType").Value = _TransactionType[1];
                         _UseReturnTransaction = true;
                         iOrigQty = Math.Abs(iOrigQty);
-                        iValQty = Math.Abs(iOrigQty);
+                        iValQty = Math.Abs(iValQty);
                     }
                 }
 

@@ -59,7 +59,7 @@ namespace Evtetro.WMS.Desktop
         public override async Task Init(string firstField = null, string firstFieldValue = null)
         {
             Fields.Clear();
-            CheckItemsForDelete(firstFieldValue.NullToEmptyString());            
+            await CheckItemsForDelete(firstFieldValue.NullToEmptyString());            
         }
 
         public override void DoPrint()
@@ -630,6 +630,7 @@ namespace Evtetro.WMS.Desktop
                         false, false, false);
                     // On failure the list is not reloaded, so CurrentDeleteItem keeps its blanked
                     // lot, serial and detail key.
+                    DesktopClient.UnlockScreen();
                     return;
                 }
 

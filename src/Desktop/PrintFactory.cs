@@ -149,8 +149,8 @@ namespace Evtetro.WMS.Desktop
 
             // TranType and WarehouseCode are overwritten by each non-null data set, in the order
             // INV, SO, PO, PLT, so the last one wins. For example, with IT and PO data, TranType
-            // is PO and the queue is [INV, PO]. The label and printer are resolved only for that
-            // final type, and every queued job prints with them.
+            // is PO and the queue is [INV, PO]. The label and printer are resolved here for that
+            // final type. RunPrintJobs resolves them again for each other queued type.
             if (ITPrintData != null)
             {
                 TranType = PrintTransType.INV;
@@ -210,12 +210,27 @@ namespace Evtetro.WMS.Desktop
         public virtual async Task<bool> RunPrintJobs()
         {
             bool sucess = true;
+            var resolvedType = TranType;
+            var resolvedDirector = PrintDirector;
+            var resolvedPrinter = Printer;
+            var resolvedLabel = Label;
 
             // Call this only after SetPrintData returned true. Otherwise PrintTranQueue may be
             // null or left over from an earlier call. An empty queue returns true.
             foreach (var trantype in PrintTranQueue)
             {
                 TranType = trantype;
+
+                if (TranType == resolvedType)
+                {
+                    PrintDirector = resolvedDirector;
+                    Printer = resolvedPrinter;
+                    Label = resolvedLabel;
+                }
+                else
+                {
+                    await ReadPrintSetup();
+                }
 
                 // PrintTransType.ANY has no case, so an ANY entry prints nothing and leaves the
                 // result unchanged.
@@ -675,6 +690,10 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 Console.WriteLine($"Error has occured in PrintITData. {ex.Message}.");
+                await DesktopClient.ShowMessageBoxAsync("Error",
+                    "Error has occured while print inventory label.",
+                    false, false, false);
+                return false;
             }
 
             return true;

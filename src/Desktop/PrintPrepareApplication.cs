@@ -138,7 +138,7 @@ namespace Evtetro.WMS.Desktop
 
             if (!_PrintSetupSuccess)
             {
-                CurrentField.Actions.RemoveAt(2);
+                GetField("LabelQty").Actions.RemoveAt(2);
             }
         }
 
@@ -320,7 +320,7 @@ namespace Evtetro.WMS.Desktop
                             await PromptForSubstitutionsAsync();
                         }
 
-                        GetField(subldl.ID).Visible = GetField("SUBDESC" + subldl.ID).Visible = true;
+                        GetField("SUB" + subldl.ID).Visible = GetField("SUBDESC" + subldl.ID).Visible = true;
                         GetField("SUBDESC" + subldl.ID).Value = subldl.Description.NullToEmptyString();
                         CurrentField = GetField("SUB" + subldl.ID);
 
@@ -340,6 +340,7 @@ namespace Evtetro.WMS.Desktop
             }
             catch (System.Exception ex)
             {
+                await DesktopClient.ShowMessageBoxAsync("Error", ex.Message, false, false, false);
             }
         }
 
@@ -406,7 +407,7 @@ namespace Evtetro.WMS.Desktop
             {
                 // Relies on _PrintDirector already resolved by ReadPrintSetupAsync, since no
                 // lookup runs in this branch.
-                CurrentField.Value = CurrentField.Text = _PrintDirector.Name;
+                CurrentField.Value = CurrentField.Text = (_PrintDirector == null) ? String.Empty : _PrintDirector.Name;
                 SetInputToPrinter();  //call SetInput To Printer automatically
             }
         }
@@ -1049,6 +1050,9 @@ namespace Evtetro.WMS.Desktop
             catch (Exception err)
             {
                 System.Console.WriteLine(String.Format("Error has occured in PrintITData. {0}.", err.Message));
+                await DesktopClient.ShowMessageBoxAsync("Error", "Error has occured while print inventory label.",
+                    false, false, false);
+                return false;
             }
             return true;
         }
@@ -1226,6 +1230,7 @@ namespace Evtetro.WMS.Desktop
             }
             catch (Exception ex)
             {
+                DesktopClient.UnlockScreen();
             }
             return bResult;
         }

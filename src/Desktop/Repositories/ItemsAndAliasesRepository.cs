@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.WMS.Desktop.Services;
 
@@ -33,8 +34,9 @@ namespace Evtetro.WMS.Desktop.Repositories
 				    && i.ItemCode == itemCode);
 			if (itemWithAlias != null)
 			{
-				// A direct ItemCode match edits the stored instance itself, clearing its alias
-				// fields for every later lookup.
+				// A direct ItemCode match returns a copy of the stored instance with its alias
+				// fields cleared.
+				itemWithAlias = CloneItem(itemWithAlias);
 				itemWithAlias.AliasItemNo = null;
 				itemWithAlias.UDF_Alias_Qty = 1;
 				itemWithAlias.AliasItemDesc = string.Empty;
@@ -104,6 +106,7 @@ namespace Evtetro.WMS.Desktop.Repositories
 				&& i.ItemCode == itemCode);
 			if (itemWithAlias != null)
 			{
+				itemWithAlias = CloneItem(itemWithAlias);
 				itemWithAlias.AliasItemNo = null;
 				itemWithAlias.UDF_Alias_Qty = 1;
 				itemWithAlias.AliasItemDesc = string.Empty;
@@ -116,6 +119,13 @@ namespace Evtetro.WMS.Desktop.Repositories
 			    && i.AliasItemNo == itemCode);
 	    }
 	    
+	    private static ItemWithAlias CloneItem(ItemWithAlias item)
+	    {
+		    return (ItemWithAlias)typeof(object)
+			    .GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic)
+			    .Invoke(item, null);
+	    }
+
 	    public void AddNewRange(List<ItemWithAlias> items)
 	    {
 		    if (!_items.Any())

@@ -37,13 +37,14 @@ namespace Evtetro.WMS.Desktop.Repositories
                     HeaderKey = g.Key.HeaderKey
                 }).ToList();
 
-                // A single-line group reuses the ID of the first line with the same number and
-                // names, whatever its HeaderKey.
+                // A single-line group reuses the ID of the first line with the same number,
+                // names and HeaderKey.
                 foreach (var emp in emps.Where(i => i.LineCount == 1))
                 {
                     var existingEmp = _items.FirstOrDefault(i => Equals(i.EmployeeNumber, emp.EmployeeNumber) &&
                                                                  Equals(i.EmployeeFirstName, emp.EmployeeFirstName) &&
-                                                                 Equals(i.EmployeeLastName, emp.EmployeeLastName));
+                                                                 Equals(i.EmployeeLastName, emp.EmployeeLastName) &&
+                                                                 Equals(i.HeaderKey, emp.HeaderKey));
                     if (existingEmp != null)
                         emp.ID = existingEmp.ID;
                 }

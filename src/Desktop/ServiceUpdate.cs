@@ -209,7 +209,7 @@ namespace Evtetro.WMS.Desktop
                 DesktopClient.CheckForServer.eventServerStatus -= CheckForServer_eventServerStatus;
                 _isConnected = true;
             }
-            else
+            else if (!e.IsConnected)
             {
                 _sawOffline = true;
             }

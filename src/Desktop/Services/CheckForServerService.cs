@@ -194,7 +194,8 @@ namespace Evtetro.WMS.Desktop.Services
 			}
 			catch (Exception)
 			{
-
+				timer.Interval = waitTimeOff;
+				if (bRunTask) timer.Start();
 			}
 		}
 

@@ -596,8 +596,8 @@ namespace Evtetro.WMS.Desktop.Services
                     if (DesktopClient.AppHeaderModel.IsLiveMode)
                     {
                         await DesktopClient.ShowMessageBoxAsync("Server Error", string.Format("The server reported this message when trying to get the company data:\n{0}", setup.ErrorDescription));
-                        setupIsBusy = false;
                     }
+                    setupIsBusy = false;
                     return false;
                 }
 
@@ -824,7 +824,7 @@ namespace Evtetro.WMS.Desktop.Services
             {
                 // The key is upper-cased and compared with the enum member's name, so it must
                 // match that name apart from case.
-                return Instance._setup.Modifications.Any(m => m.KeyName.ToUpper() == ExtensionMethod.ModificationCode.WH_FINISH_ITEM_BTN.ToString());
+                return Instance._setup.Modifications != null && Instance._setup.Modifications.Any(m => m.KeyName.ToUpper() == ExtensionMethod.ModificationCode.WH_FINISH_ITEM_BTN.ToString());
             }
         }
 
@@ -849,7 +849,7 @@ namespace Evtetro.WMS.Desktop.Services
         {
             get
             {
-                return Instance._setup.Modifications.Any(m => m.KeyName.ToUpper() == ExtensionMethod.ModificationCode.WH_FDA.ToString());
+                return Instance._setup.Modifications != null && Instance._setup.Modifications.Any(m => m.KeyName.ToUpper() == ExtensionMethod.ModificationCode.WH_FDA.ToString());
             }
         }
         /// <summary>

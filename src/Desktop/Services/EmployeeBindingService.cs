@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.DataAccess;
@@ -32,6 +33,7 @@ namespace Evtetro.WMS.Desktop.Services
         private int _queuedPages = 2;
         private bool _isLoading = false;
         private readonly object Locker = new object();
+        private readonly SemaphoreSlim _loadGate = new SemaphoreSlim(1, 1);
         private int _totalPages;
         /// <summary>
         /// -1 means the total is not known yet. This lets the first fetch through while _totalPages
@@ -137,6 +139,7 @@ namespace Evtetro.WMS.Desktop.Services
         /// </summary>
         public async Task LoadQueuedPages()
         {
+            await _loadGate.WaitAsync();
             try
             {
                 // The first call passes through the _totalCount < 0 check, because _totalPages is
@@ -152,7 +155,9 @@ namespace Evtetro.WMS.Desktop.Services
 
                         var lookup = new Lookup<Employee>();
 
-                        lookup = await _service.GetEmployeeNumberLookupsAsync(_filter, _currentPage, _pageSize, _tranCode);
+                        var filter = _filter;
+                        var page = _currentPage;
+                        lookup = await _service.GetEmployeeNumberLookupsAsync(filter, page, _pageSize, _tranCode);
                         watch.Stop();
 
                         LogWriterClass.WriteLog("EmployeeBindingService", $"Time to get {lookup.RecordList.Count} records {watch.ElapsedMilliseconds}", "None");
@@ -162,6 +167,12 @@ namespace Evtetro.WMS.Desktop.Services
                         if (ShutDown)
                         {
                             return;
+                        }
+
+                        // A filter change during the request makes this page stale; the next load starts over.
+                        if (filter != _filter || page != _currentPage)
+                        {
+                            break;
                         }
 
                         // Totals come only from page 0. Ceiling division: 120 records at 50 per
@@ -202,6 +213,10 @@ namespace Evtetro.WMS.Desktop.Services
             {
                 // Reset so that a later LoadNextPage can start a new load after a failure.
                 _isLoading = false;
+            }
+            finally
+            {
+                _loadGate.Release();
             }
 
             // Also runs after an exception. If nothing is shown yet but pages remain, it asks for

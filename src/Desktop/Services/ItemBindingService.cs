@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Evtetro.WMS.Desktop.DataAccess;
 using Evtetro.Common;
@@ -31,6 +32,9 @@ namespace Evtetro.WMS.Desktop.Services
 		private const int _pageSize = 50;
 		private int _queuedPages = 2;
 		private readonly object Locker = new object();
+		private readonly SemaphoreSlim _loadGate = new SemaphoreSlim(1, 1);
+		private volatile int _loadVersion;
+		private int _pageVersion;
 		private int _currentPage;
 		private int _totalPages;
 		private int _totalCount = -1;
@@ -129,10 +133,9 @@ namespace Evtetro.WMS.Desktop.Services
 					else
 					{
 						_filter = value;
-						_currentPage = 0;
+						_loadVersion++;
 						Task.Run(async () =>
 						{
-							_items.Clear();
 							await LoadQueuedPages();
 						});
 					}
@@ -225,8 +228,16 @@ namespace Evtetro.WMS.Desktop.Services
 
 		public async Task LoadQueuedPages()
 		{
+			await _loadGate.WaitAsync();
 			try
 			{
+				int version = _loadVersion;
+				if (version != _pageVersion)
+				{
+					_pageVersion = version;
+					_currentPage = 0;
+					_items.Clear();
+				}
 				// A negative _totalCount means no page has been fetched yet, so the first request
 				// goes out even though _totalPages is still 0.
 				if (_totalCount < 0 || _currentPage < _totalPages)
@@ -264,6 +275,10 @@ namespace Evtetro.WMS.Desktop.Services
 						{
 							return;
 						}
+						if (version != _loadVersion)
+						{
+							break;
+						}
 						// The totals come only from the page-0 response; later pages do not change
 						// them.
 						if (_currentPage == 0)
@@ -293,6 +308,10 @@ namespace Evtetro.WMS.Desktop.Services
 			catch (Exception)
 			{
 				_isLoading = false;
+			}
+			finally
+			{
+				_loadGate.Release();
 			}
 			// If nothing visible matched and more pages exist, fetch another page so the list does
 			// not stay empty.

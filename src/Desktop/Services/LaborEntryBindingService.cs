@@ -56,7 +56,7 @@ namespace Evtetro.WMS.Desktop.Services
                 if (ResponseStatus.Completed == response.ResponseStatus && response.Content != null)
                 {
                     var deserializer = new RestSharp.Serialization.Json.JsonDeserializer();
-                    lookup = deserializer.Deserialize<Lookup<BatchNumber>>(response);
+                    lookup = deserializer.Deserialize<Lookup<BatchNumber>>(response) ?? lookup;
 
                     if (lookup.RecordList.Count > 0)
                     {

@@ -120,6 +120,7 @@ namespace Evtetro.WMS.Desktop.Services
             else
             {
                 state.OnSuccess(items);
+                _state = null;
                 stopwatch.Stop();
                 LogWriterClass.WriteLog(_serviceName, string.Format("Time to load all pages: {0}ms", stopwatch.ElapsedMilliseconds), "None");
                 if (eventFinishedDownloadingPages != null)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Evtetro.Common;
 using Evtetro.WMS.Desktop.DataAccess;
@@ -23,6 +24,8 @@ namespace Evtetro.WMS.Desktop.Services
       int queuedPages =2;
 
        readonly object Locker = new object();
+
+        private readonly SemaphoreSlim loadGate = new SemaphoreSlim(1, 1);
 
         int totalCount = -1;
         
@@ -65,6 +68,7 @@ namespace Evtetro.WMS.Desktop.Services
                     {
                         filter = value;
                         currentPage = 0;
+                        allitems.Clear();
                         Task.Run(async () =>
                         {
                             _items.Clear();
@@ -147,6 +151,7 @@ namespace Evtetro.WMS.Desktop.Services
 
         public async Task LoadQueuedPages()
         {
+            await loadGate.WaitAsync();
             try {
                 if (totalCount < 0 || currentPage < totalPages) {
                     this.isLoading = true;
@@ -156,11 +161,15 @@ namespace Evtetro.WMS.Desktop.Services
                         Stopwatch stopWatch = Stopwatch.StartNew();
                         Lookup<SOLookupMicro> gridLookup = new Lookup<SOLookupMicro>();
 
-                        gridLookup = await service.GetSalesOrderLookupAsync(filter, currentPage, pageSize);
+                        string pageFilter = filter;
+                        gridLookup = await service.GetSalesOrderLookupAsync(pageFilter, currentPage, pageSize);
                         stopWatch.Stop();
                         LogWriterClass.WriteLog("SalesOrderBindingService", string.Format("Time to get {0} records {1}", gridLookup.RecordList.Count, stopWatch.ElapsedMilliseconds), "None");
 						if (ShutDown) {
 							return;
+						}
+						if (pageFilter != filter) {
+							break;
 						}
 						if (currentPage == 0) {
 							totalCount = gridLookup.TotalCount;
@@ -180,6 +189,8 @@ namespace Evtetro.WMS.Desktop.Services
 				}
 			} catch (Exception) {
 				isLoading = false;
+			} finally {
+				loadGate.Release();
 			}
 
 			if (_items.Count == 0 && currentPage < totalPages) {

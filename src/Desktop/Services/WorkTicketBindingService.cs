@@ -34,6 +34,7 @@ namespace Evtetro.WMS.Desktop.Services
         private int _queuedPages = 2;
         private readonly object Locker = new object();
         private bool _isLoading;
+        private int _loadVersion;
         /// <summary>
         /// -1 means the total is not known yet. LoadQueuedPages uses this to allow the first
         /// request before _totalPages has been set.
@@ -110,11 +111,12 @@ namespace Evtetro.WMS.Desktop.Services
                     {
                         _filter = value;
                         _currentPage = 0;
-                        Task.Run(async () =>
+                        ++_loadVersion;
+                        _items.Clear();
+                        if (!_isLoading)
                         {
-                            _items.Clear();
-                            await LoadQueuedPages();
-                        });
+                            LoadQueuedPages();
+                        }
                     }
 
                 }
@@ -199,6 +201,7 @@ namespace Evtetro.WMS.Desktop.Services
 
                     do
                     {
+                        int version = _loadVersion;
                         LogWriterClass.WriteLog("WorkTicketService", string.Format("Enter get records currentpage = {0}  total pages = {1}  in queue: {2}",
                                 _currentPage, _totalPages, _queuedPages));
                         var stopwatch = Stopwatch.StartNew();
@@ -219,6 +222,10 @@ namespace Evtetro.WMS.Desktop.Services
                         // After shutdown the fetched page is dropped and no counters change.
                         if (ShutDown)
                             return;
+
+                        // A page requested under an earlier filter is dropped, and the loop goes on from page 0.
+                        if (version != _loadVersion)
+                            continue;
 
                         // Only page 0 sets the totals, using ceiling division. For example, 120
                         // records with pages of 50 gives (120 + 49) / 50 = 3 pages.
@@ -378,7 +385,7 @@ namespace Evtetro.WMS.Desktop.Services
                 {
                     // Case-insensitive substring match on the parent item. New copies are added,
                     // so Index values in _allitems are left untouched.
-                    _items.AddRange(_allitems.Where(r => r.Details.ToUpper().Contains(_searchText.ToUpper())).Select(r => new WorkTicketLookupMicro { WorkTicket = r.WorkTicket, Details = r.Details, Index = _items.Count }));
+                    _items.AddRange(_allitems.Where(r => r.Details != null && r.Details.ToUpper().Contains(_searchText.ToUpper())).Select(r => new WorkTicketLookupMicro { WorkTicket = r.WorkTicket, Details = r.Details, Index = _items.Count }));
                 }
                 else
                 {

@@ -32,7 +32,7 @@ namespace Evtetro.WMS.Desktop.Services
             {
                 i.ID = Guid.NewGuid().ToString();
                 return i;
-            });
+            }).ToList();
         }
 
         /// <summary>
@@ -53,7 +53,9 @@ namespace Evtetro.WMS.Desktop.Services
             if (returnValue.ResponseStatus == ResponseStatus.Completed && returnValue.Content != null)
             {
                 var jsonDeserializer = new RestSharp.Serialization.Json.JsonDeserializer();
-                result = jsonDeserializer.Deserialize<Lookup<WorkTicketLookup>>(returnValue);
+                result = jsonDeserializer.Deserialize<Lookup<WorkTicketLookup>>(returnValue) ?? new Lookup<WorkTicketLookup>();
+                if (result.RecordList == null)
+                    result.RecordList = records;
                 if (result.RecordList.Count > 0)
                 {
                     records = result.RecordList;
@@ -79,7 +81,9 @@ namespace Evtetro.WMS.Desktop.Services
             if (returnValue.ResponseStatus == ResponseStatus.Completed && returnValue.Content != null)
             {
                 var jsonDeserializer = new RestSharp.Serialization.Json.JsonDeserializer();
-                result = jsonDeserializer.Deserialize<Lookup<WorkTicketLookup>>(returnValue);
+                result = jsonDeserializer.Deserialize<Lookup<WorkTicketLookup>>(returnValue) ?? new Lookup<WorkTicketLookup>();
+                if (result.RecordList == null)
+                    result.RecordList = records;
                 if (result.RecordList.Count > 0)
                 {
                     records = result.RecordList;

@@ -563,6 +563,13 @@ namespace Evtetro.WMS.Desktop
 				GetField("Server").Value = oldAddress;
 				DesktopClient.Settings["Server"] = oldAddress;
 				GetField("Port").Value = DesktopClient.Settings["Port"] = oldPort;
+				DesktopClient.SetSetting("Server", oldAddress);
+				DesktopClient.SetSetting("Port", oldPort);
+				GlobalProgramSettings.Settings.Default.Server = oldAddress;
+				GlobalProgramSettings.Settings.Default.Port = oldPort;
+				GlobalProgramSettings.Settings.Save();
+				DeviceSettings.DefaultSetup.WebAddress = oldAddress;
+				DeviceSettings.DefaultSetup.Port = oldPort;
 				GetField("DeviceId").Value = DeviceSettings.DeviceId;
 			}
 
@@ -857,6 +864,7 @@ namespace Evtetro.WMS.Desktop
 			catch (Exception ex)
 			{
 				LogWriterClass.WriteErrorLog("Settings.SpeedTest", ex, "None");
+				DesktopClient.UnlockScreen();
 				Task.Run(async () =>
 				{
 					await DesktopClient.ShowMessageBoxAsync("Error", "Could not perform the network speed test.");

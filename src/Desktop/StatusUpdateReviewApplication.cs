@@ -270,6 +270,7 @@ namespace Evtetro.WMS.Desktop
             catch (Exception exc)
             {
                 LogWriterClass.WriteLog("StatusUpdateReviewApplication.StatusLookupAsync", String.Format("Error raised: {0}", exc.Message), "None");
+                DesktopClient.UnlockScreen();
                 bPopMsg = true;
                 strMsg = exc.Message;
             }
@@ -445,6 +446,7 @@ namespace Evtetro.WMS.Desktop
                 // The server deletes the current record. A false result shows the server's message
                 // and keeps the record.
                 var response = await _deleteService.DeleteSUWorkTicketRecord(_CurrentWorkTicket);
+                DesktopClient.UnlockScreen();
                 if (response.BooleanValue == false)
                 {
                     await DesktopClient.ShowMessageBoxAsync("Server Error", string.Format("{0} {1} has not been removed.  The server returned:\n{2}", DeviceSettings.CurrentUser.MFProfile.WorkTicketFieldLabel, _CurrentWorkTicket.ToString(), response.ErrorDescription), false, false, false);
@@ -459,6 +461,7 @@ namespace Evtetro.WMS.Desktop
             catch (Exception exc)
             {
                 LogWriterClass.WriteLog("StatusUpdateReviewApplication.DeleteRecordAsync", String.Format("Error raised: {0}", exc.Message), "None");
+                DesktopClient.UnlockScreen();
                 bPopMsg = true;
                 strMsg = exc.Message;
             }
@@ -530,7 +533,8 @@ namespace Evtetro.WMS.Desktop
 
                     return;
                 }
-                // The screen is unlocked here only after a successful response.
+                // The screen is unlocked here after a successful response; the finally block
+                // covers the other paths.
                 DesktopClient.UnlockScreen();
 
             }
@@ -539,6 +543,10 @@ namespace Evtetro.WMS.Desktop
                 LogWriterClass.WriteLog("LaborEntryReviewApplication.UpdateWorkTicketInfoAsync", String.Format("Error raised: {0}", exc.Message), "None");
                 bPopMsg = true;
                 strMsg = exc.Message;
+            }
+            finally
+            {
+                DesktopClient.UnlockScreen();
             }
 
             if (bPopMsg == true)

@@ -145,10 +145,13 @@ namespace Evtetro.WMS.Desktop {
             
             WireUpMessages();
 
+            bool inprocess = false;
             int lines = await _sync.InProcessItems(0);
             if (lines > 0) {
-                if (await dialogs.ConfirmAsync($"Would you like to send the {lines} collected line{(lines == 1 ? "" : "s")} to the server so you can finish them while online?\nWARNING!  Once the lines are on server, they must be posted while online.", "Collected Data", "Yes", "No")) {
-                    await dialogs.ConfirmAsync($"Are sure you wish to leave the {lines} collected line{(lines == 1 ? "" : "s")} on the device in Offline mode?  You will not be able to submit them to the server until you go back to Offline mode.", "Collected Data", "Yes", "No");
+                if (!await dialogs.ConfirmAsync($"Would you like to send the {lines} collected line{(lines == 1 ? "" : "s")} to the server so you can finish them while online?\nWARNING!  Once the lines are on server, they must be posted while online.", "Collected Data", "Yes", "No")) {
+                    inprocess = true;
+                } else {
+                    inprocess = !await dialogs.ConfirmAsync($"Are sure you wish to leave the {lines} collected line{(lines == 1 ? "" : "s")} on the device in Offline mode?  You will not be able to submit them to the server until you go back to Offline mode.", "Collected Data", "Yes", "No");
                 }
             }
 
@@ -161,7 +164,7 @@ namespace Evtetro.WMS.Desktop {
             _sync.ResetTokenSource();
             var cts = _sync.TokenSource;
 
-            await _sync.StartBackgroundSync(cts,true, false);
+            await _sync.StartBackgroundSync(cts, inprocess, false);
         }
 
         private void WireUpMessages() {

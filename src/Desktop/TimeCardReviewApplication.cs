@@ -78,6 +78,9 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
 				Console.WriteLine(ex.Message);
+				LogWriterClass.WriteLog("TimeCardReviewApplication.Init", $"Error raised: {ex.Message}");
+				await DesktopClient.ShowMessageBoxAsync(Title + " Error", ex.Message);
+				DesktopClient.CloseCurrentApplication();
 			}
 		}
 
@@ -466,9 +469,9 @@ namespace Evtetro.WMS.Desktop
 					return;
 				}
 
-				// StartDateTime is a string parsed with the current culture. A FormatException
-				// here is caught below and shown in a message box.
-				var timein = DateTime.Parse(CurrentDeleteEmployee.StartDateTime);
+				// StartDateTime is a US-format string. A FormatException here is caught below and
+				// shown in a message box.
+				var timein = DateTime.Parse(CurrentDeleteEmployee.StartDateTime, new System.Globalization.CultureInfo("en-US"));
 				// The end date is combined with the entered hours and minutes; seconds are always
 				// zero.
 				var timeout = new DateTime(CurrentDeleteEmployee.EndDate.Year, CurrentDeleteEmployee.EndDate.Month, CurrentDeleteEmployee.EndDate.Day, cardOutTime.Hours, cardOutTime.Minutes, 0);
@@ -527,7 +530,7 @@ namespace Evtetro.WMS.Desktop
 				if (!string.IsNullOrEmpty(details.StartDateTime))
 				{
 					var dStart = DateTime.MinValue;
-					DateTime.TryParse(details.StartDateTime, out dStart);
+					DateTime.TryParse(details.StartDateTime, new System.Globalization.CultureInfo("en-US"), System.Globalization.DateTimeStyles.None, out dStart);
 
 					//start time
 					if (dStart != DateTime.MinValue)
@@ -541,7 +544,7 @@ namespace Evtetro.WMS.Desktop
 				if (!string.IsNullOrEmpty(details.EndDateTime))
 				{
 					var dEnd = DateTime.MinValue;
-					DateTime.TryParse(details.EndDateTime, out dEnd);
+					DateTime.TryParse(details.EndDateTime, new System.Globalization.CultureInfo("en-US"), System.Globalization.DateTimeStyles.None, out dEnd);
 
 					if (dEnd != DateTime.MinValue)
 						strEnd = string.Format("End Date: {0} {1}", dEnd.ToShortDateString(), dEnd.ToShortTimeString());
@@ -821,6 +824,7 @@ namespace Evtetro.WMS.Desktop
 				if(!result.BooleanValue)
 				{
 					await DesktopClient.ShowMessageBoxAsync("Server Error", string.Format("Employee {0} has not been removed.  The server returned:\n{1}",CurrentDeleteEmployee.EmployeeNumber, result.ErrorDescription));
+					DesktopClient.UnlockScreen();
 					return;
 				}
 
@@ -859,7 +863,12 @@ namespace Evtetro.WMS.Desktop
 				DesktopClient.LockScreen("Loading... Please wait");
 
                 string url = string.Format("TimeCard/UpdateEmployeeDateTime?companyCode={0}&userID={1}&headerKey={2}&startDate={3}&endDate={4}&totalHours={5}", DeviceSettings.CurrentCompany.ERPCode.NullToEmptyString(), DeviceSettings.CurrentUser.UserCode, CurrentDeleteEmployee.HeaderKey, CurrentDeleteEmployee.StartDateTime, CurrentDeleteEmployee.EndDateTime, CurrentDeleteEmployee.HoursWorked);
-				await DesktopClient.GetJsonAsync<ResponseSet>(url, "Please wait. Updating date/time info...", timeout: 50);
+				var response = await DesktopClient.GetJsonAsync<ResponseSet>(url, "Please wait. Updating date/time info...", timeout: 50);
+				if (response == null || !response.BooleanValue)
+				{
+					bPopMsg = true;
+					strMsg = string.Format("Date/time info for employee {0} has not been updated.  The server returned:\n{1}", CurrentDeleteEmployee.EmployeeNumber, response?.ErrorDescription);
+				}
 			}
 			catch (Exception ex)
 			{

@@ -20,6 +20,7 @@ namespace Evtetro.WMS.Desktop.Utilities
             _isDoing = true;
             _storageReadWriteThread = new Thread(Procc);
             _storageReadWriteThread.Name = "Storage read write thread";
+            _storageReadWriteThread.IsBackground = true;
             _storageReadWriteThread.Start();
         }
 

@@ -390,6 +390,11 @@ namespace Evtetro.WMS.Native
 
         private void SendTextMessage(object sender, EventArgs e)
         {
+            if (They == null)
+            {
+                return;
+            }
+
             _isNewMessage = false;
 
             // A non-null _recipList means this is the first send from a new-message page. The

@@ -13,6 +13,7 @@ using XLabs.Ioc;
 using Evtetro.WMS.Desktop;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Globalization;
 using Evtetro.WMS.Native;
 using Xamarin.Forms;
 
@@ -86,7 +87,7 @@ namespace Evtetro.WMS.Native
 					return 0d;
 				}
 
-				double.TryParse($"{ver[0]}.{Convert.ToInt32(ver[1]):D2}{Convert.ToInt32(ver[2]):D2}{ver[3]}", out ret);
+				double.TryParse($"{ver[0]}.{Convert.ToInt32(ver[1]):D2}{Convert.ToInt32(ver[2]):D2}{ver[3]}", NumberStyles.Float, CultureInfo.InvariantCulture, out ret);
 
 				return ret;
 			}

@@ -53,20 +53,25 @@ namespace Evtetro.WMS.Native
 					Stream fileStream = new MemoryStream(imageSource); ;
 					// Work out length of content
 					request.ContentLength = formitembytes.Length + fileStream.Length + boundarybytes.Length;
-					Stream requestStream = request.GetRequestStream();
-					// Write out our post data
-					requestStream.Write(formitembytes, 0, formitembytes.Length);
-					int bytesRead = 0;
-					// An empty array gives a zero-length buffer, so Read returns 0 at once and
-					// only the header and boundary are sent.
-					byte[] buffer = new byte[Math.Min(4096, (int)fileStream.Length)];
-					while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+					using (Stream requestStream = request.GetRequestStream())
 					{
-						requestStream.Write(buffer, 0, bytesRead);
+						// Write out our post data
+						requestStream.Write(formitembytes, 0, formitembytes.Length);
+						int bytesRead = 0;
+						// An empty array gives a zero-length buffer, so Read returns 0 at once and
+						// only the header and boundary are sent.
+						byte[] buffer = new byte[Math.Min(4096, (int)fileStream.Length)];
+						while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+						{
+							requestStream.Write(buffer, 0, bytesRead);
+						}
+						requestStream.Write(boundarybytes, 0, boundarybytes.Length);
 					}
-					requestStream.Write(boundarybytes, 0, boundarybytes.Length);
-					StreamReader responseReader = new StreamReader(request.GetResponse().GetResponseStream());
-					return responseReader.ReadToEnd();
+					using (WebResponse response = request.GetResponse())
+					using (StreamReader responseReader = new StreamReader(response.GetResponseStream()))
+					{
+						return responseReader.ReadToEnd();
+					}
 			}
 			catch (Exception ex)
 			{

@@ -132,7 +132,8 @@ namespace Evtetro.WMS.Sync
 					DeviceId = deviceId,
 					ConnectionId = connectionId,
 					Name = name,
-					LoggedIn = loggedIn
+					LoggedIn = loggedIn,
+					OnLine = !connectionId.IsNullOrEmpty() && loggedIn
 				};
 				_allUsers.Add(theUser);
 			}

@@ -552,7 +552,7 @@ namespace Evtetro.WMS.Sync.Data
             {
             }
 
-            return rowsAffected;
+            return 0;
         }
 
         /// <summary>
@@ -869,7 +869,7 @@ namespace Evtetro.WMS.Sync.Data
 
         public async Task UpdateInvoiceItemCounts(int offset = 0, int limit = 100)
         {
-            string query = "update Invoice set ItemsAsString = (select group_concat(InvoiceItem.ItemCode || '    ' || InvoiceItem.QuantityOrdered, '\n') ItemsAsString from InvoiceItem where InvoiceItem.InvoiceNo = Invoice.ID), ItemCount = (select count(*) ItemCount from InvoiceItem where InvoiceItem.Invoice = Invoice.ID) where Invoice.ID in (select ID from Invoice where ItemCount = ? order by ID limit ? offset ?)";
+            string query = "update Invoice set ItemsAsString = (select group_concat(InvoiceItem.ItemCode || '    ' || InvoiceItem.QuantityOrdered, '\n') ItemsAsString from InvoiceItem where InvoiceItem.InvoiceNo = Invoice.ID), ItemCount = (select count(*) ItemCount from InvoiceItem where InvoiceItem.InvoiceNo = Invoice.ID) where Invoice.ID in (select ID from Invoice where ItemCount = ? order by ID limit ? offset ?)";
 
             // Same batching rule as UpdateOrderItemCounts: rows still at ItemCount -1 are the ones
             // picked up next.

@@ -37,6 +37,7 @@ namespace Evtetro.WMS.Sync.Services
         private double _waitTime;
         private bool _runTask;
         private bool _isBusy;
+        private readonly object _busyLock = new object();
         private ObservableCollection<Sync100Log> _log = new ObservableCollection<Sync100Log>();
         private CancellationTokenSource _tokenSource = new CancellationTokenSource();
         private DateTime _lastCheck = DateTime.MinValue;
@@ -57,6 +58,16 @@ namespace Evtetro.WMS.Sync.Services
             _fileService = fileService;
 
             CertificateTrust();
+
+            _waitTime = 900000;
+
+            _timer = new System.Timers.Timer();
+            _timer.Enabled = false;
+            _timer.Interval = WaitTime;
+            _timer.Elapsed += (a, b) =>
+            {
+                Task.Run(() => { return StartChecking(); });
+            };
         }
 
         public BackgroundSyncTask()
@@ -151,11 +162,17 @@ namespace Evtetro.WMS.Sync.Services
 
         public async Task StartBackgroundSync(CancellationTokenSource token, bool sendInProcess, bool forceUpdate = false)
         {
-            if (_isBusy)
+            lock (_busyLock)
             {
-                return;
+                if (_isBusy)
+                {
+                    return;
+                }
+                _isBusy = true;
             }
 
+            try
+            {
             await Task.Run(async () =>
             {
                 _isBusy = true;
@@ -265,8 +282,11 @@ namespace Evtetro.WMS.Sync.Services
                 else
                     _timer.Enabled = _runTask;
             }, token.Token);
-
-            _isBusy = false;
+            }
+            finally
+            {
+                _isBusy = false;
+            }
         }
 
         public async Task StartReload(CancellationTokenSource token, bool forceUpdate, LoadStaticDataType type)
@@ -434,7 +454,16 @@ namespace Evtetro.WMS.Sync.Services
             }
             catch (Exception ex)
             {
+                Console.WriteLine("RequestSyncFile failed: {0}", ex.Message);
 
+                BasicMessage message = new BasicMessage() { Message = string.Format("RequestSyncFile failed: {0}", ex.Message) };
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                {
+                    MessagingCenter.Send<BasicMessage>(message, "BasicMessage");
+                });
+
+                if (!(ex is OperationCanceledException))
+                    MessagingCenter.Send<CancelledMessage>(new CancelledMessage(), "CancelledMessage");
             }
         }
 
@@ -452,6 +481,8 @@ namespace Evtetro.WMS.Sync.Services
 
                     wc.DownloadFileCompleted += (object sender, AsyncCompletedEventArgs e) =>
                     {
+                        if (e.Error != null || e.Cancelled)
+                            return;
                         DownloadFinishedMessage message1 = new DownloadFinishedMessage() { FilePath = filename, Url = url.ToString() };
                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
@@ -480,7 +511,7 @@ namespace Evtetro.WMS.Sync.Services
                             if (token.IsCancellationRequested)
                             {
                                 _signalRService.DeleteSyncFile(filename);
-                                token.ThrowIfCancellationRequested();
+                                wc.CancelAsync();
                             }
                         }
                         catch(Exception ex)

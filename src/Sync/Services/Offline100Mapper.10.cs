@@ -107,8 +107,8 @@ namespace Evtetro.WMS.Sync.Services
 
                 if (limitBySalesorder)
                 {
-                    var unavailable = palletItems.Where(p => !salesOrderItems.Any(s => s.ItemCode.Equals(p.ItemCode)));
-                    var palletId = palletItems.Where(p => p.SalesOrderNo == string.Format("{0}||{1}", salesOrderNo, companyCode));
+                    var unavailable = palletItems.Where(p => !salesOrderItems.Any(s => s.ItemCode.Equals(p.ItemCode))).ToList();
+                    var palletId = palletItems.Where(p => p.SalesOrderNo == string.Format("{0}||{1}", salesOrderNo, companyCode)).ToList();
                     // With limitBySalesorder, a pallet that carries any item not on the order is
                     // dropped entirely, unless one of its rows is allocated to this order.
                     palletItems.RemoveAll(p => unavailable.Any(x => x.PalletId == p.PalletId) && palletId.All(y => y.PalletId != p.PalletId));

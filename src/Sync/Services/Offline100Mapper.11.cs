@@ -129,7 +129,7 @@ namespace Evtetro.WMS.Sync.Services
             var response = new ResponseSet();
             try
             {
-                if (!_deviceService.HasModKey("WH_IGNORE_INV_QTY")) strUseQtyOnHandCondition = string.Empty;
+                if (_deviceService.HasModKey("WH_IGNORE_INV_QTY")) strUseQtyOnHandCondition = string.Empty;
 
                 // COUNT is read into QtyOnHand, so a value above zero only means at least one
                 // matching row exists.
@@ -313,7 +313,7 @@ namespace Evtetro.WMS.Sync.Services
             {
             }
 
-            return response;
+            return !response;
         }
 
         /// <summary>

@@ -312,7 +312,7 @@ namespace Evtetro.WMS.Sync.Services
         /// <returns></returns>
         public async Task<Lookup<BinQtyAllocated>> ONCEAGAIN_BinLookup(NameValueCollection param)
         {
-            string companyCode = param["companyCode1"];
+            string companyCode = param["companyCode"];
             string warehouseCode = param["warehouseCode"];
             string itemCode = param["itemCode"];
             Lookup<BinQtyAllocated> response = new Lookup<BinQtyAllocated>();

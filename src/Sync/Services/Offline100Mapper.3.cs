@@ -65,7 +65,7 @@ namespace Evtetro.WMS.Sync.Services
             var response = new ResponseSet();
             try
             {
-                response.StringValue = await _dataService.ExecuteStringAsync("select GLCostAcct FROM CistCodes where CompanyCode = ? and CostCode = ?",
+                response.StringValue = await _dataService.ExecuteStringAsync("select GLCostAcct FROM CostCodes where CompanyCode = ? and CostCode = ?",
                     companyCode, costCode).ConfigureAwait(false);
             }
             catch (Exception e)
@@ -326,7 +326,7 @@ namespace Evtetro.WMS.Sync.Services
             try
             {
                 query = string.Format(@"select ItemLotSerial.BinLocation as BinID, SUM(ItemLotSerial.QuantityOnHand - ItemLotSerial.QuantityAllocated) AS QtyOnHand, SUM(ItemLotSerial.QuantityAllocated) AS QtyAllocated
-                                                FROM ItemLotSerial INNER JOIN MultiBin ON ItemLotSerial.BinLocation = MultiBin.BinLocation AND ItemLotSerial.WarehouseCode = MultiBin.WarehouseCode
+                                                FROM ItemLotSerial INNER JOIN MultiBin ON ItemLotSerial.CompanyCode = MultiBin.CompanyCode and ItemLotSerial.BinLocation = MultiBin.BinLocation AND ItemLotSerial.WarehouseCode = MultiBin.WarehouseCode
                                                 WHERE ItemLotSerial.CompanyCode =? and MultiBin.LocationType <> 'W' AND ItemLotSerial.WarehouseCode = ? AND ItemLotSerial.ItemCode = ? GROUP BY ItemLotSerial.BinLocation 
                                                 ORDER BY ItemLotSerial.BinLocation ASC");
 

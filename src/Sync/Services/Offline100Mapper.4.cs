@@ -168,12 +168,12 @@ namespace Evtetro.WMS.Sync.Services
                                 // that still have free quantity, under the pallet condition
                                 // written in the query.
                                 response.Int32Value = await _dataService.ExecuteIntAsync($@"select COUNT(*) from ItemLotSerial inner join MultiBin 
-											ON ItemLotSerial.BinLocation = Multibin.BinLocation 
+											ON ItemLotSerial.CompanyCode = Multibin.CompanyCode AND ItemLotSerial.BinLocation = Multibin.BinLocation 
 												AND ItemLotSerial.WarehouseCode = Multibin.WarehouseCode 
 									where ItemLotSerial.CompanyCode = ? and MultiBin.LocationType <> 'W' and ItemLotSerial.WarehouseCode = ? 
 									and ItemLotSerial.ItemCode = ? and ItemLotSerial.BinLocation = ?
 									and (ItemLotSerial.QuantityOnHand - ItemLotSerial.QuantityAllocated > 0)
-									and (ItemLotSerial.PalletID IS NOT NULL OR ItemLotSerial.PalletID <> '')", companyCode, warehouseFrom, itemCode, binFrom).ConfigureAwait(false);
+									and (ItemLotSerial.PalletID IS NOT NULL AND ItemLotSerial.PalletID <> '')", companyCode, warehouseFrom, itemCode, binFrom).ConfigureAwait(false);
                             }
                         }
                     }
@@ -206,7 +206,7 @@ namespace Evtetro.WMS.Sync.Services
             {
                 sSqlWhere =
                     $@"select SUM(ItemLotSerial.QuantityOnHand - ItemLotSerial.QuantityAllocated) AS QtyOnHand, SUM(ItemLotSerial.QuantityAllocated) AS QtyAllocated
-                                                FROM ItemLotSerial INNER JOIN MultiBin ON ItemLotSerial.BinLocation = MultiBin.BinLocation AND ItemLotSerial.WarehouseCode = MultiBin.WarehouseCode
+                                                FROM ItemLotSerial INNER JOIN MultiBin ON ItemLotSerial.CompanyCode = MultiBin.CompanyCode and ItemLotSerial.BinLocation = MultiBin.BinLocation AND ItemLotSerial.WarehouseCode = MultiBin.WarehouseCode
                                                 WHERE ItemLotSerial.CompanyCode =? and MultiBin.LocationType <> 'W' AND ItemLotSerial.WarehouseCode = ? AND ItemLotSerial.ItemCode = ? and ITemLotSerial.BinLocation = ? GROUP BY ItemLotSerial.BinLocation ";
                 // For allocation, the query also joins on CompanyCode and leaves out palletized
                 // stock, matching ValidateBinFromWithAllocations.
@@ -227,9 +227,9 @@ namespace Evtetro.WMS.Sync.Services
                     if (findBinFromQtyCollected.Any(fb => fb.BinID == binFrom))
                         qtyCollected = findBinFromQtyCollected.FirstOrDefault(q => q.BinID == binFrom).QtyOnHand;
 
-                    // Here the collected quantity is added to the free quantity. For example, 6
-                    // free plus 2 collected gives 8.
-                    result[0].QtyOnHand = result[0].QtyOnHand + qtyCollected;
+                    // Here the collected quantity is taken off the free quantity. For example, 6
+                    // free less 2 collected gives 4.
+                    result[0].QtyOnHand = result[0].QtyOnHand - qtyCollected;
                     response.DecimalValue = result[0].QtyOnHand;
                     if (response.DecimalValue > 0 || _deviceService.HasModKey("WH_IGNORE_INV_QTY"))
                     {

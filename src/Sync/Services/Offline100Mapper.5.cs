@@ -455,7 +455,7 @@ namespace Evtetro.WMS.Sync.Services
                 case 18:
                     if (!orderNo.IsNullOrEmpty())
                     {
-                        countPalletFilter = " AND BC_Header.MD_Hdr_S1 = ?";
+                        countPalletFilter = " AND OrderNo = ?";
                     }
                     break;
                                

@@ -227,7 +227,7 @@ namespace Evtetro.WMS.Sync.Services
 
                 args.AddRange(extraArgs2);
 
-                await _dataService.QueryString<LotSnLookup>(strQuery, args.ToArray()).ConfigureAwait(false);
+                response.RecordList = await _dataService.QueryString<LotSnLookup>(strQuery, args.ToArray()).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -292,7 +292,7 @@ namespace Evtetro.WMS.Sync.Services
                 var args = new List<object> { companyCode, warehouseCode ?? string.Empty, userID, tranCode, itemCode };
                 args.AddRange(extraArgs2);
 
-                await _dataService.QueryString<LotSnLookup>(strQuery, args.ToArray()).ConfigureAwait(false);
+                response.RecordList = await _dataService.QueryString<LotSnLookup>(strQuery, args.ToArray()).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -372,7 +372,7 @@ namespace Evtetro.WMS.Sync.Services
                 // Because the LocationType test sits in the WHERE clause, bins with no MultiBin
                 // row get a NULL type and are dropped despite the left join. Only bins with
                 // positive free stock are returned.
-                var bins = await _dataService.QueryString<BinQtyAllocated>("select ItemLotSerial.BinLocation as BinID, sum(QuantityOnHand-QuantityAllocated) as QtyOnHand, MultiBin.BinLocationDesc as BinDescription from ItemLotSerial left join MultiBin on ItemLotSerial.BinLocation=MultiBin.BinLocation and ItemLotSerial.WarehouseCode=MultiBin.WarehouseCode where ItemLotSerial.CompanyCode = ? and ItemLotSerial.ItemCode = ? and ItemLotSerial.WarehouseCode = ? and MultiBin.LocationType <> 'W' group by ItemLotSerial.BinLocation, BinLocationDesc having sum(QuantityOnHand-QuantityAllocated) > 0 order by ItemLotSerial.BinLocation asc", companyCode, itemCode, warehouseCode).ConfigureAwait(false);
+                var bins = await _dataService.QueryString<BinQtyAllocated>("select ItemLotSerial.BinLocation as BinID, sum(QuantityOnHand-QuantityAllocated) as QtyOnHand, MultiBin.BinLocationDesc as BinDescription from ItemLotSerial left join MultiBin on ItemLotSerial.CompanyCode=MultiBin.CompanyCode and ItemLotSerial.BinLocation=MultiBin.BinLocation and ItemLotSerial.WarehouseCode=MultiBin.WarehouseCode where ItemLotSerial.CompanyCode = ? and ItemLotSerial.ItemCode = ? and ItemLotSerial.WarehouseCode = ? and MultiBin.LocationType <> 'W' group by ItemLotSerial.BinLocation, BinLocationDesc having sum(QuantityOnHand-QuantityAllocated) > 0 order by ItemLotSerial.BinLocation asc", companyCode, itemCode, warehouseCode).ConfigureAwait(false);
 
                 // When no bin has free stock, RecordList is never assigned and the helper queries
                 // are skipped.

@@ -77,8 +77,8 @@ namespace Evtetro.WMS.Sync.Services
                         // "||", e.g. order 1234 in company ABC is stored as "1234||ABC". A bare
                         // order number would match nothing.
                         var soShippedQty = await _dataService.ExecuteDecimalAsync(
-                            "select QuantityShipped from SalesOrderItem where CompanyCode = ? and SalesOrderNo = ?",
-                            new object[] { companyCode, $"{populateLine.OrderNo}||{companyCode}" }).ConfigureAwait(false);
+                            "select QuantityShipped from SalesOrderItem where CompanyCode = ? and SalesOrderNo = ? and LineKey = ?",
+                            new object[] { companyCode, $"{populateLine.OrderNo}||{companyCode}", populateLine.LineKey }).ConfigureAwait(false);
 
                         // DecimalValue is the order's shipped quantity plus what pending
                         // transactions have collected for this item, so the caller sees the

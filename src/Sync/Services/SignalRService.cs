@@ -29,6 +29,7 @@ namespace Evtetro.WMS.Sync.Services
         private string _deviceId;
         private SignalRMessageItHub _connectItConnectionHub;
         private IHubProxy _proxy;
+        private IHubProxy _handlersProxy;
         private IDataService _dataService;
         private ICurrentService _currentService;
         private IDeviceService _deviceService;
@@ -246,6 +247,7 @@ namespace Evtetro.WMS.Sync.Services
                 _connectItConnectionHub.StateChanged -= Connection_StateChanged;
                 _connectItConnectionHub.Closed -= Connection_Closed;
                 _connectItConnectionHub.Error -= Connection_Error;
+                _connectItConnectionHub.Stop();
                 _connectItConnectionHub = null;
             }
         }
@@ -264,6 +266,9 @@ namespace Evtetro.WMS.Sync.Services
                     _connectItConnectionHub.StateChanged -= Connection_StateChanged;
                     _connectItConnectionHub.Closed -= Connection_Closed;
                     _connectItConnectionHub.Error -= Connection_Error;
+                    // Stop blocks until the old connection ends, so it runs off the caller's thread.
+                    var oldHub = _connectItConnectionHub;
+                    Task.Run(() => oldHub.Stop());
                     _connectItConnectionHub = null;
                 }
                 _connectItConnectionHub = new SignalRMessageItHub(_currentService.WebAddress);
@@ -272,6 +277,9 @@ namespace Evtetro.WMS.Sync.Services
                 _proxy = _connectItConnectionHub.CreateHubProxy("ConnectItHub");
             }
 
+            if (_handlersProxy != _proxy)
+            {
+            _handlersProxy = _proxy;
             _proxy.On<ChatMessage>("displayMessage", message =>
             {
                 ConnectItConnectionHub.Messages.Add(message);
@@ -363,6 +371,7 @@ namespace Evtetro.WMS.Sync.Services
                     MessagingCenter.Send(new EnterpriseReceivingQueueCount(model.Count), "EnterpriseReceivingQueueCount");
                 }
             });
+            }
 
             try
             {
@@ -452,7 +461,7 @@ namespace Evtetro.WMS.Sync.Services
             _chatUser.Name = name;
             _chatUser.LoggedIn = isLoggedIn;
             _chatUser.OnLine = true;
-            _chatUser.ConnectionId = _connectItConnectionHub.ConnectionId;
+            _chatUser.ConnectionId = _connectItConnectionHub?.ConnectionId;
 
             // Runs before the connection check, so the local current user is replaced even when
             // the announcement cannot be sent.

@@ -1321,7 +1321,7 @@ namespace Evtetro.WMS.Desktop
                         GetField("TranType").Value = _TransactionType[1];
                         this._UseReturnTransaction = true;
                         iOrigQty = Math.Abs(iOrigQty);
-                        iValQty = Math.Abs(iOrigQty);
+                        iValQty = Math.Abs(iValQty);
                     }
                 }
 

@@ -380,6 +380,7 @@ namespace Evtetro.WMS.Desktop
             {
                 // Application actions are added in reverse order as tappable images. Key actions
                 // are left out.
+                DesktopClient.CurrentApplication.ToolBar.Children.Clear();
                 foreach (FieldAction action in DesktopClient.CurrentApplication.Actions.FastReverse())
                 {
                     if (!action.Name.ToLower().StartsWith("key"))

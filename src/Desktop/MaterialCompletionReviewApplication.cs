@@ -72,7 +72,7 @@ namespace Evtetro.WMS.Desktop
             GetField("UOM").Value = CurrentUOM = CurrentDeleteItem.TransactionUnitOfMeasure;
             GetField("UOM").Visible = true;
             // Only "Y" displays as YES; every other value shows NO.
-            GetField("IsComplete").Value = CurrentDeleteItem.IsCompleted.Equals("Y") ? "YES" : "NO";
+            GetField("IsComplete").Value = CurrentDeleteItem.IsCompleted == "Y" ? "YES" : "NO";
             GetField("IsComplete").Visible = true;
             GetField("CostingMethod").Value = CurrentDeleteItem.CostMethod;
             GetField("CostingMethod").Visible = true;

@@ -105,7 +105,7 @@ namespace WMS.Tests
                     "tap Material Completion", "tap Lookup", "pick 1", "type ACTUAL", "enter", "type 2", "enter",
                     "tap Work Ticket", "tap Send", "answer Yes", "answer OK", "back",
                     "tap Material Auto Issue", "tap Lookup", "pick 1", "type 020", "enter", "type 020", "enter", "type 2", "enter",
-                    "tap Lookup", "pick 1", "type 2", "enter", "tap Send", "answer Yes", "answer OK",
+                    "tap Lookup", "pick 1", "type -1", "enter", "answer OK", "type 2", "enter", "tap Send", "answer Yes", "answer OK",
                     "tap Lookup", "pick 1", "type 020", "enter", "type 020", "enter", "type 2", "enter");
 
                 Assert.Contains("1. SO7001-001-010\n", run.After("tap Lookup"));
@@ -114,6 +114,7 @@ namespace WMS.Tests
                 Assert.Contains("[Qty Completed: 2] (off)\n  [Qty Remaining: 4] (off)", run.Output);
                 Assert.Contains("[Item: PAINT-BLK] (off)", run.Output);
                 Assert.Contains("[Qty Req/Iss: 2/0] (off)\n  [Qty Available: 55] (off)", run.Output);
+                Assert.Contains("** alert: Error - Negative/Zero Quantity is not allowed.", run.Output);
                 Assert.Equal(3, run.Screens.Count(s => s.Contains("** alert: Success - Collected data was sent to be imported.")));
                 // The lot the auto issue took from is 2 lower.
                 Assert.Contains("[Work Ticket: SO7001-001]", run.Last);

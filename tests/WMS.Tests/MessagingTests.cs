@@ -68,8 +68,12 @@ namespace WMS.Tests
                 Assert.InRange(server.Requests("POST /signalr/send"), 1, 30);
 
                 // Jane's read mark of the reply reached the server: on a new device her list has nothing unread either.
+                // A new message with no one picked is not sent, and the list is still there.
                 var homeC = DeviceRun.NewHome();
-                var runC = DeviceRun.Start(homeC, server, Login("JDS", "Shop#2024", "wait 6", "tap Messaging"));
+                var runC = DeviceRun.Start(homeC, server, Login("JDS", "Shop#2024", "wait 6", "tap Messaging",
+                    "tap New", "tap Cancel", "tap entry", "type Hello", "tap Send", "back"));
+                Assert.Contains("[: Hello]*", runC.After("tap Send"));
+                Assert.DoesNotContain("NullReferenceException", runC.Output);
                 Assert.Matches(@"(?i)== \n  1\. Amy Brown \| [^|]+ \| Hi Jane\n", runC.Last);
                 Directory.Delete(homeC, true);
                 Directory.Delete(homeA, true);

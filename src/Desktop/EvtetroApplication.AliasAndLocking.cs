@@ -115,7 +115,7 @@ namespace Evtetro.WMS.Desktop
 
             if (data.RecordList.Count > 0)
             {
-                var dataSet = data.RecordList.Select(s => new ByPairSimpleBase<string, string>(s.ItemCode, AliasItemDetailBuilder(s)));
+                var dataSet = data.RecordList.Select(s => new ItemAliasRow<string, string>(s.ItemCode, AliasItemDetailBuilder(s)));
 
                 var itemLookup = await DesktopClient.ShowLookupAsync("Item Alias Lookup", "Choose the correct Item number below and press OK.",
                  dataSet.ToSortedBindingList());

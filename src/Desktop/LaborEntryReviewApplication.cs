@@ -160,7 +160,7 @@ namespace Evtetro.WMS.Desktop
 
                 // The third value carries the entry ID, which is read back as HIDEME_ID when an
                 // item is selected.
-                var items = workTickets.Select(w => new H3<string, string, string>((w.SalesOrderNo + "-" + w.WTNumber + "-" + w.WTStep), ComposeRawDetails(w), w.ID));
+                var items = workTickets.Select(w => new WorkTicketRow<string, string, string>((w.SalesOrderNo + "-" + w.WTNumber + "-" + w.WTStep), ComposeRawDetails(w), w.ID));
                 var selected = await DesktopClient.ShowLookupAsync("WorkTicket Lookup", null, items.ToSortedBindingList());
 
                 if (selected != null)

@@ -604,8 +604,8 @@ namespace Evtetro.WMS.Desktop
         public async Task CompanyLookupAsync()
         {
             // Open Company LookUp
-            bc<string, string> selected = await DesktopClient.ShowLookupAsync<bc<string, string>>("Company Lookup", null, DeviceSettings.CurrentUser.MFProfile.Companies
-                .Select(s => new bc<string, string>(s.ERPCode.ToUpper(), CompanyDescription(s))).ToList().ToSortedBindingList());
+            CompanyRow<string, string> selected = await DesktopClient.ShowLookupAsync<CompanyRow<string, string>>("Company Lookup", null, DeviceSettings.CurrentUser.MFProfile.Companies
+                .Select(s => new CompanyRow<string, string>(s.ERPCode.ToUpper(), CompanyDescription(s))).ToList().ToSortedBindingList());
             
             if (selected != null )
             {

@@ -497,7 +497,7 @@ namespace Evtetro.WMS.Desktop
 						ItemInquiryLine item = dataSourcePrimary.FirstOrDefault(i => i.ID == (ev.Item as ItemInquiryLineMicro).ID);
 						if (item != null)
 						{
-							var lots = dataSourceSecondary.Where(i => i.ItemCode == item.ItemCode).OrderBy(s => s.LotSerialNo).Select(s => new bk<string, string, string>(s.ItemCode, string.Format("  {0}: {1}\n  Bin: {2}\n  Qty: {3}", s.Valuation.NullToEmptyString() == "5" ? "Lot" : s.Valuation.NullToEmptyString() == "6" ? "Serial" : "", s.LotSerialNo.NullToEmptyString(), s.BinLocation, s.QuantityOnHand), s.ID));
+							var lots = dataSourceSecondary.Where(i => i.ItemCode == item.ItemCode).OrderBy(s => s.LotSerialNo).Select(s => new LotSerialRow<string, string, string>(s.ItemCode, string.Format("  {0}: {1}\n  Bin: {2}\n  Qty: {3}", s.Valuation.NullToEmptyString() == "5" ? "Lot" : s.Valuation.NullToEmptyString() == "6" ? "Serial" : "", s.LotSerialNo.NullToEmptyString(), s.BinLocation, s.QuantityOnHand), s.ID));
 							var selection = await ShowLookupIntAsync(caption, msg, lots);
 						}
 					}

@@ -133,7 +133,7 @@ namespace Evtetro.WMS.Desktop
 									ReviewEmployeeRepository.Employees
 										.ToList()
 										.Where(s => s.EmployeeNumber.ToUpper().ContainsOrStartsWith(employee.EmployeeNumber.ToUpper()))
-										.Select(s => new at<string, string, string, string>(s.EmployeeLastName + ", " + s.EmployeeFirstName,
+										.Select(s => new TimeCardRow<string, string, string, string>(s.EmployeeLastName + ", " + s.EmployeeFirstName,
 											ComposeRawDetails(s),
 											s.ID,
 											s.EmployeeNumber))
@@ -205,7 +205,7 @@ namespace Evtetro.WMS.Desktop
 					grouped = ReviewEmployeeRepository.Employees.ToList().Where(i => i.EmployeeNumber.ToUpper().ContainsOrStartsWith(filter.ToUpper())).ToList();
 				}
 
-				var options = grouped.Select(s => new at<string, string, string, string>(s.EmployeeLastName + ", " + s.EmployeeFirstName,
+				var options = grouped.Select(s => new TimeCardRow<string, string, string, string>(s.EmployeeLastName + ", " + s.EmployeeFirstName,
 					ComposeRawDetails(s),
 					s.ID,
 					s.EmployeeNumber));

@@ -169,7 +169,7 @@ namespace Evtetro.WMS.Desktop
                 stopwatch.Stop();
                 LogWriterClass.WriteLog("TimeEntryApplication.EmployeeNumberLookupAsync", string.Format("Time to load items: {0}ms", stopwatch.ElapsedMilliseconds), "None");
 
-                z<string, string> value = await DesktopClient.ShowLookupAsync<z<string, string>>("Employees", null, from i in empLookup.RecordList select new z<string, string>((i.IsEmpty) ? i.ToString() : $"{i.EmployeeLastName}, {i.EmployeeFirstName}", i.ToString()));
+                EmployeeRow<string, string> value = await DesktopClient.ShowLookupAsync<EmployeeRow<string, string>>("Employees", null, from i in empLookup.RecordList select new EmployeeRow<string, string>((i.IsEmpty) ? i.ToString() : $"{i.EmployeeLastName}, {i.EmployeeFirstName}", i.ToString()));
                 if (value != null)
                 {
                     // The chosen entry is written into the input box and then goes through the

@@ -68,9 +68,9 @@ namespace Evtetro.WMS.Desktop
     }
 
     /// <summary>Company lookup row.</summary>
-    public class bc<T1, T2>
+    public class CompanyRow<T1, T2>
     {
-        public bc(T1 code, T2 description)
+        public CompanyRow(T1 code, T2 description)
         {
             Code = code;
             Description = description;
@@ -81,9 +81,9 @@ namespace Evtetro.WMS.Desktop
     }
 
     /// <summary>Employee lookup row: name shown, number carried.</summary>
-    public class z<T1, T2>
+    public class EmployeeRow<T1, T2>
     {
-        public z(T1 name, T2 employeeNo)
+        public EmployeeRow(T1 name, T2 employeeNo)
         {
             Name = name;
             HIDEME_EmployeeNo = employeeNo;
@@ -94,9 +94,9 @@ namespace Evtetro.WMS.Desktop
     }
 
     /// <summary>Time card lookup row: name and details shown, ID and number carried.</summary>
-    public class at<T1, T2, T3, T4>
+    public class TimeCardRow<T1, T2, T3, T4>
     {
-        public at(T1 name, T2 details, T3 id, T4 employeeNo)
+        public TimeCardRow(T1 name, T2 details, T3 id, T4 employeeNo)
         {
             Name = name;
             Details = details;
@@ -111,9 +111,9 @@ namespace Evtetro.WMS.Desktop
     }
 
     /// <summary>Lot/serial lookup row: item and details shown, ID carried.</summary>
-    public class bk<T1, T2, T3>
+    public class LotSerialRow<T1, T2, T3>
     {
-        public bk(T1 itemCode, T2 details, T3 id)
+        public LotSerialRow(T1 itemCode, T2 details, T3 id)
         {
             ItemCode = itemCode;
             Details = details;
@@ -126,9 +126,9 @@ namespace Evtetro.WMS.Desktop
     }
 
     /// <summary>Work ticket lookup row: ticket and details shown, ID carried.</summary>
-    public class H3<T1, T2, T3>
+    public class WorkTicketRow<T1, T2, T3>
     {
-        public H3(T1 workTicket, T2 details, T3 id)
+        public WorkTicketRow(T1 workTicket, T2 details, T3 id)
         {
             WorkTicket = workTicket;
             Details = details;
@@ -141,9 +141,9 @@ namespace Evtetro.WMS.Desktop
     }
 
     /// <summary>Item alias lookup row: item and details shown.</summary>
-    public class ByPairSimpleBase<T1, T2>
+    public class ItemAliasRow<T1, T2>
     {
-        public ByPairSimpleBase(T1 itemCode, T2 details)
+        public ItemAliasRow(T1 itemCode, T2 details)
         {
             ItemCode = itemCode;
             Details = details;

@@ -316,9 +316,9 @@ namespace Evtetro.WMS.Desktop
 
                 long timeBeforeDeserialize = sw.ElapsedMilliseconds;
 
-                var xx = response1.Headers.
+                var sessionHeader = response1.Headers.
                     FirstOrDefault(h => h.Name == "session-id");
-                if (xx != null) Settings["SessionId"] = xx.Value.ToString();
+                if (sessionHeader != null) Settings["SessionId"] = sessionHeader.Value.ToString();
 
                 T r = response;
 
@@ -1251,13 +1251,13 @@ namespace Evtetro.WMS.Desktop
                     var resp = await client.GetAsync(new Uri(sRequest)).ConfigureAwait(false);
                     bRequestComplete = true;
 
-                    var xx = resp.Headers
+                    var sessionHeader = resp.Headers
                     .Where(h => h.Key == "session-id")
                     .FirstOrDefault();
 
-                    if (xx.Value != null && xx.Value.Count() > 0)
+                    if (sessionHeader.Value != null && sessionHeader.Value.Count() > 0)
                     {
-                        SetSetting("SessionId", xx.Value.FirstOrDefault());
+                        SetSetting("SessionId", sessionHeader.Value.FirstOrDefault());
                     }
 
                     if (resp.StatusCode == HttpStatusCode.OK)
@@ -1385,13 +1385,13 @@ namespace Evtetro.WMS.Desktop
                     resp = await client.GetAsync(uri);
                     Console.WriteLine($"GetAsync: {sRequest}");
 
-                    var xx = resp.Headers
+                    var sessionHeader = resp.Headers
                     .Where(h => h.Key == "session-id")
                     .FirstOrDefault();
 
-                    if (xx.Value != null && xx.Value.Count() > 0)
+                    if (sessionHeader.Value != null && sessionHeader.Value.Count() > 0)
                     {
-                        SetSetting("SessionId", xx.Value.FirstOrDefault());
+                        SetSetting("SessionId", sessionHeader.Value.FirstOrDefault());
                     }
 
                     if (resp.StatusCode == HttpStatusCode.OK)
@@ -1408,13 +1408,13 @@ namespace Evtetro.WMS.Desktop
                         }
                         else
                         {
-                            object ooo = new JsonSerializer().Deserialize(new StringReader(data), typeof(T));
+                            object deserialized = new JsonSerializer().Deserialize(new StringReader(data), typeof(T));
                             sw.Stop();
                             if (lockScreen)
                             {
                                 UnlockScreen();
                             }
-                            return (T)ooo;
+                            return (T)deserialized;
                         }
                     }
                     else
@@ -1568,13 +1568,13 @@ namespace Evtetro.WMS.Desktop
                     string sRequest = $"https://{GetStringSetting("Server")}:{GetStringSetting("Port")}/api/{callUrl.ReplacePoundsForUrl()}";
                     var resp = await client.GetAsync(new Uri(sRequest));
 
-                    var xx = resp.Headers
+                    var sessionHeader = resp.Headers
                     .Where(h => h.Key == "session-id")
                     .FirstOrDefault();
 
-                    if (xx.Value != null && xx.Value.Count() > 0)
+                    if (sessionHeader.Value != null && sessionHeader.Value.Count() > 0)
                     {
-                        SetSetting("SessionId", xx.Value.FirstOrDefault());
+                        SetSetting("SessionId", sessionHeader.Value.FirstOrDefault());
                     }
 
                     if (resp.StatusCode == HttpStatusCode.OK)
@@ -1750,11 +1750,11 @@ namespace Evtetro.WMS.Desktop
 
                 timeBeforeDeserialize = sw.ElapsedMilliseconds;
 
-                var xx = response1.Headers.
+                var sessionHeader = response1.Headers.
                     FirstOrDefault(h => h.Name == "session-id");
-                if (xx != null)
+                if (sessionHeader != null)
                 {
-                    SetSetting("SessionId", xx.Value.ToString());
+                    SetSetting("SessionId", sessionHeader.Value.ToString());
                 }
 
                 if (response1.StatusCode == HttpStatusCode.OK)
@@ -1891,13 +1891,13 @@ namespace Evtetro.WMS.Desktop
                     var resp = await client.PostAsync(new Uri(sRequest), content);
                     Console.WriteLine($"PostAsync: uri: {sRequest} body: {data.ToString()}");
 
-                    var xx = resp.Headers
+                    var sessionHeader = resp.Headers
                         .Where(h => h.Key == "session-id")
                         .FirstOrDefault();
 
-                    if (xx.Value != null && xx.Value.Count() > 0)
+                    if (sessionHeader.Value != null && sessionHeader.Value.Count() > 0)
                     {
-                        SetSetting("SessionId", xx.Value.FirstOrDefault());
+                        SetSetting("SessionId", sessionHeader.Value.FirstOrDefault());
                     }
 
                     if (resp.StatusCode == HttpStatusCode.OK)
@@ -1914,14 +1914,14 @@ namespace Evtetro.WMS.Desktop
                         }
                         else
                         {
-                            object ooo = new JsonSerializer().Deserialize(new StringReader(dataResp), typeof(T));
+                            object deserialized = new JsonSerializer().Deserialize(new StringReader(dataResp), typeof(T));
                             sw.Stop();
                             if (lockScreen)
                             {
                                 UnlockScreen();
                             }
 
-                            return (T)ooo;
+                            return (T)deserialized;
                         }
                     }
                     else

@@ -453,13 +453,13 @@ namespace Evtetro.WMS.Desktop {
         /// </summary>
         public Field GetField(string name) {
             Field temp = new Field() { Actions = new List<FieldAction>(), ContextActions = new List<FieldAction>() };
-            var xx = this.TableListView.Children.FirstOrDefault(p => ((InputPanel)p).StyleId == "panel" + name) as InputPanel;
+            var panel = this.TableListView.Children.FirstOrDefault(p => ((InputPanel)p).StyleId == "panel" + name) as InputPanel;
             Field ret = this.Fields.FirstOrDefault(f => f.Name == name);
             if (ret != null) {
                 // The field is rebound to its panel's text field on each lookup, so TextBox
                 // follows whichever panel is currently in the list view.
-                if (xx != null) {
-                    ret.TextBox = xx.TextField;
+                if (panel != null) {
+                    ret.TextBox = panel.TextField;
                 }
                 // Null entries are removed from Actions, so callers can iterate them without null
                 // checks.

@@ -204,12 +204,12 @@ namespace Evtetro.WMS.Desktop
                     DesktopClient.SetInputText(selected.ItemCode);
 
                     //MUST FIND IN GROUPED FIRST
-                    var dii = grouped.FirstOrDefault(i => i.ID == selected.ID);
+                    var found = grouped.FirstOrDefault(i => i.ID == selected.ID);
                     //IF NOT FOUND USE UNGROUPED
-                    if (dii == null)
-                        dii = ungrouped.FirstOrDefault(i => i.ID == selected.ID);
-                    if (dii != null)
-                        CurrentDeleteItem = dii;
+                    if (found == null)
+                        found = ungrouped.FirstOrDefault(i => i.ID == selected.ID);
+                    if (found != null)
+                        CurrentDeleteItem = found;
 
                     await this.ItemProceedAsync();
                 }

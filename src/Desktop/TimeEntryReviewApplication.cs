@@ -68,11 +68,11 @@ namespace Evtetro.WMS.Desktop
                             // The input shows the display name before the pick is checked against
                             // the exact matches.
                             DesktopClient.SetInputText(selected.HIDEME_EmployeeNo);
-                            var dmd = employees.FirstOrDefault(i => i.ID == selected.ID);
+                            var found = employees.FirstOrDefault(i => i.ID == selected.ID);
                             // A pick outside the exact matches keeps the previous employee and
                             // returns with the input reselected.
-                            if (dmd != null)
-                                CurrentDeleteEmployee = dmd;
+                            if (found != null)
+                                CurrentDeleteEmployee = found;
                             else
                             {
                                 DesktopClient.ActivateInputFor(CurrentField.Name, "");
@@ -141,9 +141,9 @@ namespace Evtetro.WMS.Desktop
                     DesktopClient.SetInputText(selected.HIDEME_EmployeeNo1);
                     // If the picked ID is not in the list, the previous employee stays, and
                     // proceed still runs.
-                    var dmd = grouped.FirstOrDefault(i => i.ID == selected.ID);
-                    if (dmd != null)
-                        CurrentDeleteEmployee = dmd;
+                    var found = grouped.FirstOrDefault(i => i.ID == selected.ID);
+                    if (found != null)
+                        CurrentDeleteEmployee = found;
                     // Proceed reads the text box, which now holds the picked "DD-NNNN" number.
                     await EmployeeNoProceedAsync();
                 }

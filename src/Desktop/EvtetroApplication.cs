@@ -19,7 +19,7 @@ namespace Evtetro.WMS.Desktop
 
         //Qty Scanned
         protected int QtyScanned = 0;
-        protected int QtyScannedEach = 0;  //10268 fix
+        protected int QtyScannedEach = 0;
 
         //Skip Closing Prompt
         protected bool SkipClosingPrompt = false;
@@ -933,7 +933,6 @@ namespace Evtetro.WMS.Desktop
             await NextPageAsync();
         }
 
-        //CHG0004881
         public virtual async Task PostAsync(bool warn = true)
         {
             //Set DataAccess Values
@@ -1163,7 +1162,7 @@ namespace Evtetro.WMS.Desktop
         /// Opens the activity code lookup.
         /// </summary>
         /// <returns></returns>
-        public virtual async Task ActivityCodeLookupAsync()//CHG0008762 -- added a new method to open the ActivityCode lookup.
+        public virtual async Task ActivityCodeLookupAsync() // Opens the ActivityCode lookup.
         {
             DesktopClient.FlushInput();
 
@@ -1199,7 +1198,7 @@ namespace Evtetro.WMS.Desktop
         /// We then convert the result to string and set the text. We call WorkCenterProceedAsync() to perform any operations.
         /// </summary>
         /// <returns></returns>
-        public virtual async Task WorkCenterLookupAsync() //CHG0008762 -- added a new method to open the Default Lists.
+        public virtual async Task WorkCenterLookupAsync() // Opens the Default Lists.
         {
             DesktopClient.FlushInput();
 
@@ -1222,7 +1221,7 @@ namespace Evtetro.WMS.Desktop
             }
         }
 
-        public virtual async Task WorkCenterProceedAsync() //CHG0008762 -- added a new method to receive the selected WorkCenter value from the lookup and automatically push into the Input Text.
+        public virtual async Task WorkCenterProceedAsync() // Receives the selected WorkCenter value from the lookup and pushes it into the Input Text.
         {
             // Acts only on the work center field. The value is uppercased, marked validated, and
             // the field's ClickEnter completion is fired.
@@ -1243,7 +1242,7 @@ namespace Evtetro.WMS.Desktop
         }
 
         public virtual void EmployeeDeptProceed() { EmployeeDeptProceedAsync(); }
-        public virtual async Task EmployeeDeptProceedAsync() //CHG0008762 -- added a new method to receive the selected EmployeeDepartment value from the lookup and automatically push into the Input Text.
+        public virtual async Task EmployeeDeptProceedAsync() // Receives the selected EmployeeDepartment value from the lookup and pushes it into the Input Text.
         {
             // Same sequence as the work center step, applied to the employee department field.
             if (CurrentPage.PiCurrentField.FieldID == ApplicationState.EMP_DEPT) //Employee Department
@@ -1397,13 +1396,13 @@ namespace Evtetro.WMS.Desktop
         /// This function opens the EmployeeDepartment for the RCVand QC department pages.
         /// </summary>
         /// <returns></returns>
-        public virtual void EmployeeDeptLookup() { DepartmentLookupAsync(); }//CHG0008762 -- Set this lookup results to the Department Lookup.
+        public virtual void EmployeeDeptLookup() { DepartmentLookupAsync(); } // Sets this lookup's results to the Department Lookup.
 
         /// <summary>
         /// This function opens a lookup for the department enum
         /// </summary>
         /// <returns></returns>
-        public virtual void DepartmentLookup() { DepartmentLookupAsync(); }//CHG0008762 -- added a new method to open the Default Lists.
+        public virtual void DepartmentLookup() { DepartmentLookupAsync(); } // Opens the Default Lists.
         public virtual async Task DepartmentLookupAsync()
         {
             DesktopClient.FlushInput();

@@ -521,7 +521,7 @@ namespace Evtetro.WMS.Desktop
                     // standard units with a conversion factor of 12 gives 10. It is computed
                     // before QuantityRequired is overwritten and stored back at the end of the
                     // loop.
-                    decimal iQtyOH = (decimal)comp.WarehouseQuantityAvailable / comp.UnitOfMeasureConvFactor;
+                    decimal iQtyOH = comp.WarehouseQuantityAvailable / comp.UnitOfMeasureConvFactor;
 
                     // From here on, QuantityRequired means the amount to issue in this run rather
                     // than the line's original requirement.

@@ -363,7 +363,7 @@ namespace Evtetro.WMS.Desktop
 
             if (!ScanEach)
             {
-                if ((((string)CurrentField.Value) == currentItem.ItemCode && allowScanEach))
+                if ((CurrentField.Value == currentItem.ItemCode && allowScanEach))
                 {
                     if (bCanceled == true)
                     {
@@ -377,7 +377,7 @@ namespace Evtetro.WMS.Desktop
                         return ScanEach;
                     }
                 }
-                else if (((string)CurrentField.Value == CurrentAliasCode && allowScanEach))
+                else if ((CurrentField.Value == CurrentAliasCode && allowScanEach))
                 {
                     if (bCanceled == true)
                     {
@@ -487,8 +487,8 @@ namespace Evtetro.WMS.Desktop
 
             if (!ScanEach)
             {
-                if ((((string)CurrentField.Value) == CurrentItem.ItemCode && this.ShowsScanEach) ||
-                    (((string)CurrentField.Value) == CurrentAliasCode && this.ShowsScanEach))
+                if ((CurrentField.Value == CurrentItem.ItemCode && this.ShowsScanEach) ||
+                    (CurrentField.Value == CurrentAliasCode && this.ShowsScanEach))
                 {
                     iCalls = 2;
                 }

@@ -520,7 +520,7 @@ namespace Evtetro.WMS.Desktop
                     // The dilution flag is appended to PostUrl only when the profile's dilution is
                     // not None.
                     ResponseSet oResInner = await DesktopClient.GetJsonAsync<ResponseSet>(PostUrl +
-                                                                            ((EvtetroApplication.LaborTimeDilutions)DeviceSettings.CurrentProfile.LaborTimeDilution != EvtetroApplication.LaborTimeDilutions.None ?
+                                                                            (DeviceSettings.CurrentProfile.LaborTimeDilution != EvtetroApplication.LaborTimeDilutions.None ?
                                                                             "&isLaborTimeDilutionOn=True" : string.Empty));
                     if (oResInner != null)
                     {

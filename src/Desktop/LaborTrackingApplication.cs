@@ -119,7 +119,7 @@ namespace Evtetro.WMS.Desktop
                 {
                     // An empty batch is accepted only when the profile allows skipping and
                     // dilution is on. Any other case keeps the prompt on the batch field.
-                    if (DeviceSettings.CurrentProfile.AllowSkipBatchPrompt && (int)DeviceSettings.CurrentProfile.LaborTimeDilution != 0)
+                    if (DeviceSettings.CurrentProfile.AllowSkipBatchPrompt && DeviceSettings.CurrentProfile.LaborTimeDilution != LaborTimeDilutions.None)
                         this.BatchNo = string.Empty;
                     else
                     {
@@ -464,7 +464,7 @@ namespace Evtetro.WMS.Desktop
                     // The dilution flag is appended only when dilution is non-zero. PostUrl itself
                     // is built once in Init, so the company code it carries is the one current at
                     // that time.
-                    string strPostUrl = this.PostUrl + ((int)DeviceSettings.CurrentProfile.LaborTimeDilution != 0
+                    string strPostUrl = this.PostUrl + (DeviceSettings.CurrentProfile.LaborTimeDilution != LaborTimeDilutions.None
                                                         ? "&isLaborTimeDilutionOn=True" : string.Empty);
 
                     ResponseSet oRes = await DesktopClient.GetJsonAsync<ResponseSet>(strPostUrl);
@@ -563,7 +563,7 @@ namespace Evtetro.WMS.Desktop
 
                 // Without dilution there is no batch step, and the batch is cleared so none
                 // carries over from a previous employee.
-                if ((int)DeviceSettings.CurrentProfile.LaborTimeDilution == 0)
+                if (DeviceSettings.CurrentProfile.LaborTimeDilution == LaborTimeDilutions.None)
                 {
                     this.BatchNo = string.Empty;
                     this.CurrentField = _workTicketField;
@@ -1263,7 +1263,7 @@ namespace Evtetro.WMS.Desktop
 
             // With dilution on, the batch is validated again before every save. Only
             // ErrorDescription stops the save here; BooleanValue is not consulted.
-            if ((int)DeviceSettings.CurrentProfile.LaborTimeDilution != 0)
+            if (DeviceSettings.CurrentProfile.LaborTimeDilution != LaborTimeDilutions.None)
             {
                 var batchResult = await ValidateBatchNumberAsync(this.BatchNo);
 
@@ -1613,7 +1613,7 @@ namespace Evtetro.WMS.Desktop
 
             // Without dilution, the batch field is dropped, which matches EmployeeNoProceedAsync
             // skipping the batch step.
-            if ((int)DeviceSettings.CurrentProfile.LaborTimeDilution == 0)
+            if (DeviceSettings.CurrentProfile.LaborTimeDilution == LaborTimeDilutions.None)
                 this.Fields.Remove(_batchNumberField);
 
             // The employee field is always first and is the entry point after each completed save.

@@ -375,20 +375,17 @@ namespace Evtetro.WMS.Desktop
         public static async Task<ResponseSet> CheckForUpdateTriggered()
         {
 
-            var response = await GetJsonResponseAsync("Update/CheckUpdateStatus", lockScreen: false);
-            return response;
+            return await GetJsonResponseAsync("Update/CheckUpdateStatus", lockScreen: false);
         }
 
         public static async Task<ResponseSet> KickOffUpdate()
         {
-            var response = await GetJsonResponseAsync($"Update/KickOffUpdate", "Launching update process");
-            return response;
+            return await GetJsonResponseAsync($"Update/KickOffUpdate", "Launching update process");
         }
 
         public static async Task<ResponseSet> KickOffRestore()
         {
-            var response = await GetJsonResponseAsync($"Update/KickOffRestore", "Launching restore process");
-            return response;
+            return await GetJsonResponseAsync($"Update/KickOffRestore", "Launching restore process");
         }
         #endregion
         public DesktopClient()
@@ -588,8 +585,7 @@ namespace Evtetro.WMS.Desktop
 
         public static async Task<DialogResult> ShowMessageBoxAsync(string caption, string msg, string opt1Text, string opt2Text, string opt3Text)
         {
-            var res = await ShowMessageBoxOptionsAsync(msg, opt1Text, opt2Text, opt3Text);
-            return res;
+            return await ShowMessageBoxOptionsAsync(msg, opt1Text, opt2Text, opt3Text);
         }
 
         public static void SetPrintIcon(bool active)
@@ -629,44 +625,37 @@ namespace Evtetro.WMS.Desktop
 
         public static async Task<T> ShowLookupAsync<T>(string caption, string msg, IEnumerable<T> dataSource, SortableBindingList<DelItemLookupFull> dataSourcePrimary = null, SortableBindingList<DelItemLookupFull> dataSourceSecondary = null, LookupButtons buttons = null)
         {
-            var response = await Form.ShowLookupIntAsync(caption, msg, dataSource, buttons: buttons, dataSourcePrimary: dataSourcePrimary, dataSourceSecondary: dataSourceSecondary);
-            return response;
+            return await Form.ShowLookupIntAsync(caption, msg, dataSource, buttons: buttons, dataSourcePrimary: dataSourcePrimary, dataSourceSecondary: dataSourceSecondary);
         }
 
         public static async Task<T> ShowLookupAsync<T>(string caption, string msg, IEnumerable<T> dataSource, SortableBindingList<DelItemLookupFull> dataSourcePrimary, SortableBindingList<DelItemLookupFull> dataSourceSecondary, LookupButtons buttons, bool orderByDesc)
         {
-            var response = await Form.ShowLookupIntAsync(caption, msg, dataSource, buttons: buttons, dataSourcePrimary: dataSourcePrimary, dataSourceSecondary: dataSourceSecondary);
-            return response;
+            return await Form.ShowLookupIntAsync(caption, msg, dataSource, buttons: buttons, dataSourcePrimary: dataSourcePrimary, dataSourceSecondary: dataSourceSecondary);
         }
 
         public static async Task<ItemLookupMicro> ShowItemLookupAsync(string caption, SortableBindingList<ItemLookupMicro> dataSource, SortableBindingList<DelItemLookupFull> dataSourcePrimary = null, SortableBindingList<DelItemLookupFull> dataSourceSecondary = null)
         {
-            var response = await Form.ShowItemLookup(caption, "", dataSource, dataSourcePrimary: dataSourcePrimary, dataSourceSecondary: dataSourceSecondary);
-            return response;
+            return await Form.ShowItemLookup(caption, "", dataSource, dataSourcePrimary: dataSourcePrimary, dataSourceSecondary: dataSourceSecondary);
         }
 
         public static async Task<ItemLookupMicro> ShowBoundItemLookupAsync(string caption, ItemBindingService dataSource)
         {
-            var response = await Form.ShowBoundItemLookup(caption, dataSource);
-            return response;
+            return await Form.ShowBoundItemLookup(caption, dataSource);
         }
 
         public static async Task<WorkTicketLookupMicro> ShowBoundWorkTicketLookupAsync(string caption, WorkTicketBindingService dataSource)
         {
-            var response = await Form.ShowBoundWorkTicketLookup(caption, dataSource);
-            return response;
+            return await Form.ShowBoundWorkTicketLookup(caption, dataSource);
         }
 
         public static async Task<ItemInquiryLineMicro> ShowInquiryLookupAsync(string caption, string msg, SortableBindingList<ItemInquiryLineMicro> dataSource, SortableBindingList<ItemInquiryLine> dataSourcePrimary = null, SortableBindingList<ItemInquiryLine> dataSourceSecondary = null)
         {
-            var response = await Form.ShowInquiryLookup(caption, msg, dataSource, dataSourcePrimary, dataSourceSecondary);
-            return response;
+            return await Form.ShowInquiryLookup(caption, msg, dataSource, dataSourcePrimary, dataSourceSecondary);
         }
 
         public static async Task<T> ShowLookupAsync<T>(string caption, string msg, IEnumerable<T> dataSource)
         {
-            var response = await Form.ShowLookupIntAsync(caption, msg, dataSource);
-            return response;
+            return await Form.ShowLookupIntAsync(caption, msg, dataSource);
         }
 
         public static void ShowLookupImage(string caption, Xamarin.Forms.Image image)

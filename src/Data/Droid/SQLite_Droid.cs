@@ -52,8 +52,7 @@ namespace Evtetro.WMS.Data.Droid
             string db = "wmsdata.db3";
             string dbPath = System.IO.Path.Combine(GetDatabasePath(), db);
 
-            var conn = new SQLite.SQLiteAsyncConnection(dbPath, false);
-            return conn;
+            return new SQLite.SQLiteAsyncConnection(dbPath, false);
         }
         public string GetDatabasePath()
         {

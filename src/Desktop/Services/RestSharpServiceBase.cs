@@ -171,8 +171,7 @@ namespace Evtetro.WMS.Desktop.Services
                 {
                     var deserializer = new JsonDeserializer();
 
-                    var resultSet = deserializer.Deserialize<T>(response);
-                    return resultSet;
+                    return deserializer.Deserialize<T>(response);
                 }
                 else
                     return default(T);

@@ -25,8 +25,7 @@ namespace Evtetro.WMS.Desktop.Services
         {
             // Only the filter is sent. Unlike the department and employee lookups, no appModule is
             // added.
-            var values = new NameValueCollection { { "filter", _filter } };
-            return values;
+            return new NameValueCollection { { "filter", _filter } };
 
         }
     }

@@ -26,8 +26,7 @@ namespace Evtetro.WMS.Desktop.Services
         protected override NameValueCollection GetParameters()
         {
             // The code is sent as statusCode. The company goes in the path, not the query.
-            var values = new NameValueCollection { { "statusCode", _statusCode } };
-            return values;
+            return new NameValueCollection { { "statusCode", _statusCode } };
         }
     }
 }

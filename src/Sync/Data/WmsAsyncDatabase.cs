@@ -178,8 +178,7 @@ namespace Evtetro.WMS.Sync.Data
         {
             try
             {
-                var items = (await database.Table<T>().ToListAsync()).Select(i => i);
-                return items;
+                return (await database.Table<T>().ToListAsync()).Select(i => i);
             }
             catch (SQLiteException ex)
             {
@@ -202,8 +201,7 @@ namespace Evtetro.WMS.Sync.Data
             {
                 if (item.ID != 0)
                 {
-                    var result = await database.UpdateAsync(item);
-                    return result;
+                    return await database.UpdateAsync(item);
                 }
                 else
                 {
@@ -239,8 +237,7 @@ namespace Evtetro.WMS.Sync.Data
             {
                 if (items.Count() > 0)
                 {
-                    var ar = await database.UpdateAllAsync(items);
-                    return ar;
+                    return await database.UpdateAllAsync(items);
                 }
 
             }
@@ -268,8 +265,7 @@ namespace Evtetro.WMS.Sync.Data
             {
                 var item = new T();
                 item.ID = id;
-                var result = await database.DeleteAsync(item);
-                return result;
+                return await database.DeleteAsync(item);
             }
             catch (SQLiteException ex)
             {
@@ -297,8 +293,7 @@ namespace Evtetro.WMS.Sync.Data
                 }
                 
 
-                var a = await database.ExecuteAsync(String.Format("delete from {0}", sTableName)).ConfigureAwait(false);
-                return a;
+                return await database.ExecuteAsync(String.Format("delete from {0}", sTableName)).ConfigureAwait(false);
             }
             catch (SQLiteException ex)
             {
@@ -319,8 +314,7 @@ namespace Evtetro.WMS.Sync.Data
             try
             {
 
-                var a = await database.ExecuteAsync(String.Format("delete from {0} where CompanyCode = ? and IsNew = ?", sTable), companyCode, keepNew).ConfigureAwait(false);
-                return a;
+                return await database.ExecuteAsync(String.Format("delete from {0} where CompanyCode = ? and IsNew = ?", sTable), companyCode, keepNew).ConfigureAwait(false);
             }
             catch (SQLiteException ex)
             {
@@ -350,8 +344,7 @@ namespace Evtetro.WMS.Sync.Data
                 }
 
                 var sql = String.Format("delete from \"{0}\"{1}", sTableName, condition);
-                var a = await database.ExecuteAsync(sql, args);
-                return a;
+                return await database.ExecuteAsync(sql, args);
             }
             catch (SQLiteException ex)
             {
@@ -370,8 +363,7 @@ namespace Evtetro.WMS.Sync.Data
         {
             try
             {
-                var retValue = await database.Table<T>().CountAsync();
-                return retValue;
+                return await database.Table<T>().CountAsync();
             }
             catch (SQLiteException ex)
             {
@@ -415,8 +407,7 @@ namespace Evtetro.WMS.Sync.Data
         {
             try
             {
-                var items = await database.Table<T>().ToListAsync();
-                return items;
+                return await database.Table<T>().ToListAsync();
             }
             catch (SQLiteException ex)
             {
@@ -436,8 +427,7 @@ namespace Evtetro.WMS.Sync.Data
             {
                 // The table name is taken from the class name. This only finds the table when it
                 // is named after the type.
-                var items = await database.QueryAsync<T>(String.Format("select * from \"{0}\" where CompanyCode = ?", typeof(T).Name), likeCompany);
-                return items;
+                return await database.QueryAsync<T>(String.Format("select * from \"{0}\" where CompanyCode = ?", typeof(T).Name), likeCompany);
             }
             catch (SQLiteException ex)
             {
@@ -591,8 +581,7 @@ namespace Evtetro.WMS.Sync.Data
             {
                 var item = new T();
                 item.ID = id;
-                var result = await database.DeleteAsync(item);
-                return result;
+                return await database.DeleteAsync(item);
             }
             catch (SQLiteException ex)
             {
@@ -646,8 +635,7 @@ namespace Evtetro.WMS.Sync.Data
                     return await database.ExecuteScalarAsync<int>(String.Format("select count(*) from \"{0}\" where {1} = ?", tablename, filter), companyCode);
                 }
 
-                var retValue = await database.ExecuteScalarAsync<int>(String.Format("select count(*) from \"{0}\"", tablename));
-                return retValue;
+                return await database.ExecuteScalarAsync<int>(String.Format("select count(*) from \"{0}\"", tablename));
             }
             catch (SQLiteException ex)
             {

@@ -264,16 +264,14 @@ namespace Evtetro.WMS.Sync.Services
             decimal qty = param["qty"].ToDecimal();
             // The quantity and transaction code are converted from text before the typed overload
             // is called.
-            var result = await TubeTainerValidateBarcode4Duplicates(companyCode, itemCode, lotNo, tranCode, warehouseCode, qty).ConfigureAwait(false);
-            return result;
+            return await TubeTainerValidateBarcode4Duplicates(companyCode, itemCode, lotNo, tranCode, warehouseCode, qty).ConfigureAwait(false);
         }
 
         public async Task<ResponseSet> ValidateCountCardNumber(NameValueCollection param)
         {
             var companyCode = param["companyCode"];
             var countCardNo = param["countCardNo"];
-            var result = await ValidateCountCardNumber(companyCode, countCardNo).ConfigureAwait(false);
-            return result;
+            return await ValidateCountCardNumber(companyCode, countCardNo).ConfigureAwait(false);
         }
 
         public async Task<ResponseSet> ValidateCountCardNumber(string companyCode, string countCardNo)

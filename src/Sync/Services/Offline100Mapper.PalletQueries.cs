@@ -443,8 +443,7 @@ namespace Evtetro.WMS.Sync.Services
             {
                 // The warehouse is matched on ErpCode. An empty result means either no bin or an
                 // error.
-                var response = (await _dataService.ExecuteStringAsync("select POBinLocation from Warehouse where CompanyCode = ? and ErpCode = ? ",companyCode,warehouseCode).ConfigureAwait(false)).NullToEmptyString();
-                return response;
+                return (await _dataService.ExecuteStringAsync("select POBinLocation from Warehouse where CompanyCode = ? and ErpCode = ? ",companyCode,warehouseCode).ConfigureAwait(false)).NullToEmptyString();
             }
             catch (Exception ex)
             {

@@ -611,14 +611,12 @@ namespace Evtetro.WMS.Sync.Services
 
         public async Task<ResponseSet> DeleteReviewComponent(NameValueCollection param)
         {
-            var response = new ResponseSet();
-            return response;
+            return new ResponseSet();
         }
 
         public async Task<ResponseSet> DeleteDisAsmPallet(NameValueCollection param)
         {
-            var response = new ResponseSet();
-            return response;
+            return new ResponseSet();
         }
 
 

@@ -203,21 +203,21 @@ namespace Evtetro.WMS.Desktop {
             // This must run before row 2 is filled, because it creates the scroll view added
             // there.
             this.CreateListView();
-            this._mainGrid.Children.Add(this._headerGrid, 0, 0);
-            this._mainGrid.Children.Add(topLine, 0, 1);
-            this._mainGrid.Children.Add(this._scrollview, 0, 2);
-            this._mainGrid.Children.Add(this.InfoBar, 0, 1, 3, 4);
+            this._mainGrid.Children.Add(this._headerGrid, 0, RowIndexHeader);
+            this._mainGrid.Children.Add(topLine, 0, RowIndexIndicator);
+            this._mainGrid.Children.Add(this._scrollview, 0, RowIndexBody);
+            this._mainGrid.Children.Add(this.InfoBar, 0, 1, RowIndexInfoBar, RowIndexToolbar);
 
             // The launcher gets the full toolbar. Other pages get the tool grid only when a
             // scanner is attached or on the login page.
             if (key == "Launcher") {
-                this._mainGrid.Children.Add(this._toolBar, 0, 4);
+                this._mainGrid.Children.Add(this._toolBar, 0, RowIndexToolbar);
             } else if (DesktopClient.ScannerAttached | key == "Login") {
-                this._mainGrid.Children.Add(this._toolGrid, 0, 4);
+                this._mainGrid.Children.Add(this._toolGrid, 0, RowIndexToolbar);
             }
             this.Indicator = new ActivityIndicator() { IsVisible = false, IsRunning = false, Color = Color.Accent, BackgroundColor = Color.Transparent, Scale = 1 };
             // The indicator shares row 2 with the scroll view and is drawn over it.
-            this._mainGrid.Children.Add(this.Indicator, 0, 2);
+            this._mainGrid.Children.Add(this.Indicator, 0, RowIndexBody);
 
             DesktopClient.AppHeaderModel.Title = title;
             this.BindingContext = DesktopClient.AppHeaderModel;

@@ -252,11 +252,11 @@ namespace Evtetro.WMS.Desktop.Services
 						// Transaction code -1 comes from the constructors without a code. 71 with
 						// the profile flag also uses this lookup. 74 uses the parent lookup. Any
 						// other code searches by warehouse and bin.
-						if ((_tranCode == 71 && DeviceSettings.CurrentProfile.HasPartsUsageAllowNonWTItems) || _tranCode == -1)
+						if ((_tranCode == (int)ExtensionMethod.TransactionCode.PartsUsage && DeviceSettings.CurrentProfile.HasPartsUsageAllowNonWTItems) || _tranCode == -1)
 						{
 							result = await _service.Get_PUS_InventoryItemLookupsAsync(_filter, _currentPage, _pageSize, "", _excludeNegQtyOnHand);
 						}
-						else if (_tranCode == 74)
+						else if (_tranCode == (int)ExtensionMethod.TransactionCode.MakeToStock)
 						{
 							result = await _service.ParentItemLookupsAsync(_filter, _currentPage, _pageSize);
 						}

@@ -35,7 +35,7 @@ namespace Evtetro.WMS.Desktop.Services
             // tranCode 74 takes the MakeToStock path and wins over isAutoIssue. Otherwise
             // isAutoIssue swaps in the last segment, e.g.
             // "api/PartsUsage/01/AutoIssueWorkTicketLookupPaged".
-            if(tranCode == 74)
+            if(tranCode == (int)ExtensionMethod.TransactionCode.MakeToStock)
                 _path = string.Format(PATH_MTS, _companyCode);
             else if(_autoIssue)
                 _path = string.Format(PATH.Replace("WorkTicketItemLookupPaged", "AutoIssueWorkTicketLookupPaged"), _companyCode);

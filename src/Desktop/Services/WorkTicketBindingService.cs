@@ -305,7 +305,7 @@ namespace Evtetro.WMS.Desktop.Services
                 {
                     // For tran code 74 the display key depends on the company module. A module
                     // other than these two adds nothing at all.
-                    if (!ignoreMakeToStock && _tranCode == 74)
+                    if (!ignoreMakeToStock && _tranCode == (int)ExtensionMethod.TransactionCode.MakeToStock)
                     {
                         WorkTicketLookupMicro wtm = null;
                         if (DeviceSettings.CurrentCompany.ApplicationModule == AppModule.ProductionManagement)

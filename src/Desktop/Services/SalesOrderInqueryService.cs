@@ -69,7 +69,7 @@ namespace Evtetro.WMS.Desktop.Services
 
             // api/MakeToStock/TrainerL01/ValidateSalesOrder?soNumber=1
 
-            UriBuilderBase builder = new SalesOrderValidationUlBuilder(BaseAddress, DeviceSettings.CurrentCompanyCode,
+            UriBuilderBase builder = new SalesOrderValidationUrlBuilder(BaseAddress, DeviceSettings.CurrentCompanyCode,
                 soNumber);
             TIMEOUT_MS = 50000;
             var response =

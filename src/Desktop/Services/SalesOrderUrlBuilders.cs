@@ -55,7 +55,7 @@ namespace Evtetro.WMS.Desktop.Services
     /// <summary>
     /// /api/MakeToStock/{0}/ValidateSalesOrder?soNumber=1
     /// </summary>
-    public sealed class SalesOrderValidationUlBuilder : UriBuilderBase
+    public sealed class SalesOrderValidationUrlBuilder : UriBuilderBase
     {
         /// <summary>
         /// Two placeholders: {0} is always "MakeToStock" here and {1} is the company code.
@@ -64,7 +64,7 @@ namespace Evtetro.WMS.Desktop.Services
         private readonly string companyCode;
         private readonly string soNumber;
 
-        public SalesOrderValidationUlBuilder(string webAddres, string companyCode, string soNumber)
+        public SalesOrderValidationUrlBuilder(string webAddres, string companyCode, string soNumber)
             : base(webAddres)
         {
             Assert.True(!string.IsNullOrWhiteSpace(companyCode), "One of the params is invalid.");

@@ -52,8 +52,8 @@ namespace Evtetro.WMS.Desktop
             await CurrentPage.Command_Completing(null, new CollectingEventArgs { Command = click, HandlingPage = CurrentPage });
         }
 
-        /// <summary>Moves to the batch page: the batch key goes into the current field.</summary>
-        public void BatchNext2()
+        /// <summary>Puts the batch key into the wizard page's current field.</summary>
+        public void SetBatchKeyInCurrentField()
         {
             if (PiCurrentField != null)
                 PiCurrentField.Value = this.Key;

@@ -251,9 +251,9 @@ namespace Evtetro.WMS.Desktop
                     p.DBModel.ItemPickBatchKey = this.Key;
 
 
-                    // BatchNext2 runs first; BatchProceedAsync is then started without being
+                    // SetBatchKeyInCurrentField runs first; BatchProceedAsync is then started without being
                     // awaited.
-                    BatchNext2();
+                    SetBatchKeyInCurrentField();
                     BatchProceedAsync();
                 });
 

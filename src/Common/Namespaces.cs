@@ -1,3 +1,3 @@
-// Namespaces that first-commit files import but that hold no types of this program.
+// Namespaces that files of this program import but that hold no types of it.
 
 namespace Evtetro.WMS.Desktop.Extensions { }

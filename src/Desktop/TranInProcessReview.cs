@@ -51,8 +51,7 @@ namespace Evtetro.WMS.Desktop
         ///             does not display the selection lookup. </summary>
         private async Task GetTotalTransactionInProcessAsync()
         {
-            // Any exception from the request, the lookups or the nested calls ends up in the empty
-            // catch below, so the method stops without a message.
+            // An exception from the request or the lookup is shown, and the screen closes.
             try
             {
                 var result = await DesktopClient.GetJsonAsync<Lookup<DelItemLookupFull>>(string.Format("Utilities/GetTotalMFTransactionInProcess?companyCode={0}",
@@ -97,9 +96,11 @@ namespace Evtetro.WMS.Desktop
                 await Task.Delay(300);
                 DesktopClient.CloseCurrentApplication();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DesktopClient.ShowMessageBoxAsync(Title + " Error", ex.Message);
+                await Task.Delay(300);
+                DesktopClient.CloseCurrentApplication();
             }
         }
 
@@ -157,9 +158,11 @@ namespace Evtetro.WMS.Desktop
 
                 await GetTotalTransactionInProcessAsync();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DesktopClient.ShowMessageBoxAsync(Title + " Error", ex.Message);
+                await Task.Delay(300);
+                DesktopClient.CloseCurrentApplication();
             }
         }
 
@@ -214,9 +217,11 @@ namespace Evtetro.WMS.Desktop
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DesktopClient.ShowMessageBoxAsync(Title + " Error", ex.Message);
+                await Task.Delay(300);
+                DesktopClient.CloseCurrentApplication();
             }
         }
         #endregion
@@ -278,14 +283,13 @@ namespace Evtetro.WMS.Desktop
         {
             var itemsRecord = lookup.RecordList.Select(t =>
             {
-                // UDF_1 and UDF_2 hold the start and end dates as strings. An end date that parses
-                // to DateTime.MinValue is shown blank. Unlike ComputeTotalHours, UDF_2 is parsed
-                // here without a null check.
+                // UDF_1 and UDF_2 hold the start and end dates as strings. An end date that is
+                // empty or parses to DateTime.MinValue is shown blank.
                 var record1 = string.Format("Work Ticket: {0}\nDepartment: {1}\nActivity Code: {2}\nStatus Code: {3}\n{4}Start Date: {5}\nEnd Date:{6}\nHours:{7}\nQuantity: {8}{9}",
                                             (DeviceSettings.CurrentCompany.ApplicationModule == AppModule.JobOps ?
                                                 t.SalesOrderNo + "-" + t.WorkTicketNo + "-" + t.WorkTicketStep : t.WorkTicketNo + "-" + t.WorkTicketStep), t.DepartmentWorkedIn, t.ActivityCode, t.StatusCode,
                                                 (t.WorkCenter.IsNullOrEmpty() ? "" : "Work Center: " + t.WorkCenter + "\n"),
-                                                t.UDF_1, (DateTime.Parse(t.UDF_2).Equals(DateTime.MinValue) ? "" : t.UDF_2), ComputeTotalHours(t), t.TransactionQuantity.ToString(DeviceSettings.DigitPattern),
+                                                t.UDF_1, (t.UDF_2.IsNullOrEmpty() || DateTime.Parse(t.UDF_2).Equals(DateTime.MinValue) ? "" : t.UDF_2), ComputeTotalHours(t), t.TransactionQuantity.ToString(DeviceSettings.DigitPattern),
                                                 (t.Comment.IsNullOrEmpty() ? "" : "\nComment: " + t.Comment)
                                              );
                 return new Single<string>(record1);
@@ -317,10 +321,10 @@ namespace Evtetro.WMS.Desktop
         {
             var itemsRecord = lookup.RecordList.Select(t =>
             {
-                // Time card rows show only the start date, the end date (blank when it equals
-                // DateTime.MinValue) and the elapsed hours.
+                // Time card rows show only the start date, the end date (blank when it is empty or
+                // equals DateTime.MinValue) and the elapsed hours.
                 var record1 = string.Format("Start Date: {0}\nEnd Date:{1}\nHours:{2}",
-                                            t.UDF_1, (DateTime.Parse(t.UDF_2).Equals(DateTime.MinValue) ? "" : t.UDF_2), ComputeTotalHours(t)
+                                            t.UDF_1, (t.UDF_2.IsNullOrEmpty() || DateTime.Parse(t.UDF_2).Equals(DateTime.MinValue) ? "" : t.UDF_2), ComputeTotalHours(t)
                                              );
                 return new Single<string>(record1);
             });

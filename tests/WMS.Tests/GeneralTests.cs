@@ -2,6 +2,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace WMS.Tests
@@ -173,6 +175,33 @@ namespace WMS.Tests
                 Directory.Delete(home, true);
             }
             File.Delete(data);
+        }
+
+        [Fact]
+        public void InProcessShowsTheErrorAndCloses_WhenTheServerIsGoneWhileBrowsing()
+        {
+            var home = DeviceRun.NewHome();
+            var away = new ServerRun();
+            Task<DeviceRun> run;
+            try
+            {
+                run = Task.Run(() => DeviceRun.Start(home, away, Login("JDS", "Shop#2024").Concat(new[]
+                {
+                    "tap Time Entry", "type 10-0105", "enter", "tap Track In", "back",
+                    "tap Status", "answer Show In Process", "pick 1", "wait 8", "pick 1", "answer OK",
+                }).ToArray()));
+                // The server goes away once the employees of the code are listed.
+                while (away.Requests("/api/Utilities/GetMFTransactionInProcessByCode") == 0 && !run.IsCompleted)
+                    Thread.Sleep(200);
+            }
+            finally
+            {
+                away.Dispose();
+            }
+            var result = run.Result;
+            Assert.Contains("** alert: In Process Error - ", result.After("pick 1", 2));
+            Assert.Contains("  <Time Entry>\n", result.Last);
+            Directory.Delete(home, true);
         }
 
         [Fact]

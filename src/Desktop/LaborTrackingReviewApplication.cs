@@ -372,10 +372,11 @@ namespace Evtetro.WMS.Desktop
                 _CurrentWorkTicket.WorkCenter = strInputValue;
 
                 // The activity code is validated against the work center (see
-                // ActivityCodeProceedAsync), so a new work center blanks the shown activity code
-                // and moves input there, forcing a code valid for the new center.
+                // ActivityCodeProceedAsync), so a new work center blanks the activity code on the
+                // screen and on the ticket and moves input there, forcing a code valid for the new
+                // center.
                 CurrentField = GetField("ActivityCode");
-                CurrentField.Value = String.Empty;
+                CurrentField.Value = _CurrentWorkTicket.ActivityCode = String.Empty;
 
                 await UpdateWorkTicketInfoAsync();
                 DesktopClient.ActivateInputFor(CurrentField.Name);

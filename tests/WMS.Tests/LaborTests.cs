@@ -28,7 +28,9 @@ namespace WMS.Tests
                     "type 10-0100", "enter", "type WT3002-010", "enter", "enter", "type 1", "tap Track Out",
                     "type 10-0100", "enter", "tap Review", "pick 2", "tap More", "tap Record", "answer OK",
                     "pick 1", "tap Qty Compl", "type 4", "enter",
-                    "tap Activity Code", "type XYZ", "enter", "answer OK", "type MILL", "enter", "back",
+                    "tap Activity Code", "type XYZ", "enter", "answer OK", "type MILL", "enter",
+                    // A new work center blanks the activity code, which is then entered for it.
+                    "tap Work Center", "type ASSY", "enter", "type SETUP", "enter", "back",
                     "tap Send", "answer Yes", "answer Results", "answer OK",
                     "tap Review", "answer OK"));
 
@@ -38,13 +40,15 @@ namespace WMS.Tests
                 Assert.Contains("1. WT3001-010 | Employee: Lopez, Maria", run.Output);
                 Assert.Contains("2. WT3002-010 | Employee: Lopez, Maria", run.Output);
                 Assert.Contains("** alert: Labor Tracking Review - Activity code 'XYZ' is not valid for work center CNC1.", run.Output);
+                Assert.Contains("[Work Center: ASSY]\n  [Activity Code: ]*", run.Output);
+                Assert.DoesNotContain("for work center ASSY", run.Output);
                 Assert.Contains("** alert: Delete Complete - Work Ticket WT3002-010 has been removed.", run.Output);
                 Assert.Contains("** alert: Info - All records collected by User JDS have been imported properly.", run.Output);
                 // After Send nothing of the employee's is left to review.
                 Assert.Contains("** alert: Review Empty - There are no Work Ticket(s) for review.", run.Screens[run.Screens.Count - 2]);
 
                 Assert.Equal(4, server.Requests("POST /api/Populate/PostPopulateLaborTransactionSplitted?companyCode=ABC&appModule=ProductionManagement -> 200"));
-                Assert.Equal(2, server.Requests("POST /api/LaborEntry/UpdateWorkTicketInfo?companyCode=ABC&appModule=ProductionManagement -> 200"));
+                Assert.Equal(4, server.Requests("POST /api/LaborEntry/UpdateWorkTicketInfo?companyCode=ABC&appModule=ProductionManagement -> 200"));
                 Assert.Equal(1, server.Requests("GET /api/Delete/ABC/DeleteMFRecord?userID=JDS&tranCode=73&headerKey=2&detailKey= -> 200"));
                 Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=73&companyCode=ABC -> 200"));
                 Directory.Delete(home, true);

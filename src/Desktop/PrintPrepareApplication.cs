@@ -283,13 +283,9 @@ namespace Evtetro.WMS.Desktop
                 CurrentField.Value = DesktopClient.activeTextBox.Text.Trim();
                 short nNumOfLabels = 0;
 
-                // Int16 parsing rejects text outside -32768..32767, such as "40000", which ends in
-                // "Not valid quantity".
-                if (Int16.TryParse(CurrentField.Value, out nNumOfLabels))
+                // Text outside 1..32767, such as "0" or "40000", ends in "Not valid quantity".
+                if (Int16.TryParse(CurrentField.Value, out nNumOfLabels) && nNumOfLabels > 0)
                 {
-                    // Zero or a negative number passes the parse but skips this block.
-                    // NumberOfLabels then keeps its previous value, and the availability check is
-                    // not run.
                     if (nNumOfLabels > 0)
                     {
                         //Check to make sure that printing is available, if not display error.

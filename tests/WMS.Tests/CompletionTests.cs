@@ -25,8 +25,8 @@ namespace WMS.Tests
                     // Lot item into a multi-bin warehouse: bin, pallet type, next pallet, cost method, lot, quantity.
                     "type WT4002", "enter", "type B-02-01", "enter", "enter", "tap Next", "type ACTUAL", "enter", "enter",
                     "type 0", "enter", "answer OK", "type 3", "enter",
-                    // Its label: the count asked for, the label chosen from the print configuration.
-                    "tap Work Ticket", "tap Print", "pick 2", "wait 1", "enter", "wait 1",
+                    // Its label: the count asked for (0 is refused), the label chosen from the print configuration.
+                    "tap Work Ticket", "tap Print", "pick 2", "wait 1", "type 0", "enter", "answer OK", "type 1", "enter", "wait 1",
                     // Serial item: the ticket's cost method is applied; a serial on hand is refused.
                     "type WT4001", "enter", "type SN-500-0001", "enter", "answer OK", "type SN-500-0101", "enter",
                     // Printing is on with the Prompt method: the entry asks for the method, then its labels.
@@ -41,6 +41,7 @@ namespace WMS.Tests
                 Assert.Contains("[Lot: WT4002000000001]*", run.Output);
                 Assert.Contains("** alert: Zero Quantity - Please enter a non-zero quantity.", run.Output);
                 Assert.Contains("[Label Name: ITEM4X2] (off)\n  [Label Qty: 1]*", run.Output);
+                Assert.Contains("** alert: Error - Not valid quantity.", run.Output);
                 Assert.Contains("[Cost Method: STANDARD] (off)", run.Output);
                 Assert.Contains("[Serial: WT4001000000001]*", run.Output);
                 Assert.Contains("** alert: Error - Serial already exists!", run.Output);

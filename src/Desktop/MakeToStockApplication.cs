@@ -1138,8 +1138,7 @@ namespace Evtetro.WMS.Desktop
         /// Builds every field in one list; RearrangeItemDescrField relies on this order. Fields the
         /// profile switches off are removed afterwards, and the first field left becomes the
         /// starting one: EmployeeNum, else ParentItem, else WorkTicket. PalletNo reads
-        /// PalletSetup.PalletLength here, so the company's PalletSetup must be present when the
-        /// screen is built.
+        /// PalletSetup.PalletLength here, 0 when the company has no PalletSetup.
         /// </summary>
         protected virtual void CreateInputFields()
         {
@@ -1192,7 +1191,7 @@ namespace Evtetro.WMS.Desktop
                         DesktopClient.CreateLookupAction(true, this.PalletTypeLookup),
                         new FieldAction("Keys", Resources.Tool_Keyboard, this.Show_Keyboard)}
                  },
-                 new Field(){ Name="PalletNo", ReadOnly = false, Visible= false , Label = "Pallet No" , ReadString = "pallet number", IsWidePrompt = true, MaxLength= DeviceSettings.CurrentCompany.PalletSetup.PalletLength,
+                 new Field(){ Name="PalletNo", ReadOnly = false, Visible= false , Label = "Pallet No" , ReadString = "pallet number", IsWidePrompt = true, MaxLength= DeviceSettings.CurrentCompany.PalletSetup?.PalletLength ?? 0,
                      AllowsEmpty = true,
                      Actions = new List<FieldAction>() {
                          new FieldAction("Enter", Resources.Tool_Enter, this.PalletProceed),

@@ -447,6 +447,8 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("MaterialCompletionApplication.ItemNumberProceed", string.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
+                bIsValidating = false;
                 bPopMsg = true;
                 strMsg = ex.Message;
             }
@@ -1538,7 +1540,7 @@ namespace Evtetro.WMS.Desktop
                     Label = "Pallet No",
                     ReadString = "pallet number",
                     IsWidePrompt = true,
-                    MaxLength = DeviceSettings.CurrentCompany.PalletSetup.PalletLength,
+                    MaxLength = DeviceSettings.CurrentCompany.PalletSetup?.PalletLength ?? 0,
                     AllowsEmpty = true,
                     Actions = new List<FieldAction>
                     {

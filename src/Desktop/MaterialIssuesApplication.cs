@@ -580,6 +580,8 @@ namespace Evtetro.WMS.Desktop
             catch (Exception ex)
             {
                 LogWriterClass.WriteLog("MaterialIssuesApplication.ItemNumberProceed", string.Format("Error raised: {0}", ex.Message), "None");
+                DesktopClient.UnlockScreen();
+                bIsValidating = false;
                 bPopMsg = true;
                 strMsg = ex.Message;
             }
@@ -958,8 +960,8 @@ namespace Evtetro.WMS.Desktop
                 DesktopClient.PlaySuccess();
                 CurrentBinCode = CurrentField.Value = DesktopClient.GetInputText().Trim();
                 DesktopClient.SetInputText(CurrentBinCode);
-                // The same conversion applies here: 24 / 12 = 2.
-                QtyOH = (oResponse.DecimalValue / _CurrentUOM.ConversionFactor);
+                // Kept in stock units, as the quantity check compares it with them.
+                QtyOH = oResponse.DecimalValue;
                 SetInputAfterBin();
             }
             catch (Exception ex)
@@ -1938,7 +1940,7 @@ namespace Evtetro.WMS.Desktop
                 AllowsEmpty = true,
                 ReadString = "pallet number",
                 IsWidePrompt = true,
-                MaxLength = DeviceSettings.CurrentCompany.PalletSetup.PalletLength,
+                MaxLength = DeviceSettings.CurrentCompany.PalletSetup?.PalletLength ?? 0,
                 Actions = new List<FieldAction> { new FieldAction("Enter", Resources.Tool_Enter, PalletProceed, ""),
                                                   DesktopClient.CreateLookupAction(true, PalletLookup),
                                                   new FieldAction("Keys", Resources.Tool_Keyboard, Show_Keyboard, "") }

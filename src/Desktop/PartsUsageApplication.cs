@@ -2107,7 +2107,7 @@ namespace Evtetro.WMS.Desktop
                 AllowsEmpty = true,
                 ReadString = "pallet number",
                 IsWidePrompt = true,
-                MaxLength = DeviceSettings.CurrentCompany.PalletSetup.PalletLength,
+                MaxLength = DeviceSettings.CurrentCompany.PalletSetup?.PalletLength ?? 0,
                 Actions = new List<FieldAction>()
                 {
                     new FieldAction("Enter", Resources.Tool_Enter, PalletProceed),

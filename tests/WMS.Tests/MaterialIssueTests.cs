@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace WMS.Tests
@@ -13,6 +15,17 @@ namespace WMS.Tests
     {
         static string[] Login(params string[] more) =>
             new[] { "tap Login", "type JDS", "enter", "type Shop#2024", "enter", "enter" }.Concat(more).ToArray();
+
+        // data.json where company XYZ, which uses no pallets, has no pallet setup at all.
+        static string DataWithoutXyzPalletSetup()
+        {
+            var serverPath = typeof(ServerRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerPath").Value;
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(serverPath), "data.json")));
+            data["Companies"].AsArray().First(c => (string)c["ERPCode"] == "XYZ").AsObject().Remove("PalletSetup");
+            var path = Path.Combine(Path.GetTempPath(), "wms-material-data-" + System.Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, data.ToJsonString());
+            return path;
+        }
 
         [Fact]
         public void LotSerialAndAliasIssued_OneDeletedInReview_SendIssuesTheRest()
@@ -95,7 +108,8 @@ namespace WMS.Tests
         [Fact]
         public void JobOpsTicketsFromTheLookup_IssuedCompletedAndAStepAutoIssued_SendTakesTheComponentsFromStock()
         {
-            using (var server = new ServerRun())
+            var data = DataWithoutXyzPalletSetup();
+            using (var server = new ServerRun("--data", data))
             {
                 var home = DeviceRun.NewHome();
                 // Amy (Materials profile) in company XYZ, whose tickets are SalesOrder-Ticket-Step.
@@ -127,6 +141,7 @@ namespace WMS.Tests
                 Assert.Equal(1, server.Requests("GET /api/Populate/ProceedManufacturingTransactions?tranCode=74&companyCode=XYZ -> 200"));
                 Directory.Delete(home, true);
             }
+            File.Delete(data);
         }
     }
 }

@@ -420,14 +420,14 @@ namespace Evtetro.WMS.Desktop.DataAccess
 		{
 			// Also requires pallets to be switched on in the current company's pallet setup.
 			// DeviceSettings.CurrentCompany must therefore be set before this is read.
-			get { return (this.HasOptionKey("PUS_ALLOW_USE_PALLETS") && DeviceSettings.CurrentCompany.PalletSetup.PalletOn); }
+			get { return (this.HasOptionKey("PUS_ALLOW_USE_PALLETS") && DeviceSettings.CurrentCompany.PalletSetup?.PalletOn == true); }
 		}
 
 		#endregion
 		public bool HasMakeToStockAllowUsePallets
 		{
 			// Same company pallet requirement as the parts usage switch.
-			get { return (this.HasOptionKey("MTS_ALLOW_USE_PALLETS") && DeviceSettings.CurrentCompany.PalletSetup.PalletOn); }
+			get { return (this.HasOptionKey("MTS_ALLOW_USE_PALLETS") && DeviceSettings.CurrentCompany.PalletSetup?.PalletOn == true); }
 		}
 
 		#region Parts Usage

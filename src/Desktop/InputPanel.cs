@@ -378,7 +378,9 @@ namespace Evtetro.WMS.Desktop
             get { return _imageView; }
             set
             {
-                _imageView = value;
+                // Null hides the image in place.
+                if (value != null)
+                    _imageView = value;
                 _imageView.IsVisible = (value != null);
             }
         }

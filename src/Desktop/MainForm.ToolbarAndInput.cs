@@ -331,9 +331,9 @@ namespace Evtetro.WMS.Desktop
                                     {
                                         DesktopClient.CurrentApplication.AddOverflowButton(save.Text, save.Icon,
                                             save.Command);
-                                        DesktopClient.CurrentApplication.AddOverflowButton(otherToolbarItem.Text,
-                                            otherToolbarItem.Icon, otherToolbarItem.Command);
                                     }
+                                    DesktopClient.CurrentApplication.AddOverflowButton(otherToolbarItem.Text,
+                                        otherToolbarItem.Icon, otherToolbarItem.Command);
                                 }
                                 else
                                 {

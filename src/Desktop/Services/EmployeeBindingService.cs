@@ -322,14 +322,15 @@ namespace Evtetro.WMS.Desktop.Services
         }
 
         /// <summary>
-        /// Has no await, so it runs to completion synchronously. Items becomes a full copy of
-        /// _allitems, and if that is empty while pages remain, one more page is requested.
+        /// Has no await, so it runs to completion synchronously. Items becomes the records of
+        /// _allitems whose text contains the search text, and if none match while pages remain,
+        /// one more page is requested.
         /// </summary>
         async Task ReloadCollection()
         {
             _items.Clear();
 
-            _items.AddRange(_allitems.AsEnumerable());
+            _items.AddRange(_allitems.Where(i => i.ToString().ToUpper().Contains(_searchText.NullToEmptyString().ToUpper())));
 
             if (_items.Count == 0 && _currentPage < _totalPages)
             {

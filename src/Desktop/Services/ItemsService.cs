@@ -79,7 +79,7 @@ namespace Evtetro.WMS.Desktop.Services
     public void StartGetLookupItemsAsync(string warehouseCode, int pageSize, Action<List<ItemLookup>> success, Action<Exception> error)
     {
 
-      var uri = new PagedItemLookupUrlBuilder(this.BaseAddress, this.CompanyCode, warehouseCode, string.Empty, 0, pageSize);
+      var uri = new PagedItemLookupUrlBuilder(this.BaseAddress, this.CompanyCode, warehouseCode, string.Empty, pageSize, 0);
       this.LoadAllPages(uri, success, error);
     }
 
@@ -93,7 +93,7 @@ namespace Evtetro.WMS.Desktop.Services
     {
 
       var items = new List<ItemLookup>();
-      var uri = new ItemLookupUrlBuilder(this.BaseAddress, warehouse);
+      var uri = new PagedItemLookupUrlBuilder(this.BaseAddress, DeviceSettings.CurrentCompanyCode, warehouse, filter, PageSize, currentPage);
       this.TIMEOUT_MS = 50000; // This call can take longer than the default 10 seconds to respond so lets increase the timeout.
       var iRestResponse = await this.GetResponseAsync(uri, CompressionRequestMode.Json);
 

@@ -224,7 +224,7 @@ namespace Evtetro.WMS.Desktop.Services
         private async Task ReloadCollection()
         {
             _items.Clear();
-            _items.AddRange(allitems.AsEnumerable());
+            _items.AddRange(allitems.Where(i => i.SONumber.NullToEmptyString().ToUpper().Contains(searchText.NullToEmptyString().ToUpper())));
 						if (_items.Count == 0 && currentPage < totalPages) {
 							LoadNextPage();
 						}

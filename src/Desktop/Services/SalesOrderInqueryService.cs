@@ -86,8 +86,8 @@ namespace Evtetro.WMS.Desktop.Services
         }
 
         /// <summary>
-        /// Single request carrying only the filter, with no page or size. A failed call yields an
-        /// empty RecordList.
+        /// Single request for the first page of PAGE_SIZE sales orders matching the filter. A failed
+        /// call yields an empty RecordList.
         /// </summary>
         public async Task<Lookup<SOLookupMicro>> GetSalesOrderLookupsAsync(string filter)
         {
@@ -97,8 +97,8 @@ namespace Evtetro.WMS.Desktop.Services
                 RecordList = list
             };
 
-            UriBuilderBase builder = new EmployeeNumberLookupUrlBuilder(BaseAddress,
-                DeviceSettings.CurrentCompanyCode, filter);
+            UriBuilderBase builder = new PagedSalesOrderLookupUrlBuilder(BaseAddress,
+                DeviceSettings.CurrentCompanyCode, filter, PAGE_SIZE);
             TIMEOUT_MS = 50000;
             var response =
                 await GetResponseAsync(builder,

@@ -226,6 +226,7 @@ namespace Evtetro.WMS.Sync.Services
 
                     foreach (var label in allData)
                     {
+                        var printed = false;
                         if (!label.EntityData.IsNullOrEmpty() && !label.EntityType.IsNullOrEmpty() && !label.UrlData.IsNullOrEmpty())
                         {
                             switch (label.EntityType)
@@ -235,29 +236,35 @@ namespace Evtetro.WMS.Sync.Services
 
                                     var response1 = await DesktopClient.PostJsonResponseSetAsync(label.UrlData, printData, "Please wait. Printing in progress...").ConfigureAwait(false);
                                     Console.WriteLine(string.Format("Print result: {0}", response1.BooleanValue));
+                                    printed = response1.BooleanValue;
                                     break;
                                 case "POPrintData":
                                     var printData1 = Newtonsoft.Json.JsonConvert.DeserializeObject<POPrintData>(label.EntityData);
 
                                     var response2 = await DesktopClient.PostJsonResponseSetAsync(label.UrlData, printData1, "Please wait. Printing in progress...").ConfigureAwait(false);
                                     Console.WriteLine(string.Format("Print result: {0}", response2.BooleanValue));
+                                    printed = response2.BooleanValue;
                                     break;
                                 case "PltPrintData":
                                     var pltPrintData = Newtonsoft.Json.JsonConvert.DeserializeObject<PalletPrintData>(label.EntityData);
 
                                     var response3 = await DesktopClient.PostJsonResponseSetAsync(label.UrlData, pltPrintData, "Please wait. Printing in progress...").ConfigureAwait(false);
                                     Console.WriteLine(string.Format("Print result: {0}", response3.BooleanValue));
+                                    printed = response3.BooleanValue;
                                     break;
                                 case "ITPrintData":
                                     var itPrintData = Newtonsoft.Json.JsonConvert.DeserializeObject<ITPrintData>(label.EntityData);
 
                                     var response4 = await DesktopClient.PostJsonResponseSetAsync(label.UrlData, itPrintData, "Please wait. Printing in progress...").ConfigureAwait(false);
                                     Console.WriteLine(string.Format("Print result: {0}", response4.BooleanValue));
+                                    printed = response4.BooleanValue;
                                     break;
                             }
                         }
                         
-                        await _dataService.ExecuteQuery("delete from PrintData where ID = ? ", label.ID).ConfigureAwait(false);
+                        // A label that was not printed stays queued for the next sync.
+                        if (printed)
+                            await _dataService.ExecuteQuery("delete from PrintData where ID = ? ", label.ID).ConfigureAwait(false);
                     }
                 });
 

@@ -278,10 +278,9 @@ namespace Evtetro.WMS.Sync.Services
 
                 var qtyAllocatedOnPalletTask = _dataService.ExecuteDecimalAsync("select sum(QuantityOrdered) from OrderTierDist where CompanyCode = ? and SalesOrderNo <> ? AND ItemCode = ? and WarehouseCode = ? AND PalletID = ?", companyCode, salesOrderNo + "||" + companyCode, itemCode, warehouseCode, palletID).ConfigureAwait(false);
                 var qtyAllocatedOnPallet = await qtyAllocatedOnPalletTask;
-                // Rejects only when nothing is free on the pallet. On-hand 12, collected 5 and
-                // allocated elsewhere 7 gives 0, so it is rejected. qty appears only in the
-                // message, as {4}.
-                if ((qtyOnHand - qtyCollectedBin - qtyAllocatedOnPallet) <= 0)
+                // Rejects a qty above what is free on the pallet. On-hand 12, collected 5 and
+                // allocated elsewhere 5 leaves 2, so a qty of 3 is rejected.
+                if (qty > (qtyOnHand - qtyCollectedBin - qtyAllocatedOnPallet))
                 {
                     response.StringValue = string.Format("Quantity exceeds available quantity on this pallet '{0}'.\nQty requested: {4:#0.###}\nQty on pallet:    {1:#0.###}\nQty collected:   {2:#0.###}\nQty allocated:   {3:#0.###}", palletID, qtyOnHand, qtyCollectedBin, qtyAllocatedOnPallet, qty);
                     // A rejection sets StringValue and leaves BooleanValue false. After an

@@ -286,23 +286,20 @@ namespace Evtetro.WMS.Desktop
                 // Text outside 1..32767, such as "0" or "40000", ends in "Not valid quantity".
                 if (Int16.TryParse(CurrentField.Value, out nNumOfLabels) && nNumOfLabels > 0)
                 {
-                    if (nNumOfLabels > 0)
+                    //Check to make sure that printing is available, if not display error.
+                    if (_PrintDirector == null || _Printer == null || _Label == null)
                     {
-                        //Check to make sure that printing is available, if not display error.
-                        if (_PrintDirector == null || _Printer == null || _Label == null)
-                        {
-                            await DesktopClient.ShowMessageBoxAsync("Error", "Printing is not available. Check your printing configuration.",
-                                false, false, false);
-                            return;
-                        }
-
-                        // Keeps both quantity fields in step so the LabelQty1 step shows the same
-                        // number.
-                        GetField("LabelQty1").ValueAsInt16 = GetField("LabelQty").ValueAsInt16 = nNumOfLabels;
-
-
-                        NumberOfLabels = nNumOfLabels;
+                        await DesktopClient.ShowMessageBoxAsync("Error", "Printing is not available. Check your printing configuration.",
+                            false, false, false);
+                        return;
                     }
+
+                    // Keeps both quantity fields in step so the LabelQty1 step shows the same
+                    // number.
+                    GetField("LabelQty1").ValueAsInt16 = GetField("LabelQty").ValueAsInt16 = nNumOfLabels;
+
+
+                    NumberOfLabels = nNumOfLabels;
 
                     //Check prompt Substitution
                     if (_Label.PromptSubstitutions.Any())

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,17 +17,9 @@ namespace WMS.Tests
         static string[] Login(string user, string password) => new[] { "tap Login", "type " + user, "enter", "type " + password, "enter", "enter" };
 
         // data.json with a labor line of JDS in ABC that failed to pass the import.
-        static string DataWithARejectedPost()
-        {
-            var serverPath = typeof(ServerRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerPath").Value;
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(serverPath), "data.json")));
-            data["Posts"] = JsonNode.Parse(@"[
+        static string DataWithARejectedPost() => ServerRun.DataFile(data => data["Posts"] = JsonNode.Parse(@"[
                 { ""CompanyCode"": ""ABC"", ""UserCode"": ""JDS"", ""TranCode"": 73, ""Status"": ""Rejected"", ""Error"": ""Work ticket WT1002 is closed."", ""Header"": { ""EmployeeNo"": ""0100"", ""WorkTicketNo"": ""WT1002"", ""WorkTicketStep"": ""010"" } }
-            ]");
-            var path = Path.Combine(Path.GetTempPath(), "wms-general-data-" + System.Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(path, data.ToJsonString());
-            return path;
-        }
+            ]"));
 
         [Fact]
         public void SettingsFindsTheServer_StoresTheSwitches_TestsTheServer_AndOpensSync()

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -17,15 +16,8 @@ namespace WMS.Tests
             new[] { "tap Login", "type JDS", "enter", "type Shop#2024", "enter", "enter" }.Concat(more).ToArray();
 
         // data.json where company XYZ, which uses no pallets, has no pallet setup at all.
-        static string DataWithoutXyzPalletSetup()
-        {
-            var serverPath = typeof(ServerRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerPath").Value;
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(serverPath), "data.json")));
-            data["Companies"].AsArray().First(c => (string)c["ERPCode"] == "XYZ").AsObject().Remove("PalletSetup");
-            var path = Path.Combine(Path.GetTempPath(), "wms-material-data-" + System.Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(path, data.ToJsonString());
-            return path;
-        }
+        static string DataWithoutXyzPalletSetup() =>
+            ServerRun.DataFile(data => data["Companies"].AsArray().First(c => (string)c["ERPCode"] == "XYZ").AsObject().Remove("PalletSetup"));
 
         [Fact]
         public void LotSerialAndAliasIssued_OneDeletedInReview_SendIssuesTheRest()

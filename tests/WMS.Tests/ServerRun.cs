@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 
 namespace WMS.Tests
 {
@@ -35,6 +36,17 @@ namespace WMS.Tests
 
         /// <summary>How many requests of the log hold all the texts.</summary>
         public int Requests(params string[] texts) => Log.Split('\n').Count(l => texts.All(l.Contains));
+
+        /// <summary>A copy of the server's data.json, changed by edit, in a file of its own.</summary>
+        public static string DataFile(Action<JsonNode> edit)
+        {
+            var server = typeof(ServerRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ServerPath").Value;
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(server), "data.json")));
+            edit(data);
+            var path = Path.Combine(Path.GetTempPath(), "wms-data-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, data.ToJsonString());
+            return path;
+        }
 
         public ServerRun(params string[] options)
         {
